@@ -1,0 +1,32 @@
+using System;
+using System.Runtime;
+using UnityEngine;
+using LandeVik;
+
+
+namespace BradaLia
+{
+	[BumpableVersion]
+	public class BundleCompatibility
+	{
+		const uint Unknown_Version = (uint)0;
+		const uint Unity_4_6 = (uint)2;
+		const uint Unity_5 = (uint)3;
+
+		public static uint Version
+		{
+			get
+			{
+				return 0;
+			}
+		}
+
+		
+
+		[BumpableVersion]
+		public static void BumpVersionInCommonConfig()
+		{
+			CommonConfig.BumpMajorVersion(Version, false);
+		}
+	}
+}

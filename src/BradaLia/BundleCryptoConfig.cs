@@ -1,0 +1,23 @@
+namespace BradaLia
+{
+    //Crypto config should update every time you change input keys or cryping process! Otherwise it will bring a potential incompatible bug.
+    internal class BundleCryptoConfig
+    {
+        public static readonly byte[] Triple_DES_Crypto_Key_Ver1_0_0 =
+        {
+            0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 
+            0x08, 0x09, 0x0a, 0x0b, 0x0c, 0x0d, 0x0e, 0x0f, 
+            0x10, 0x11, 0x12, 0x13, 0x14, 0x15, 0x16, 0x17
+        };
+
+        public static readonly byte[] Triple_DES_Crypto_IV_Ver1_0_0 =
+        {
+            0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
+        };
+
+        public static readonly byte[] Naive_Bit_Crypto_Key_Ver2_0_0 =
+        {
+            0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07
+        };
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace BradaLia
+{
+    internal class BundleInfo
+    {
+        public uint MajorVersion;
+        public uint MinorVersion;
+        public uint ExtrasVersion;
+        public bool IsDataDecrypted;
+        public byte[] BundleData;
+    }
+}

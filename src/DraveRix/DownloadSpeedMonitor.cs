@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace DraveRix {
+  public class DownloadSpeedMonitor {
+    
+  }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ZenbeRio
+{
+	public class AbstractOpenUrlBehaviour : MonoBehaviour
+	{
+		public virtual void OpenURL(string url)
+		{
+		}
+	}
+}
