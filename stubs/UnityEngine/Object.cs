@@ -1,0 +1,32 @@
+// Stand-in for the Unity engine (UnityEngine.Object and the component model): no real engine runs here.
+namespace UnityEngine
+{
+    public class Object
+    {
+        public string name { get; set; }
+    }
+
+    public class Component : Object
+    {
+        public GameObject gameObject { get; internal set; }
+        public Transform transform { get { return gameObject == null ? null : gameObject.transform; } }
+    }
+
+    public class Behaviour : Component
+    {
+        public bool enabled { get; set; } = true;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+    }
+
+    public class Transform : Component
+    {
+    }
+
+    public sealed class GameObject : Object
+    {
+        public Transform transform { get; internal set; }
+    }
+}
