@@ -95,19 +95,13 @@ public class UnityModel
             public string unpackPath;
             public Variant jso;
             public Meta meta;
-            public UnityInvoker invoker;
 
             public UnityModelAsyncRequest request;
 
             /// <summary>
-            /// Safe to call more than once; both fields are cleared after their first use.
+            /// Safe to call more than once; the request is cleared after its first use.
             /// </summary>
             public void Done() {
-
-                if (invoker != null) {
-                    invoker.destroy ();
-                    invoker = null;
-                }
 
                 if (request != null) {
                     request.Done ();
@@ -124,7 +118,7 @@ public class UnityModel
         {
             var state = new ProcessState ();
             state.packageFileName = packageFileName;
-            state.invoker = UnityInvoker.getInvoker ();
+            BradaLia.UnityInvoker.CreateInvokerInstance ();
 
             var request = new UnityModelAsyncRequest ();
             state.request = request;
@@ -160,7 +154,7 @@ public class UnityModel
             } finally {
                 // The main-thread step is always scheduled, even after a failure, so that the
                 // request still completes.
-                state.invoker.invoke (startCreateGameObject, state);
+                BradaLia.UnityInvoker.Invoke (startCreateGameObject, state);
             }
         }
 

@@ -127,11 +127,11 @@ namespace BradaLia
         {
             var state = new ProcessState();
             state.Data = data;
-            state.Request = new UnpackBundleRequest();
+            var request = state.Request = new UnpackBundleRequest();
 
             StartAsynUnpack(state);          
 
-            return state.Request;
+            return request;
         }
 
         private static void StartAsynUnpack(ProcessState state)

@@ -3,7 +3,6 @@ using System;
 using UnityEngine.XR.iOS;
 using UnityEngine;
 
-#if UNITY_IOS
 namespace DraveRix
 {
 public class ARKitManager : MonoBehaviour {
@@ -56,4 +55,3 @@ public class ARKitManager : MonoBehaviour {
     }
 }
 }
-#endif

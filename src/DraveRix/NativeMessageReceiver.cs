@@ -124,6 +124,12 @@ namespace DraveRix
 		}
 
         public static event EventHandler<UsingSDKEventArgs> UsingSDKEvent;
+		public void UsingSDK(string msg)
+		{
+			if (msg != null && UsingSDKEvent != null) {
+				UsingSDKEvent (this, new UsingSDKEventArgs{ SDK = msg });
+			}
+		}
 			
 		public static event EventHandler EnableBarCodeScanEvent;
 		/// <summary>

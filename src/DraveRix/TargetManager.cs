@@ -685,26 +685,25 @@ namespace DraveRix
 
         /// <summary>
         /// Registers every dataset in the config as Preparing, downloads them all in one batch, and
-        /// then calls resultHandler once. With no DatasetGroup it reports success with a null list.
+        /// then calls resultHandler once. With no dataset list it reports success with a null list.
         /// </summary>
         private IEnumerator PreparingDatasetFilesAndPatterns(ARDeviceSceneConfig sceneConfig, Action<bool, List<ARPattern>> resultHandler)
         {
             //Parsing Ie Info
-            if (sceneConfig.DatasetGroup != null)
+            if (sceneConfig.ARDataSetConfigs != null)
             {
                 ResourceDownloader resourceDownloader = new ResourceDownloader();
 
                 List<ARPattern> patterns = new List<ARPattern>();
                 
-                foreach (var datasetConfig in sceneConfig.DatasetGroup)
+                foreach (var datasetConfig in sceneConfig.ARDataSetConfigs)
                 {
                     if (Config.EnableDebugLog())
                     {
                         UnityEngine.Debug.Log(string.Format("[Unity] Parsing ie with ieID {0}", datasetConfig.IeID));
                     }
 
-                    ResourceInfo_Ver0_0_1 resourceInfo = datasetConfig.DataSetGroup.GetResourceInfo(ResourceTypeHelper.TypeToString(ResourceType.EasyARDataSet));
-                    resourceDownloader.AddResource(resourceInfo);
+                    resourceDownloader.AddResource(datasetConfig.DataSetGroup);
 
                     ARPattern pattern = ParsePatternInfo(datasetConfig);
 
@@ -725,33 +724,24 @@ namespace DraveRix
                 
 
                 
-                yield return StartCoroutine(resourceDownloader.Download((downloadProgress) =>
+                // Results are handed over only on completion.
+                resourceDownloader.Download();
+                while (resourceDownloader.DownloadStatus == ResourceDownloadState.Downloading)
                 {
-                    // Progress callbacks below 1 are ignored; results are handed over only on
-                    // completion.
-                    if (downloadProgress != 1)
-                    {
-                        return;
-                    }
+                    yield return 0;
+                }
+                bool successed = resourceDownloader.DownloadStatus == ResourceDownloadState.AllDone;
 
-                    // Rewrites the dataset path of every known pattern, not only those in this
-                    // batch.
-                    foreach (ARPattern ptn in m_IeIDPatternDict.Values)
-                    {
-                        ptn.DatasetInfo.DatasetPath = LocalFileManager.GetDataSetPath(ptn.DatasetInfo.DatasetPath);
-                    }
+                if (Config.EnableDebugLog())
+                {
+                    UnityEngine.Debug.Log(string.Format("[Unity] Download prepare {0}%,result: {1}", resourceDownloader.DownloadProgress, resourceDownloader.DownloadStatus));
+                }
 
-                    if (Config.EnableDebugLog())
-                    {
-                        UnityEngine.Debug.Log(string.Format("[Unity] Download prepare {0}/{1},result: {2}", resourceDownloader.NumberOfDownloaded, resourceDownloader.NumberOfResources, resourceDownloader.Successed));
-                    }
-
-                    if (resultHandler != null)
-                    {
-                        // On download failure the handler receives null instead of the list.
-                        resultHandler(resourceDownloader.Successed, resourceDownloader.Successed ? patterns : null);
-                    }
-                }));
+                if (resultHandler != null)
+                {
+                    // On download failure the handler receives null instead of the list.
+                    resultHandler(successed, successed ? patterns : null);
+                }
 
             }
             else

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using DraveRix.CloudRecognition;
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Text;

@@ -38,15 +38,15 @@ namespace DraveRix
 				return;
 			}
 			
-			// Adds whatever handlers the public events hold right now. Handlers added to those
-			// events later are not forwarded until the component is disabled and enabled again.
-			m_sender.RecordingAction += RecordingAction;
-			m_sender.RecordEndAction += RecordEndAction;
-			m_sender.QISREndAction +=QISREndAction;
-			m_sender.SemanticsEndAction += SemanticsEndAction;
-			m_sender.QTTSFirstEndAction += QTTSFirstEndAction;
-			m_sender.QTTSClipEndAction += QTTSClipEndAction;
-			m_sender.QTTSAllDoneAciton += QTTSAllDoneAciton;
+			// Forwards to the public events as they are when a result arrives, so handlers added
+			// after OnEnable are reached too.
+			m_sender.RecordingAction += ForwardRecording;
+			m_sender.RecordEndAction += ForwardRecordEnd;
+			m_sender.QISREndAction +=ForwardQISREnd;
+			m_sender.SemanticsEndAction += ForwardSemanticsEnd;
+			m_sender.QTTSFirstEndAction += ForwardQTTSFirstEnd;
+			m_sender.QTTSClipEndAction += ForwardQTTSClipEnd;
+			m_sender.QTTSAllDoneAciton += ForwardQTTSAllDone;
 
 			// The player queues every synthesized clip: the first one, each later one and the
 			// final one.
@@ -62,15 +62,13 @@ namespace DraveRix
 				return;
 			}
 			
-			// Removes the handlers held now; if the events gained or lost handlers since OnEnable,
-			// some subscriptions on the sender are left in place.
-			m_sender.RecordingAction -= RecordingAction;
-			m_sender.RecordEndAction -= RecordEndAction;
-			m_sender.QISREndAction -=QISREndAction;
-			m_sender.SemanticsEndAction -= SemanticsEndAction;
-			m_sender.QTTSFirstEndAction -= QTTSFirstEndAction;
-			m_sender.QTTSClipEndAction -= QTTSClipEndAction;
-			m_sender.QTTSAllDoneAciton -= QTTSAllDoneAciton;
+			m_sender.RecordingAction -= ForwardRecording;
+			m_sender.RecordEndAction -= ForwardRecordEnd;
+			m_sender.QISREndAction -=ForwardQISREnd;
+			m_sender.SemanticsEndAction -= ForwardSemanticsEnd;
+			m_sender.QTTSFirstEndAction -= ForwardQTTSFirstEnd;
+			m_sender.QTTSClipEndAction -= ForwardQTTSClipEnd;
+			m_sender.QTTSAllDoneAciton -= ForwardQTTSAllDone;
 
 			m_sender.QTTSFirstEndAction -= AIAudioPlayer.AddAudioIntoList;
 			m_sender.QTTSClipEndAction -= AIAudioPlayer.AddAudioIntoList;
@@ -165,6 +163,35 @@ namespace DraveRix
 			{
 				AIAudioPlayer.StopPlay();
 			}
+		}
+
+		private void ForwardRecording(int[] vector)
+		{
+			if (RecordingAction != null) RecordingAction(vector);
+		}
+		private void ForwardRecordEnd(AudioClip clip, byte[] wavByte)
+		{
+			if (RecordEndAction != null) RecordEndAction(clip, wavByte);
+		}
+		private void ForwardQISREnd(string text)
+		{
+			if (QISREndAction != null) QISREndAction(text);
+		}
+		private void ForwardSemanticsEnd(string text, Dictionary<string, string> dic)
+		{
+			if (SemanticsEndAction != null) SemanticsEndAction(text, dic);
+		}
+		private void ForwardQTTSFirstEnd(AudioClip clip, byte[] wavByte, int endTime)
+		{
+			if (QTTSFirstEndAction != null) QTTSFirstEndAction(clip, wavByte, endTime);
+		}
+		private void ForwardQTTSClipEnd(AudioClip clip, byte[] wavByte)
+		{
+			if (QTTSClipEndAction != null) QTTSClipEndAction(clip, wavByte);
+		}
+		private void ForwardQTTSAllDone(AudioClip clip, byte[] wavByte)
+		{
+			if (QTTSAllDoneAciton != null) QTTSAllDoneAciton(clip, wavByte);
 		}
 
 		// 调整音调

@@ -7,7 +7,7 @@ namespace LandeVik
     using System.Collections.Generic;
     using System.Reflection;
 
-    using LandeVik.MiniJSON;
+    using DraveRix.MiniJSON;
 
     public class CommonConfig
     {

@@ -53,6 +53,7 @@ namespace SPVoiceAI
             Order.RecordStartEvent += StartRecord;
             Order.RecordEndEvent += EndRecord;
             Order.QISRPerpareEvent += QISRPerpare;
+            Order.QISRStartEvent += StartQISR;
             Order.QASemanticStartEvent += StartQASemantic;
             Order.QTTSPerpareEvent += QTTSPerpare;
             Order.QTTSStartEvent += StartQTTS;
@@ -92,6 +93,12 @@ namespace SPVoiceAI
         }
         void EndQISR(object o, TEventArgs e)
         {
+            m_QISRer.EndQISR();
+        }
+        void StartQISR(AudioClip clip)
+        {
+            m_QISRer.InitQISR();
+            m_QISRer.StartAudioWrite(m_audioFormater.ClipFormatToByte(clip));
             m_QISRer.EndQISR();
         }
         void QISRPerpare(string language, bool isOpenSemantic)

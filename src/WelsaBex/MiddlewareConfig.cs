@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LandeVik;
-using LandeVik.MiniJSON;
+using DraveRix.MiniJSON;
 
 
 namespace WelsaBex

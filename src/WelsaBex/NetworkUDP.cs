@@ -1,6 +1,5 @@
 using System.Net.Sockets;
 using UnityEngine;
-using VeldeTorTool;
 using ZenbeRio;
 
 //该命名空间中的内容均为可序列化的组件

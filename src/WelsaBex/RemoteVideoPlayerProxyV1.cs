@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using LandeVik.MiniJSON;
+using DraveRix.MiniJSON;
 using ZenbeRio;
 
 /**

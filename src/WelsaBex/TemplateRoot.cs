@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ZenbeRio;
-using LandeVik.MiniJSON;
+using DraveRix.MiniJSON;
 
 namespace WelsaBex{
 	public class TemplateRoot : VeldeTorSerializeBaseV2

@@ -132,12 +132,12 @@ namespace WelsaBex.Voice
 			CustomOrderType = (OrderType)GetIntFromSerialize ("CustomOrderType");
 			IsGetRecordWavResult = GetBoolFromSerialize ("IsGetRecordWavResult");
 			QISRClip = GetSerializeAudioClip ("QISRClip");
-			Language = (Language)GetIntFromSerialize ("Language");
+			Language = GetEnumFromSerialize<Language> ("Language");
 			IsOpenSemantic = GetBoolFromSerialize ("IsOpenSemantic");
-			CustomSemanticType = (SemanticType)GetIntFromSerialize ("CustomSemanticType");
-			CustomQAType = (QAType)GetIntFromSerialize ("CustomQAType");
+			CustomSemanticType = GetEnumFromSerialize<SemanticType> ("CustomSemanticType");
+			CustomQAType = GetEnumFromSerialize<QAType> ("CustomQAType");
 			QTTSText = GetSerializeVariable ("QTTSText");
-			Speaker = (Speaker)GetIntFromSerialize ("Speaker");
+			Speaker = GetEnumFromSerialize<Speaker> ("Speaker");
 			Pitch = GetIntFromSerialize ("Pitch");
 			Volume = GetIntFromSerialize ("Volume");
 			Speed = GetIntFromSerialize ("Speed");
@@ -159,8 +159,7 @@ namespace WelsaBex.Voice
 		}
 
 		/// <summary>
-		/// Returns 0 for a missing or unparsable value, so enum fields read back as the enum value
-		/// 0.
+		/// Returns 0 for a missing or unparsable value.
 		/// </summary>
 		private int GetIntFromSerialize(string key)
 		{
@@ -173,12 +172,21 @@ namespace WelsaBex.Voice
 		}
 
 		/// <summary>
-		/// Only the exact lowercase string "true" reads as true. Anything else, including a missing
-		/// key, gives false.
+		/// Reads an enum saved by name (or number); a missing or unknown value gives the enum value 0.
+		/// </summary>
+		private T GetEnumFromSerialize<T>(string key) where T : struct
+		{
+			T result;
+			return Enum.TryParse<T> (GetSerializeVariable (key), out result) ? result : default(T);
+		}
+
+		/// <summary>
+		/// Reads "True"/"true" as true. Anything else, including a missing key, gives false.
 		/// </summary>
 		private bool GetBoolFromSerialize(string key)
 		{
-			return GetSerializeVariable (key) == "true" ? true : false;
+			bool result;
+			return bool.TryParse (GetSerializeVariable (key), out result) && result;
 		}
 		#endregion
 

@@ -1,0 +1,14 @@
+namespace ZenbeRio
+{
+    /// <summary>
+    /// Touch gesture on the content, as a bundle sees it.
+    /// </summary>
+    public enum TouchState
+    {
+        NoTouch,
+        OneMove,
+        TwoMove,
+        TwoScale,
+        OutOfControl
+    }
+}

@@ -1,0 +1,107 @@
+// Stand-in for the EasyAR SDK: the AR builder that holds the scene's AR cameras, image trackers,
+// camera devices and their users. No camera, tracker or cloud runs here; the player program plays
+// the camera through EasyAR.Device.
+using System.Collections.Generic;
+
+namespace EasyAR
+{
+    public class ARBuilder
+    {
+        private static ARBuilder s_Instance;
+        public static ARBuilder Instance
+        {
+            get
+            {
+                if (s_Instance == null)
+                {
+                    s_Instance = new ARBuilder();
+                }
+                return s_Instance;
+            }
+        }
+
+        private readonly List<ImageTrackerBaseBehaviour> m_ImageTrackerBehaviours = new List<ImageTrackerBaseBehaviour>();
+        private readonly List<ARCameraBaseBehaviour> m_ARCameraBehaviours = new List<ARCameraBaseBehaviour>();
+        private readonly List<DeviceAbstractBehaviour> m_Devices = new List<DeviceAbstractBehaviour>();
+        private readonly List<DeviceUserAbstractBehaviour> m_DeviceUsers = new List<DeviceUserAbstractBehaviour>();
+
+        /// <summary>
+        /// The image trackers of the scene (destroyed ones are dropped). The same list object is
+        /// handed out on every read.
+        /// </summary>
+        public List<ImageTrackerBaseBehaviour> ImageTrackerBehaviours
+        {
+            get
+            {
+                m_ImageTrackerBehaviours.RemoveAll(b => b == null);
+                return m_ImageTrackerBehaviours;
+            }
+        }
+
+        public List<ARCameraBaseBehaviour> ARCameraBehaviours
+        {
+            get
+            {
+                m_ARCameraBehaviours.RemoveAll(b => b == null);
+                return m_ARCameraBehaviours;
+            }
+        }
+
+        internal List<DeviceAbstractBehaviour> Devices
+        {
+            get
+            {
+                m_Devices.RemoveAll(b => b == null);
+                return m_Devices;
+            }
+        }
+
+        internal List<DeviceUserAbstractBehaviour> DeviceUsers
+        {
+            get
+            {
+                m_DeviceUsers.RemoveAll(b => b == null);
+                return m_DeviceUsers;
+            }
+        }
+
+        /// <summary>
+        /// Starts the AR camera: opens and starts every camera device of the scene that is not
+        /// running yet. True when every device runs.
+        /// </summary>
+        public bool Start()
+        {
+            bool allStarted = true;
+            foreach (DeviceAbstractBehaviour device in Devices.ToArray())
+            {
+                CameraDeviceBaseBehaviour camera = device as CameraDeviceBaseBehaviour;
+                if (camera != null && !camera.IsRunning)
+                {
+                    allStarted &= camera.OpenAndStart();
+                }
+            }
+            return allStarted;
+        }
+
+        // Behaviours register themselves when they are created, whatever Awake their subclass has.
+        internal void Register(object behaviour)
+        {
+            if (behaviour is ImageTrackerBaseBehaviour)
+            {
+                m_ImageTrackerBehaviours.Add((ImageTrackerBaseBehaviour)behaviour);
+            }
+            if (behaviour is ARCameraBaseBehaviour)
+            {
+                m_ARCameraBehaviours.Add((ARCameraBaseBehaviour)behaviour);
+            }
+            if (behaviour is DeviceAbstractBehaviour)
+            {
+                m_Devices.Add((DeviceAbstractBehaviour)behaviour);
+            }
+            if (behaviour is DeviceUserAbstractBehaviour)
+            {
+                m_DeviceUsers.Add((DeviceUserAbstractBehaviour)behaviour);
+            }
+        }
+    }
+}
