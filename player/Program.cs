@@ -41,7 +41,7 @@ namespace Player
                 {
                     return 0;
                 }
-                UnityPlayer.Frame();
+                UnityPlayer.Frames(1);
             }
         }
 
@@ -94,7 +94,7 @@ namespace Player
                     break;
                 case "@gyro":
                     string[] e = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    Input.SetGyro(Quaternion.Euler(F(e[0]), F(e[1]), F(e[2])), new Vector3(0f, -1f, 0f), Vector3.zero);
+                    Input.SetGyro(Quaternion.Euler(F(e[0]), F(e[1]), F(e[2])), new Vector3(0f, -1f, 0f));
                     break;
                 default:
                     Console.Error.WriteLine("player: unknown device line " + head);
@@ -123,7 +123,7 @@ namespace Player
                 string[] xy = parts[i].Split(',');
                 Vector2 position = new Vector2(F(xy[0]), F(xy[1]));
                 Vector2 delta = i - 1 < s_LastTouch.Length ? position - s_LastTouch[i - 1] : Vector2.zero;
-                touches[i - 1] = new Touch { fingerId = i - 1, position = position, deltaPosition = phase == TouchPhase.Began ? Vector2.zero : delta, phase = phase, tapCount = 1 };
+                touches[i - 1] = new Touch { fingerId = i - 1, position = position, deltaPosition = phase == TouchPhase.Began ? Vector2.zero : delta, phase = phase };
             }
             s_LastTouch = new Vector2[touches.Length];
             for (int i = 0; i < touches.Length; i++)

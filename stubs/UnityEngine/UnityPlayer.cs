@@ -90,11 +90,23 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        /// <summary>Runs n frames, about one per 10 ms of wall time.</summary>
         public static void Frames(int n)
         {
             for (int i = 0; i < n; i++)
             {
-                Frame();
+                PacedFrame();
+            }
+        }
+
+        private static void PacedFrame()
+        {
+            double start = RealTime;
+            Frame();
+            int rest = (int)((0.010 - (RealTime - start)) * 1000.0);
+            if (rest > 0)
+            {
+                Thread.Sleep(rest);
             }
         }
 
@@ -115,13 +127,7 @@ namespace UnityEngine
                 {
                     return false;
                 }
-                double start = RealTime;
-                Frame();
-                int rest = (int)((0.010 - (RealTime - start)) * 1000.0);
-                if (rest > 0)
-                {
-                    Thread.Sleep(rest);
-                }
+                PacedFrame();
             }
         }
 
