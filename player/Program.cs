@@ -26,6 +26,8 @@ namespace Player
             });
             reader.IsBackground = true;
             Scene.Build();
+            // The scene starts (Start runs before the first Update) before the native side speaks.
+            UnityPlayer.Frames(1);
             reader.Start();
             while (true)
             {
@@ -34,15 +36,22 @@ namespace Player
                 {
                     if (!Run(line))
                     {
-                        return 0;
+                        return Quit();
                     }
                 }
                 if (ended && lines.IsEmpty)
                 {
-                    return 0;
+                    return Quit();
                 }
                 UnityPlayer.Frames(1);
             }
+        }
+
+        // The app quits: every object of the scene is destroyed (OnDisable, OnDestroy).
+        private static int Quit()
+        {
+            UnityPlayer.Reset();
+            return 0;
         }
 
         /// <summary>Runs one stdin line; false on @quit.</summary>

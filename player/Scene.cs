@@ -51,11 +51,14 @@ namespace Player
             managers.AddComponent<Capture>();
             managers.AddComponent<VideoPlay>();
             managers.AddComponent<ARSceneManager>();
-            managers.AddComponent<ARKitManager>();
+            ARKitManager arKit = managers.AddComponent<ARKitManager>();
+            arKit.ARKitPlane = mainCamera.AddComponent<UnityEngine.XR.iOS.UnityARCameraBehaviour>();
+            arKit.EasyARPlane = easyAR;
             new GameObject(ReceiverName).AddComponent<NativeMessageReceiver>();
 
             GameObject loading = new GameObject("Loading");
             loading.SetActive(false);
+            loading.AddComponent<Animation>();
             PercentScript percent = loading.AddComponent<PercentScript>();
             percent.PercentageText = new GameObject("PercentageText").AddComponent<Text>();
             percent.UFOImage = new GameObject("UFOImage").AddComponent<RawImage>();
