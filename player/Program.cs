@@ -34,7 +34,16 @@ namespace Player
                 string line;
                 while (lines.TryDequeue(out line))
                 {
-                    if (!Run(line))
+                    bool goOn = true;
+                    try
+                    {
+                        goOn = Run(line);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine("player: cannot run \"" + line + "\": " + e.Message);
+                    }
+                    if (!goOn)
                     {
                         return Quit();
                     }

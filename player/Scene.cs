@@ -58,7 +58,7 @@ namespace Player
 
             GameObject loading = new GameObject("Loading");
             loading.SetActive(false);
-            loading.AddComponent<Animation>();
+            loading.AddComponent<Animation>().AddClip(new AnimationClip { name = "UFOLoadingEnter", length = 0.5f }, "UFOLoadingEnter");
             PercentScript percent = loading.AddComponent<PercentScript>();
             percent.PercentageText = new GameObject("PercentageText").AddComponent<Text>();
             percent.UFOImage = new GameObject("UFOImage").AddComponent<RawImage>();

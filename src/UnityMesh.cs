@@ -86,11 +86,9 @@ public class UnityMesh
                 MeshTopology t = meshTopologyFromString ((string)sm ["topology"]);
                 Variant ids = sm ["indices"];
                 int[] indices = Utils.readInts (path, (string)ids);
-                // SetIndices is called with the submesh index before subMeshCount is raised for
-                // it; the count ends one higher than the number of submeshes read.
-                m.SetIndices (indices, t, subMeshIndex++);
-
+                // subMeshCount is raised to hold this submesh before its indices are set.
                 m.subMeshCount = subMeshIndex + 1;
+                m.SetIndices (indices, t, subMeshIndex++);
             }
 
             return m;

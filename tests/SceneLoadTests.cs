@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using DraveRix;
 using Xunit;
 
 namespace Tests
@@ -24,6 +26,75 @@ namespace Tests
             World.Send("SubmitInvitationCode", "999");
             Assert.NotNull(World.WaitFor(mark, "showMessage(2)"));
             Assert.DoesNotContain(World.CallsSince(mark), c => c.StartsWith("saveInviteNumber("));
+        }
+
+        [Fact]
+        public void J2_ShowARImmediatelyShowsTheSceneUntrackedAndAnUnknownCodeIsReported()
+        {
+            int mark = World.Mark();
+            World.Send("ShowARImmediately", "123456");
+            Assert.NotNull(World.WaitFor(mark, "arTargetLostEnableUntrackingModeMeta(1001)"));
+            Assert.NotNull(World.WaitFor(mark, "unityBuildCompletedCallBack(1001, True)"));
+            Assert.Equal(ARSceneManager.SceneState.Untracking, ARSceneManager.Instance.SceneStatus);
+            World.Send("DismissAR");
+
+            mark = World.Mark();
+            World.Send("ShowARImmediately", "999");
+            Assert.NotNull(World.WaitFor(mark, "showMessage(" + (int)UIMessage.ReqeustSceneConfigFailedB + ")"));
+            Assert.DoesNotContain(World.CallsSince(mark), c => c.StartsWith("arTargetLostEnableUntrackingMode"));
+        }
+
+        [Fact]
+        public void J3_LoadSceneWithIeIDReportsProgressThenCompletionOnceEvenWhenAskedTwice()
+        {
+            int mark = World.Mark();
+            World.Send("LoadSceneWithIeID", "1013");
+            World.Send("LoadSceneWithIeID", "1013");
+            string done = World.WaitFor(mark, "unityDownLoadCompletedCallBack(1013, ");
+            UnityEngine.UnityPlayer.Frames(10);
+            List<string> calls = World.CallsSince(mark);
+            Assert.Equal("unityDownLoadCompletedCallBack(1013, True)", done);
+            Assert.Single(calls, c => c.StartsWith("unityDownLoadCompletedCallBack(1013, "));
+            int progress = calls.FindIndex(c => c.StartsWith("unityDownLoadProgressCallBack(1013, "));
+            Assert.InRange(progress, 0, calls.IndexOf(done));
+        }
+
+        [Fact]
+        public void J4_ShowARWithIeIDLoadsThenShowsOnceAndAnUnknownIeFails()
+        {
+            int mark = World.Mark();
+            World.Send("ShowARWithIeID", "1014");
+            Assert.NotNull(World.WaitFor(mark, "arTargetLostEnableUntrackingModeMeta(1014)"));
+            Assert.NotNull(World.WaitFor(mark, "unityBuildCompletedCallBack(1014, True)"));
+            Assert.Equal(ARSceneManager.SceneState.Untracking, ARSceneManager.Instance.SceneStatus);
+
+            // Found later, the ie stays tracked: its update check must not show it untracked again.
+            World.Send("DismissAR");
+            bool updated = false;
+            EventHandler<TargetManager.AddTargetEventArgs> onLoaded = (sender, e) =>
+            {
+                updated |= e.ARPatterns != null && e.ARPatterns.Exists(p => p.IeID == "1014");
+            };
+            TargetManager.LoadedPatternEvent += onLoaded;
+            try
+            {
+                mark = World.Mark();
+                Assert.True(EasyAR.Device.Found("1014"));
+                Assert.True(UnityEngine.UnityPlayer.FramesUntil(() => updated, 20));
+                Assert.Equal(new List<string> { "arTargetFoundMeta(1014)" }, World.CallsSince(mark).FindAll(c => c.StartsWith("arTarget")));
+                Assert.Equal(ARSceneManager.SceneState.Found, ARSceneManager.Instance.SceneStatus);
+            }
+            finally
+            {
+                TargetManager.LoadedPatternEvent -= onLoaded;
+                EasyAR.Device.Lost("1014");
+                World.Send("SceneStartWorking");
+            }
+
+            mark = World.Mark();
+            World.Send("ShowARWithIeID", "9999");
+            Assert.Equal("unityDownLoadCompletedCallBack(9999, False)", World.WaitFor(mark, "unityDownLoadCompletedCallBack(9999, "));
+            Assert.DoesNotContain(World.CallsSince(mark), c => c.StartsWith("arTargetLostEnableUntrackingMode"));
         }
     }
 }

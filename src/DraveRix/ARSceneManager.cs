@@ -296,6 +296,7 @@ namespace DraveRix
             {
                 if (pattern.IeID == m_LoadAndShowIeID)
                 {
+                    m_LoadAndShowIeID = string.Empty;
                     ShowARWithIeID(pattern.IeID);
                 }
             }
@@ -317,9 +318,14 @@ namespace DraveRix
                         NativeUIPlugin.ARTargetLost(pattern.IeID);
                     }
                 }
-                if (m_AllLoadedPatternsDict.ContainsKey(pattern))
+                // Every loaded object of this ie goes, not only this one: loading a scene again
+                // brings new objects for the same ie.
+                foreach (var loadedPattern in new List<ARPattern>(m_AllLoadedPatternsDict.Keys))
                 {
-                    m_AllLoadedPatternsDict.Remove(pattern);
+                    if (loadedPattern.IeID == pattern.IeID)
+                    {
+                        m_AllLoadedPatternsDict.Remove(loadedPattern);
+                    }
                 }
             }
             ImageTargetManager.RemoveTarget(e.ARPatterns);
@@ -916,9 +922,7 @@ namespace DraveRix
                     {
                         pattern = e.Current as ARPattern;
                     }
-                    // Runs even when nothing is shown, passing a null pattern to
-                    // GetControllerWithPattern.
-                    string bundleMsg = ImageTargetManager.GetControllerWithPattern(pattern).GetCurrentBundleMessage();
+                    string bundleMsg = pattern != null ? ImageTargetManager.GetControllerWithPattern(pattern).GetCurrentBundleMessage() : string.Empty;
 
                     NativeUIPlugin.SavePhotoInformation(path, width.ToString(), height.ToString(), pattern != null ? pattern.Title : string.Empty, pattern != null ? pattern.IeID : string.Empty, bundleMsg);
                 });
@@ -942,7 +946,7 @@ namespace DraveRix
             }
             if (ChangeCameraEvent != null)
             {
-                ChangeCameraEvent(null, new ChangeCameraEventArgs { Device = CameraDeviceBehaviour.Instance.CameraDeviceType });
+                ChangeCameraEvent(null, new ChangeCameraEventArgs { Device = CameraDeviceBehaviour.Instance.CameraDeviceType != CameraDeviceBaseBehaviour.DeviceType.Front ? CameraDeviceBaseBehaviour.DeviceType.Front : CameraDeviceBaseBehaviour.DeviceType.Back });
             }
         }
 

@@ -62,6 +62,7 @@ namespace DraveRix
                 LoadCompleted(new BundleReadyCallbackArgs
                 {
                     IsSuccessed = true,
+                    Path = path,
                     RootPrefab = bundlesDict[path].Prefab
                 }, path);
             }
@@ -173,7 +174,9 @@ namespace DraveRix
                 }
                 else
                 {
-                    // IsSuccessed keeps its default in every failure report.
+                    // IsSuccessed keeps its default in every failure report, and the entry is
+                    // dropped so a later request loads again.
+                    bundlesDict.Remove(path);
                     LoadCompleted(new BundleReadyCallbackArgs
                     {
                         Path = path,
@@ -209,6 +212,7 @@ namespace DraveRix
                     // memory.
                     bundle.Unload(true);
 
+                    bundlesDict.Remove(path);
                     LoadCompleted(new BundleReadyCallbackArgs
                     {
                         Path = path,
@@ -217,6 +221,7 @@ namespace DraveRix
             }
             else
             {
+                bundlesDict.Remove(path);
                 LoadCompleted(new BundleReadyCallbackArgs
                 {
                     Path = path,

@@ -106,7 +106,9 @@ namespace DraveRix
                     {
                         Debug.LogError(string.Format("[Unity] Load model failed : {0}", path));
                     }
-                    // A failed load leaves IsSuccessed false and ModelRoot null.
+                    // A failed load leaves IsSuccessed false and ModelRoot null, and drops its
+                    // entry so a later request loads again.
+                    modelDict.Remove(path);
                     ModelReadyCallbackArgs args = new ModelReadyCallbackArgs();
                     args.Path = path;
                     LoadCompleted(args, path);
@@ -114,6 +116,7 @@ namespace DraveRix
             }else
             {
                 // Any other extension is reported as a failure without trying to load.
+                modelDict.Remove(path);
                 ModelReadyCallbackArgs args = new ModelReadyCallbackArgs();
                 args.Path = path;
                 LoadCompleted(args, path);

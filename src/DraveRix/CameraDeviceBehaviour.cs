@@ -71,7 +71,7 @@ namespace DraveRix
             });
             if (Config.EnableDebugLog())
             {
-                Debug.Log("[Unity] Change camera device type to " + CameraDeviceType);
+                Debug.Log("[Unity] Change camera device type to " + deviceType);
             }
         }
 

@@ -287,11 +287,10 @@ namespace DraveRix
                     yield return 0;
                 }
             }
-            // Already downloaded: the native side is told at once that the download succeeded.
-            if (m_CurState == ImageTargetState.Downloaded)
+            // Already downloaded (or built): the native side is told at once that the download succeeded.
+            if (m_CurState == ImageTargetState.Downloaded || m_CurState == ImageTargetState.Loaded)
             {
                 NativeUIPlugin.UnityDownLoadCompletedCallBack(Pattern.IeID, "True");
-                m_CurState = ImageTargetState.Downloaded;
             }
             if (m_CurState == ImageTargetState.DownloadError||m_CurState == ImageTargetState.Ready)
             {

@@ -102,7 +102,7 @@ namespace DraveRix
 						Instance.m_ContentCacheList.Remove(pattern.IeID); 
 				
 					if (Config.EnableDebugLog())
-						Debug.Log(string.Format("[Unity] Remove target {0} and destroy controller : {1}", pattern.ImageTarget.Id, pattern.IeID));
+						Debug.Log(string.Format("[Unity] Remove target {0} and destroy controller : {1}", pattern.ImageTarget != null ? pattern.ImageTarget.Id : 0, pattern.IeID));
 				}
 			}
 		}
@@ -224,11 +224,12 @@ namespace DraveRix
 		{
 			string uID = null;
 
-			// Maps the EasyAR target back to an IeID by image target Id; if several patterns share
-			// that Id, the last one enumerated wins. Targets not registered here raise no event.
+			// Maps the EasyAR target back to an IeID by image target Id, skipping patterns whose target
+			// failed to set up; if several patterns share that Id, the last one enumerated wins.
+			// Targets not registered here raise no event.
 			foreach(KeyValuePair<string, PatternGroup> keyValue in m_TrackableIDPatternGroupDict) 
 			{
-				if (keyValue.Value.Pattern.ImageTarget.Id == target.Id)
+				if (keyValue.Value.Pattern.ImageTarget != null && keyValue.Value.Pattern.ImageTarget.Id == target.Id)
 					uID = keyValue.Key;
 			}
 			if (TargetFoundEvent != null && !string.IsNullOrEmpty(uID))
@@ -247,7 +248,7 @@ namespace DraveRix
 
 			foreach(KeyValuePair<string, PatternGroup> keyValue in m_TrackableIDPatternGroupDict) 
 			{
-				if (keyValue.Value.Pattern.ImageTarget.Id == target.Id)
+				if (keyValue.Value.Pattern.ImageTarget != null && keyValue.Value.Pattern.ImageTarget.Id == target.Id)
 					uID = keyValue.Key;
 			}
 			if (TargetLostEvent != null && !string.IsNullOrEmpty(uID))

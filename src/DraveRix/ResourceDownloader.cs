@@ -240,7 +240,8 @@ namespace DraveRix
                         break;
 
                     case ResourceType.Audio:
-                        resKey = OptimalVideoResPicker.LowOrHigh();
+                        // The same key the audio node plays: highRes, else lowRes.
+                        resKey = resGroup.GetResourceInfo("highRes") != null ? "highRes" : "lowRes";
                         isDataSet = false;
                         break;
 

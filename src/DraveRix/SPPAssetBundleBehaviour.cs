@@ -130,11 +130,13 @@ namespace DraveRix{
         private IEnumerator LoadResource()
 		{
 			resourceReadyCount = 0;
+			// Every item is counted before any load starts; the callbacks count down against the total.
+			foreach (var infoItem in assetBundleConfig.ResourceInfoDict)
+			{
+				resourceReadyCount += infoItem.Value.Resources.Count;
+			}
 			foreach (var infoItem in assetBundleConfig.ResourceInfoDict)
 			{                                      
-				// The counter grows by this item's resource count before its loads start.
-				// Asynchronous callbacks then count down against it.
-				resourceReadyCount += infoItem.Value.Resources.Count;
 				foreach (var resGroup in infoItem.Value.Resources) 
 				{	
 					string loadPath = null;

@@ -218,6 +218,7 @@ namespace DraveRix
         private IEnumerator CreateTextNode(SPPNodeBehaviour parentNode, GameObject targetGO, SPPText_Ver0_0_1 text)
         {
             SPPTextBehaviour textBehaviour = targetGO.AddComponent<SPPTextBehaviour>();
+            textBehaviour.PreloadFont = Resources.GetBuiltinResource<Font>("Arial.ttf");
             parentNode.SubNodes.Add(textBehaviour);
             yield return StartCoroutine(textBehaviour.Init(text));
         }

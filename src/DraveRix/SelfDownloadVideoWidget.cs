@@ -229,7 +229,7 @@ namespace DraveRix
                         {                            
                             // The config is cached before downloading so the offline path can
                             // rebuild the widget later.
-                            InfoCache.SaveInfo(GenVideoWidgetConfigSaveKey(m_SppVideo.ID), Json.Serialize(m_SppVideo.ToDict()), true);
+                            InfoCache.SaveInfo(GenVideoWidgetConfigSaveKey(m_SppVideoID), Json.Serialize(m_SppVideo.ToDict()), true);
 
                             if (m_ResourceDownloader == null)
                             {
@@ -288,7 +288,8 @@ namespace DraveRix
                     }
 
                     // Try to load cached video
-                    m_SppVideo = (SPPVideo_Ver0_0_1)SPPVideo_Ver0_0_1.Parse(Json.Deserialize(InfoCache.ReadInfo(GenVideoWidgetConfigSaveKey(m_SppVideoID), true)) as Dictionary<string, object>);
+                    var cachedConfig = Json.Deserialize(InfoCache.ReadInfo(GenVideoWidgetConfigSaveKey(m_SppVideoID), true)) as Dictionary<string, object>;
+                    m_SppVideo = cachedConfig == null ? null : (SPPVideo_Ver0_0_1)SPPVideo_Ver0_0_1.Parse(cachedConfig);
                     if (m_SppVideo != null)
                     {
                         var resInfo = m_SppVideo.GetOptimalVideoResInfo();                        

@@ -42,6 +42,27 @@ namespace DraveRix
 		};
 		private SocketState m_Status;
 		
+		void Awake()
+		{
+			UnityInvoker.CreateInvokerInstance();
+		}
+		
+		// Under Unity an exception in a socket callback is logged and the app goes on.
+		private static AsyncCallback Logged(AsyncCallback callback)
+		{
+			return ar =>
+			{
+				try
+				{
+					callback(ar);
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			};
+		}
+		
 		public void StartListeningImpl ()
 		{
 			// Only one listen or connect can be started from Idle; DisconnectImpl returns to Idle.
@@ -57,7 +78,7 @@ namespace DraveRix
 			TcpListener server = new TcpListener(EP);
 			server.Start();
 			
-			server.BeginAcceptTcpClient(new AsyncCallback(AcceptClientCallback), server);
+			server.BeginAcceptTcpClient(Logged(AcceptClientCallback), server);
 		}
 		
 		private void AcceptClientCallback (IAsyncResult ar)
@@ -98,7 +119,7 @@ namespace DraveRix
 			m_Status = SocketState.Connecting;
 			
 			TcpClient client = new TcpClient();
-			client.BeginConnect(IPAddress.Parse(IP), PortNumber, new AsyncCallback(ConnectCallback), client);
+			client.BeginConnect(IPAddress.Parse(IP), PortNumber, Logged(ConnectCallback), client);
 		}
 		
 		private void ConnectCallback (IAsyncResult ar)
@@ -128,7 +149,7 @@ namespace DraveRix
 		
 		void ReceiveMsg ()
 		{
-			m_Stream.BeginRead(m_Buffer, 0, m_Buffer.Length, new AsyncCallback(ReceiveMsgCallback), null);
+			m_Stream.BeginRead(m_Buffer, 0, m_Buffer.Length, Logged(ReceiveMsgCallback), null);
 		}
 		
 		void ReceiveMsgCallback (IAsyncResult ar)
@@ -136,6 +157,11 @@ namespace DraveRix
 			// Each read delivers whatever bytes arrived, up to 1024, so one message can be split
 			// or merged with another.
 			int l = m_Stream.EndRead(ar);
+			// 0 bytes: the peer has closed the link, so reading stops.
+			if (l == 0)
+			{
+				return;
+			}
 			string mstr = Encoding.ASCII.GetString(m_Buffer, 0, l);
 			UnityInvoker.Invoke(data => {
 				ReceivedString = data as string;
@@ -156,7 +182,7 @@ namespace DraveRix
 				return;
 			}
 			byte[] bytes = Encoding.ASCII.GetBytes(msg);
-			m_Stream.BeginWrite(bytes, 0, bytes.Length, new AsyncCallback(SendMsgCallback), msg);
+			m_Stream.BeginWrite(bytes, 0, bytes.Length, Logged(SendMsgCallback), msg);
 		}
 		
 		void SendMsgCallback (IAsyncResult ar)

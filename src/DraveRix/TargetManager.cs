@@ -355,7 +355,7 @@ namespace DraveRix
             // After answering from cache, the config is fetched once more from the server to pick
             // up changes. That second pass runs with useCache false and hadCache false, so it does
             // not recurse again.
-            if (useCache || hadCache)
+            if (hadCache)
             {
                 LoadScene(sceneID, false);
             }
@@ -732,6 +732,15 @@ namespace DraveRix
                 }
                 bool successed = resourceDownloader.DownloadStatus == ResourceDownloadState.AllDone;
 
+                // The native side names a dataset's path once it holds the file, so each pattern's
+                // path and image target are set again after the download.
+                foreach (var datasetConfig in sceneConfig.ARDataSetConfigs)
+                {
+                    ARPattern pattern = patterns.Find(ptn => ptn.IeID == datasetConfig.IeID);
+                    pattern.DatasetInfo.DatasetPath = LocalFileManager.GetDataSetPath(datasetConfig.DataSetGroup.GetResourceInfo(ResourceTypeHelper.TypeToString(ResourceType.EasyARDataSet, true)).Files[0]);
+                    pattern.InitSPImageTarget();
+                }
+
                 if (Config.EnableDebugLog())
                 {
                     UnityEngine.Debug.Log(string.Format("[Unity] Download prepare {0}%,result: {1}", resourceDownloader.DownloadProgress, resourceDownloader.DownloadStatus));
@@ -894,7 +903,7 @@ namespace DraveRix
                     var searchResultJson = MiniJSON.Json.Deserialize(jsonResult) as Dictionary<string, object>;
                     
                     // Only errorCode "0" is acted on; any other code ignores the hit.
-                    if (searchResultJson.ContainsKey("errorCode") && searchResultJson["errorCode"] as string == "0")
+                    if (searchResultJson.ContainsKey("errorCode") && searchResultJson["errorCode"].ToString() == "0")
                     {
                         var result = searchResultJson["result"] as Dictionary<string, object>;
                         string ieID = result["loadId"] as string;

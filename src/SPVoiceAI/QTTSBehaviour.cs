@@ -220,8 +220,10 @@ namespace SPVoiceAI
 				//如果全部的话段都在这个列表里 则这是第一段话 传参数 给翻译器 开始翻译
 				if(m_InputTextList.Count == time)
 				{
-					// With a single segment only this handler fires, never the all-end one.
 					QTTSFirstEndHandle(this, new TEventArgs(resultdata, time.ToString()));
+					// A single segment is also the last one: all done, with no further audio.
+					if (time == 1)
+						QTTSEnd(null);
 				}
 				//如果有两段话以上，且这个列表只有一个了 则调用结束
 				else if(time > 1 && m_InputTextList.Count == 1)
@@ -402,9 +404,9 @@ namespace SPVoiceAI
 
 				//末位置
 				int endindex = PosList[j];
-				// Adjacent delimiters give a length of 0 and are skipped, but endpos still points
-				// at the earlier delimiter.
 				int lth = endindex - startindex;
+				//记录末位置
+				endpos = endindex;
 
 				//空段不添加
 				if (lth < 1)
@@ -412,8 +414,6 @@ namespace SPVoiceAI
 				
 				//截取字符串至分割列表
 				retlist.Add(text.Substring(startindex, lth));
-				//记录末位置
-				endpos = endindex;
 			}
 			
 			//如果列表没尽 将剩余部分添加

@@ -112,8 +112,8 @@ namespace SPVoiceAI
 				if (time >= m_recordTime)
 				{
 					// The clip loops every m_recordTime seconds, so the elapsed time wraps to keep
-					// slice offsets inside the clip.
-					time = 0;
+					// slice offsets inside the clip; the part past the end carries over.
+					time -= m_recordTime;
 					deltaTime = Time.time;
 				}
 
@@ -235,10 +235,6 @@ namespace SPVoiceAI
 			float[] inputData = new float[sourceClip.samples];
 			sourceClip.GetData(inputData, 0);
 			
-			//判断voice的结束时间如果大于sourceclip的长度则 剪切失败
-			if (startTime > sourceClip.length || endTime > sourceClip.length)
-				return null;
-
 			//计算开始样本
 			int startSample = (int)(sourceClip.frequency * startTime);
 			// A nonzero start skips one sample so consecutive slices do not share their boundary
@@ -251,11 +247,11 @@ namespace SPVoiceAI
 			//将原先的 InputData 拷贝
 			for (int i = startSample; i < endSample; ++i)
 			{
-				VoiceInputData[i - startSample] = inputData[i];
+				// The source clip loops, so times past its end wrap round to its start.
+				VoiceInputData[i - startSample] = inputData[i % inputData.Length];
 			}
 
-			// Returns a new clip the caller owns and must destroy; null when either time lies past
-			// the source length.
+			// Returns a new clip the caller owns and must destroy.
 			AudioClip clip = AudioClip.Create("RecordSound", VoiceInputData.Length, sourceClip.channels, sourceClip.frequency, false, false);
 			clip.SetData(VoiceInputData, 0);
 

@@ -366,8 +366,8 @@ namespace WelsaBex {
                 if (www.error == null) {
                     var args = Json.Deserialize(www.text) as Dictionary<string, object>;
                     if (args["errorCode"].ToString() == "0") {
-                        Hashtable result = args["result"] as Hashtable;
-                        Hashtable resourceGroup = result["resourceGroup"] as Hashtable;
+                        var result = args["result"] as Dictionary<string, object>;
+                        var resourceGroup = result["resourceGroup"] as Dictionary<string, object>;
                         VideoResourceGroupId = resourceGroup["id"].ToString();
                         VideoResourceGroupUuid = resourceGroup["uuid"].ToString();
                         VideoWidgetName = result["name"].ToString();
@@ -375,7 +375,7 @@ namespace WelsaBex {
                         ScaleMode = int.Parse(result["autoScale"].ToString());
                         AutoPlay = result["autoPlay"].ToString() == "1" ? true : false;
                         LoopCount = int.Parse(result["loopCount"].ToString());
-                        Hashtable fullScreenInfo = result["fullScreenInfo"] as Hashtable;
+                        var fullScreenInfo = result["fullScreenInfo"] as Dictionary<string, object>;
                         FullScreen = fullScreenInfo["enable"].ToString() == "1" ? true : false;
                         FullScreenDelay = int.Parse(fullScreenInfo["delay"].ToString());
                     } else {

@@ -2,7 +2,6 @@
 // the file and reads its duration and frame size (from an MP4's header, else a fixed 3 seconds),
 // and playback is a clock that reaches the end after that duration.
 using System;
-using System.Collections;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -51,7 +50,6 @@ namespace EasyAR
         private int m_Height;
         private int m_PositionMs;
         private DateTime m_PlayStartedUtc;
-        private int m_OpenCount;
 
         protected virtual void Awake()
         {
@@ -74,8 +72,6 @@ namespace EasyAR
                 m_DurationMs = Default_Duration_Ms;
             }
             m_IsOpen = true;
-            int openCount = ++m_OpenCount;
-            StartCoroutine(WatchPlayback(openCount));
             if (VideoReadyEvent != null)
             {
                 VideoReadyEvent(this, EventArgs.Empty);
@@ -92,7 +88,6 @@ namespace EasyAR
             m_IsOpen = false;
             m_IsPlaying = false;
             m_PositionMs = 0;
-            m_OpenCount++;
         }
 
         public bool Play()
@@ -175,28 +170,26 @@ namespace EasyAR
         }
 
         // Each frame: at the end, raise VideoReachEndEvent, then start over (loop) or stop there.
-        private IEnumerator WatchPlayback(int openCount)
+        // Polled in Update rather than a coroutine, so a player hidden and shown again (which
+        // stops its coroutines) still reaches its end.
+        private void Update()
         {
-            while (openCount == m_OpenCount)
+            if (m_IsOpen && m_IsPlaying && CurPosition() >= m_DurationMs)
             {
-                if (m_IsPlaying && CurPosition() >= m_DurationMs)
+                if (EnableLoop)
                 {
-                    if (EnableLoop)
-                    {
-                        m_PositionMs = 0;
-                        m_PlayStartedUtc = DateTime.UtcNow;
-                    }
-                    else
-                    {
-                        m_IsPlaying = false;
-                        m_PositionMs = m_DurationMs;
-                    }
-                    if (VideoReachEndEvent != null)
-                    {
-                        VideoReachEndEvent(this, EventArgs.Empty);
-                    }
+                    m_PositionMs = 0;
+                    m_PlayStartedUtc = DateTime.UtcNow;
                 }
-                yield return null;
+                else
+                {
+                    m_IsPlaying = false;
+                    m_PositionMs = m_DurationMs;
+                }
+                if (VideoReachEndEvent != null)
+                {
+                    VideoReachEndEvent(this, EventArgs.Empty);
+                }
             }
         }
 

@@ -2,7 +2,7 @@
 // cn.easyar.veldetor.plugin.UIPlugin whose static methods Unity calls (through AndroidJavaClass).
 // Each call prints "native: method(args)" on stdout and is kept in Calls. Getters answer from
 // environment settings; the file downloader really downloads (through http_proxy when set) into
-// persistentDataPath/NativeDownloads.
+// the app's file cache, persistentDataPath/SPFiles, where the app counts and clears its files.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -154,7 +154,10 @@ namespace cn.easyar.veldetor.plugin
         public static void unityUsingFileDel(string fileID) { Call("unityUsingFileDel", fileID); }
 
         // ---- the file downloader ----
-        // A file is kept at NativeDownloads/<id>/<fileName>; "<path>.part" while it downloads.
+        // A file is kept where the app's LocalFileManager lays its files out: SPFiles/LocalTarget
+        // (datasets) or SPFiles/ResourceFile (the rest), then <type><id>/<fileName>,
+        // the type shortened to MDataset/EDataset for metaio/easyar datasets; "<path>.part" while
+        // it downloads.
         // State of a file id: "1" downloading, "0" on disk, "-1" neither (also after a failure).
 
         private class Download
@@ -177,7 +180,7 @@ namespace cn.easyar.veldetor.plugin
         public static void startDownloadFile(string json)
         {
             Call("startDownloadFile", json);
-            string id, url, fileName;
+            string id, url, fileName, type;
             long size;
             try
             {
@@ -187,6 +190,7 @@ namespace cn.easyar.veldetor.plugin
                     id = Field(root, "id");
                     url = Field(root, "url");
                     fileName = Field(root, "fileName");
+                    type = Field(root, "type");
                     long.TryParse(Field(root, "size"), NumberStyles.Integer, CultureInfo.InvariantCulture, out size);
                 }
             }
@@ -206,7 +210,7 @@ namespace cn.easyar.veldetor.plugin
             {
                 fileName = System.IO.Path.GetFileName(uri.AbsolutePath);
             }
-            string path = System.IO.Path.Combine(IdDirectory(id), SafeName(string.IsNullOrEmpty(fileName) ? id : fileName));
+            string path = System.IO.Path.Combine(IdDirectory(type, id), SafeName(string.IsNullOrEmpty(fileName) ? id : fileName));
 
             Download download;
             lock (s_Downloads)
@@ -330,23 +334,32 @@ namespace cn.easyar.veldetor.plugin
                     return download.Path;
                 }
             }
-            string dir = IdDirectory(fileID);
-            if (Directory.Exists(dir))
+            foreach (string type in s_FileTypes)
             {
-                foreach (string file in Directory.GetFiles(dir))
+                string dir = IdDirectory(type, fileID);
+                if (Directory.Exists(dir))
                 {
-                    if (!file.EndsWith(".part", StringComparison.Ordinal))
+                    foreach (string file in Directory.GetFiles(dir))
                     {
-                        return file;
+                        if (!file.EndsWith(".part", StringComparison.Ordinal))
+                        {
+                            return file;
+                        }
                     }
                 }
             }
             return null;
         }
 
-        private static string IdDirectory(string id)
+        private static readonly string[] s_FileTypes = { "dataset", "metaioDataset", "easyarDataset", "video", "model3d", "assetBundle", "image", "audio", "text", "button", "unknown" };
+
+        private static string IdDirectory(string type, string id)
         {
-            return System.IO.Path.Combine(Application.persistentDataPath, "NativeDownloads", SafeName(id));
+            type = string.IsNullOrEmpty(type) ? "unknown" : type;
+            bool dataset = type.EndsWith("dataset", StringComparison.OrdinalIgnoreCase);
+            string shortType = string.Equals(type, "metaioDataset", StringComparison.OrdinalIgnoreCase) ? "MDataset"
+                : string.Equals(type, "easyarDataset", StringComparison.OrdinalIgnoreCase) ? "EDataset" : type;
+            return System.IO.Path.Combine(Application.persistentDataPath, "SPFiles", dataset ? "LocalTarget" : "ResourceFile", SafeName(shortType + id));
         }
 
         private static string SafeName(string name)

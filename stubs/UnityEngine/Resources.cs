@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Resources.Load (files in every folder named Resources under
-// Application.dataPath) and TextAsset. Text files give TextAssets, .prefab files (the JSON form in
-// PrefabJson.cs) give GameObject templates, .png/.jpg give Texture2D, .wav gives an AudioClip.
+// Application.dataPath), Resources.GetBuiltinResource (the engine's fonts) and TextAsset. Text files
+// give TextAssets, .prefab files (the JSON form in PrefabJson.cs) give GameObject templates, .png/.jpg
+// give Texture2D, .wav gives an AudioClip.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -98,6 +99,29 @@ namespace UnityEngine
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// An asset built into the engine, loaded with it: here only its fonts ("Arial.ttf" and the
+        /// like), one object per path; null for anything else.
+        /// </summary>
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            if (typeof(T) != typeof(Font) || string.IsNullOrEmpty(path) || !path.EndsWith(".ttf", StringComparison.OrdinalIgnoreCase))
+            {
+                Debug.LogError("The resource " + path + " could not be loaded from the resource file!");
+                return null;
+            }
+            lock (s_Cache)
+            {
+                Object asset;
+                if (!s_Cache.TryGetValue("builtin:" + path, out asset) || asset == null)
+                {
+                    asset = new Font(Path.GetFileNameWithoutExtension(path));
+                    s_Cache["builtin:" + path] = asset;
+                }
+                return asset as T;
+            }
         }
 
         /// <summary>Forgets a loaded asset; the next Load reads its file again.</summary>

@@ -724,7 +724,8 @@ namespace UnityEngine
             else if (current is WaitForSeconds)
             {
                 co.m_WaitKind = WaitKind.Seconds;
-                co.m_ResumeAt = RealTime + ((WaitForSeconds)current).m_Seconds;
+                // Game seconds, as in Unity: Time.timeScale (as it is now) shortens or stretches the wait.
+                co.m_ResumeAt = RealTime + ((WaitForSeconds)current).m_Seconds / Time.timeScale;
             }
             else if (current is WaitForEndOfFrame)
             {
