@@ -47,22 +47,6 @@ namespace DraveRix
 			UnityInvoker.CreateInvokerInstance();
 		}
 		
-		// Under Unity an exception in a socket callback is logged and the app goes on.
-		private static AsyncCallback Logged(AsyncCallback callback)
-		{
-			return ar =>
-			{
-				try
-				{
-					callback(ar);
-				}
-				catch (Exception e)
-				{
-					Debug.LogException(e);
-				}
-			};
-		}
-		
 		public void StartListeningImpl ()
 		{
 			// Only one listen or connect can be started from Idle; DisconnectImpl returns to Idle.
@@ -78,7 +62,7 @@ namespace DraveRix
 			TcpListener server = new TcpListener(EP);
 			server.Start();
 			
-			server.BeginAcceptTcpClient(Logged(AcceptClientCallback), server);
+			server.BeginAcceptTcpClient(Utils.LoggedCallback(AcceptClientCallback), server);
 		}
 		
 		private void AcceptClientCallback (IAsyncResult ar)
@@ -119,7 +103,7 @@ namespace DraveRix
 			m_Status = SocketState.Connecting;
 			
 			TcpClient client = new TcpClient();
-			client.BeginConnect(IPAddress.Parse(IP), PortNumber, Logged(ConnectCallback), client);
+			client.BeginConnect(IPAddress.Parse(IP), PortNumber, Utils.LoggedCallback(ConnectCallback), client);
 		}
 		
 		private void ConnectCallback (IAsyncResult ar)
@@ -149,7 +133,7 @@ namespace DraveRix
 		
 		void ReceiveMsg ()
 		{
-			m_Stream.BeginRead(m_Buffer, 0, m_Buffer.Length, Logged(ReceiveMsgCallback), null);
+			m_Stream.BeginRead(m_Buffer, 0, m_Buffer.Length, Utils.LoggedCallback(ReceiveMsgCallback), null);
 		}
 		
 		void ReceiveMsgCallback (IAsyncResult ar)
@@ -182,7 +166,7 @@ namespace DraveRix
 				return;
 			}
 			byte[] bytes = Encoding.ASCII.GetBytes(msg);
-			m_Stream.BeginWrite(bytes, 0, bytes.Length, Logged(SendMsgCallback), msg);
+			m_Stream.BeginWrite(bytes, 0, bytes.Length, Utils.LoggedCallback(SendMsgCallback), msg);
 		}
 		
 		void SendMsgCallback (IAsyncResult ar)

@@ -41,22 +41,6 @@ namespace DraveRix
 			UnityInvoker.CreateInvokerInstance();
 		}
 		
-		// Under Unity an exception in a socket callback is logged and the app goes on.
-		private static AsyncCallback Logged(AsyncCallback callback)
-		{
-			return ar =>
-			{
-				try
-				{
-					callback(ar);
-				}
-				catch (Exception e)
-				{
-					Debug.LogException(e);
-				}
-			};
-		}
-		
 		public void StartListeningImpl ()
 		{
 			if (m_Status != SocketState.Idle)
@@ -80,7 +64,7 @@ namespace DraveRix
 				return;
 			}
 			UDPState state = new UDPState() { EP = m_EP, Client = m_Client };
-			m_Client.BeginReceive(Logged(ReceivedMsgCallback), state);
+			m_Client.BeginReceive(Utils.LoggedCallback(ReceivedMsgCallback), state);
 		}
 		
 		private void ReceivedMsgCallback (IAsyncResult ar)
@@ -124,7 +108,7 @@ namespace DraveRix
 			}
 			UDPState state = new UDPState() { EP = m_EP, Client = m_Client };
 			byte[] bytes = Encoding.ASCII.GetBytes(msg);
-			m_Client.BeginSend(bytes, bytes.Length, Logged(SendMsgCallback), state);
+			m_Client.BeginSend(bytes, bytes.Length, Utils.LoggedCallback(SendMsgCallback), state);
 		}
 		
 		void SendMsgCallback (IAsyncResult ar)

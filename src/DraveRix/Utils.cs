@@ -15,6 +15,17 @@ namespace DraveRix {
     
     internal enum QuadMeshXYZ { XZ, XY };
 
+    // Under Unity an exception in a socket callback is logged and the app goes on.
+    internal static AsyncCallback LoggedCallback(AsyncCallback callback) {
+      return ar => {
+        try {
+          callback(ar);
+        } catch (Exception e) {
+          Debug.LogException(e);
+        }
+      };
+    }
+
     internal static string ComposePathForWWW(string path) {
       string url = "file://" + path;
       return url;
