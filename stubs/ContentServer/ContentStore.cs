@@ -10,7 +10,6 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 
 namespace ContentServer
 {
@@ -21,34 +20,18 @@ namespace ContentServer
             Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
         };
 
-        private static readonly Regex s_IdPattern = new Regex("^[A-Za-z0-9_-]+$");
-
         private readonly string m_ContentDir;
         private readonly bool m_WrongHash;
-        private readonly Dictionary<string, FileSums> m_SumCache = new Dictionary<string, FileSums>();
-
-        private class FileSums
-        {
-            public long Length;
-            public DateTime WriteTime;
-            public string MD5;
-            public string Hash;
-        }
 
         public ContentStore(string contentDir, bool wrongHash)
         {
-            m_ContentDir = Path.TrimEndingDirectorySeparator(Path.GetFullPath(contentDir));
+            m_ContentDir = contentDir;
             m_WrongHash = wrongHash;
         }
 
         public string ContentDir
         {
             get { return m_ContentDir; }
-        }
-
-        public static bool IsValidId(string id)
-        {
-            return !string.IsNullOrEmpty(id) && s_IdPattern.IsMatch(id);
         }
 
         /// <summary>
@@ -69,10 +52,6 @@ namespace ContentServer
         /// </summary>
         public JsonObject LoadIe(string ieId, string host)
         {
-            if (!IsValidId(ieId))
-            {
-                return null;
-            }
             JsonObject ie = LoadJson(Path.Combine("ies", ieId + ".json")) as JsonObject;
             if (ie == null)
             {
@@ -126,21 +105,12 @@ namespace ContentServer
 
         private JsonObject MakeFileEntry(JsonObject authored, string host)
         {
-            string relative = authored["file"].GetValue<string>().Replace('\\', '/');
-            string path = Path.GetFullPath(Path.Combine(m_ContentDir, relative));
-            if (!path.StartsWith(m_ContentDir + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(path))
-            {
-                throw new FileNotFoundException("Content file not found: " + relative);
-            }
-
-            string url = "http://" + host + "/content/" + string.Join("/", relative.Split('/').Select(Uri.EscapeDataString));
-            string timestamp = authored.ContainsKey("timestamp")
-                ? authored["timestamp"].GetValue<string>()
-                : new DateTimeOffset(File.GetLastWriteTimeUtc(path)).ToUnixTimeMilliseconds().ToString();
+            string relative = authored["file"].ToString();
+            string path = Path.Combine(m_ContentDir, relative);
             return MakeFileEntry(
-                Text(authored, "type"), Text(authored, "uuid"), Text(authored, "id"),
-                authored.ContainsKey("fileName") ? Text(authored, "fileName") : Path.GetFileName(path),
-                path, url, timestamp);
+                authored["type"].ToString(), authored["uuid"].ToString(), authored["id"].ToString(),
+                authored.ContainsKey("fileName") ? authored["fileName"].ToString() : Path.GetFileName(path),
+                path, "http://" + host + "/content/" + relative, authored["timestamp"].ToString());
         }
 
         /// <summary>
@@ -148,53 +118,25 @@ namespace ContentServer
         /// </summary>
         public JsonObject MakeFileEntry(string type, string uuid, string id, string fileName, string path, string url, string timestamp)
         {
-            FileSums sums = GetSums(path);
+            byte[] data = File.ReadAllBytes(path);
+            long size = data.Length;
+            if (m_WrongHash)
+            {
+                // CONTENT_WRONG_HASH=1: report the sums of other bytes, so every check fails.
+                data = data.Concat(new byte[] { 0x2a }).ToArray();
+            }
             return new JsonObject
             {
                 ["type"] = type,
                 ["uuid"] = uuid,
                 ["id"] = id,
                 ["fileName"] = fileName,
-                ["size"] = sums.Length.ToString(),
-                ["md5"] = sums.MD5,
-                ["hash"] = sums.Hash,
+                ["size"] = size.ToString(),
+                ["md5"] = MD5Hex(data),
+                ["hash"] = QiniuHash(data),
                 ["url"] = url,
                 ["timestamp"] = timestamp,
             };
-        }
-
-        private FileSums GetSums(string path)
-        {
-            FileInfo info = new FileInfo(path);
-            lock (m_SumCache)
-            {
-                FileSums sums;
-                if (m_SumCache.TryGetValue(path, out sums) && sums.Length == info.Length && sums.WriteTime == info.LastWriteTimeUtc)
-                {
-                    return sums;
-                }
-
-                byte[] data = File.ReadAllBytes(path);
-                if (m_WrongHash)
-                {
-                    // CONTENT_WRONG_HASH=1: report the sums of other bytes, so every check fails.
-                    data = data.Concat(new byte[] { 0x2a }).ToArray();
-                }
-                sums = new FileSums
-                {
-                    Length = info.Length,
-                    WriteTime = info.LastWriteTimeUtc,
-                    MD5 = MD5Hex(data),
-                    Hash = QiniuHash(data),
-                };
-                m_SumCache[path] = sums;
-                return sums;
-            }
-        }
-
-        private static string Text(JsonObject obj, string key)
-        {
-            return obj.ContainsKey(key) && obj[key] != null ? obj[key].ToString() : string.Empty;
         }
 
         /// <summary>
@@ -235,17 +177,14 @@ namespace ContentServer
         }
 
         /// <summary>
-        /// Scene and ie answers travel bit-inverted (a zero key, four bytes at a time): the inverse
-        /// of the app's decoder.
+        /// Scene and ie answers travel bit-inverted: the inverse of the app's decoder.
         /// </summary>
         public static byte[] EncodeNaiveBit(string json)
         {
-            byte[] plain = Encoding.UTF8.GetBytes(json);
-            byte[] key = new byte[] { 0x00, 0x00, 0x00, 0x00 };
-            byte[] encoded = new byte[plain.Length];
-            for (int i = 0; i < plain.Length; i++)
+            byte[] encoded = Encoding.UTF8.GetBytes(json);
+            for (int i = 0; i < encoded.Length; i++)
             {
-                encoded[i] = (byte)(~plain[i] ^ key[i % 4]);
+                encoded[i] = (byte)~encoded[i];
             }
             return encoded;
         }

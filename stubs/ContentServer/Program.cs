@@ -4,16 +4,13 @@
 // only. The app reaches it through http_proxy, so requests name the app's own hosts: routes go by
 // path and any host is accepted.
 //
-// Start:    dotnet ContentServer.dll [--urls http://127.0.0.1:PORT]
-//           Without --urls the port is env PORT, else a free one. When ready it prints one line:
-//           "listening on http://127.0.0.1:PORT".
+// Start:    dotnet ContentServer.dll
+//           When ready it prints one line: "listening on http://127.0.0.1:PORT".
 // Settings (environment):
-//   PORT=N               port to listen on when --urls is not given.
-//   CONTENT_DIR=DIR      the content folder (default: content/ beside the binaries).
+//   PORT=N               port to listen on (default: a free one).
 //   CONTENT_WRONG_HASH=1 every file entry reports a wrong md5 and hash (sums of other bytes), so
 //                        the app's download check fails.
-//   CONTENT_UPLOAD_DIR=DIR where uploaded videos are kept (default: a fresh temp folder, removed
-//                        when the server stops).
+// Uploaded videos are kept in a fresh temp folder, removed when the server stops.
 //
 // Content (content/):
 //   scenes/CODE.json     {"version","timestamp","ies":[IEID,...]}: the scene of an invitation code.
@@ -22,10 +19,11 @@
 //   videowidgets/ID.json one video widget (an SPP video node plus name, priority, uuid).
 //   users.json           {"users":[{"username","password","id"}]}: who may sign in.
 //   files/...            the files themselves, served at /content/files/...
-//   Anywhere in those JSON files, an object holding "file" (a path under content/) stands for a
-//   file entry: the server answers it as {"type","uuid","id","fileName","size","md5","hash",
-//   "url","timestamp"}, with size, md5 and hash (Qiniu etag) computed from the file on disk and
-//   url http://HOST/content/PATH, HOST being the host the request named.
+//   Anywhere in those JSON files, an object holding "file" (a path under content/) and "type",
+//   "uuid", "id", "timestamp" (optional "fileName") stands for a file entry: the server answers
+//   it as {"type","uuid","id","fileName","size","md5","hash","url","timestamp"}, with size, md5
+//   and hash (Qiniu etag) computed from the file on disk and url http://HOST/content/PATH, HOST
+//   being the host the request named.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,19 +48,9 @@ namespace ContentServer
 
         public static async Task Main(string[] args)
         {
-            string contentDir = Environment.GetEnvironmentVariable("CONTENT_DIR");
-            if (string.IsNullOrEmpty(contentDir))
-            {
-                contentDir = Path.Combine(AppContext.BaseDirectory, "content");
-            }
+            string contentDir = Path.Combine(AppContext.BaseDirectory, "content");
             bool wrongHash = Environment.GetEnvironmentVariable("CONTENT_WRONG_HASH") == "1";
-
-            string uploadDir = Environment.GetEnvironmentVariable("CONTENT_UPLOAD_DIR");
-            bool ownUploadDir = string.IsNullOrEmpty(uploadDir);
-            if (ownUploadDir)
-            {
-                uploadDir = Path.Combine(Path.GetTempPath(), "contentserver-uploads-" + Environment.ProcessId);
-            }
+            string uploadDir = Path.Combine(Path.GetTempPath(), "contentserver-uploads-" + Environment.ProcessId);
             Directory.CreateDirectory(uploadDir);
 
             WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions
@@ -73,11 +61,8 @@ namespace ContentServer
             builder.Logging.ClearProviders();
             builder.Logging.AddConsole(options => options.LogToStandardErrorThreshold = LogLevel.Trace);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            if (string.IsNullOrEmpty(builder.Configuration["urls"]))
-            {
-                string port = Environment.GetEnvironmentVariable("PORT");
-                builder.WebHost.UseUrls("http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "0" : port));
-            }
+            string port = Environment.GetEnvironmentVariable("PORT");
+            builder.WebHost.UseUrls("http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "0" : port));
 
             WebApplication app = builder.Build();
             ContentStore content = new ContentStore(contentDir, wrongHash);
@@ -85,13 +70,13 @@ namespace ContentServer
 
             app.UseStaticFiles(new StaticFileOptions
             {
-                FileProvider = new PhysicalFileProvider(content.ContentDir),
+                FileProvider = new PhysicalFileProvider(contentDir),
                 RequestPath = "/content",
                 ServeUnknownFileTypes = true,
             });
             app.UseStaticFiles(new StaticFileOptions
             {
-                FileProvider = new PhysicalFileProvider(Path.GetFullPath(uploadDir)),
+                FileProvider = new PhysicalFileProvider(uploadDir),
                 RequestPath = "/uploads",
                 ServeUnknownFileTypes = true,
             });
@@ -100,16 +85,14 @@ namespace ContentServer
             app.MapGet("/service/{serviceId}/request", (HttpContext context) =>
             {
                 string sceneId = context.Request.Query["sceneId"];
-                JsonObject scene = ContentStore.IsValidId(sceneId)
-                    ? content.LoadJson(Path.Combine("scenes", sceneId + ".json")) as JsonObject
-                    : null;
+                JsonObject scene = content.LoadJson(Path.Combine("scenes", sceneId + ".json")) as JsonObject;
                 if (scene == null)
                 {
                     return Encoded(Error(Scene_Not_Exist_Code, "scene not found: " + sceneId));
                 }
 
                 JsonArray datasets = new JsonArray();
-                foreach (JsonNode ieId in scene["ies"] as JsonArray ?? new JsonArray())
+                foreach (JsonNode ieId in scene["ies"].AsArray())
                 {
                     JsonObject ie = content.LoadIe(ieId.ToString(), HostOf(context));
                     if (ie != null)
@@ -122,8 +105,8 @@ namespace ContentServer
                     ["errorCode"] = "0",
                     ["deviceScene"] = new JsonObject
                     {
-                        ["version"] = scene["version"]?.DeepClone(),
-                        ["timestamp"] = scene["timestamp"]?.DeepClone(),
+                        ["version"] = scene["version"].DeepClone(),
+                        ["timestamp"] = scene["timestamp"].DeepClone(),
                         ["datasets"] = datasets,
                     },
                 });
@@ -144,7 +127,7 @@ namespace ContentServer
                     ["cloudScene"] = new JsonObject
                     {
                         ["version"] = "2_0_0",
-                        ["timestamp"] = ie["ieTimestamp"]?.DeepClone(),
+                        ["timestamp"] = ie["ieTimestamp"].DeepClone(),
                         ["datasets"] = new JsonArray(ie),
                     },
                 });
@@ -165,7 +148,7 @@ namespace ContentServer
                     ["result"] = new JsonObject
                     {
                         ["ieId"] = ieId,
-                        ["ieTimestamp"] = ie["ieTimestamp"]?.DeepClone(),
+                        ["ieTimestamp"] = ie["ieTimestamp"].DeepClone(),
                     },
                 });
             });
@@ -178,24 +161,24 @@ namespace ContentServer
             {
                 string userName = context.Request.Query["username"];
                 string password = context.Request.Query["password"];
-                JsonArray users = content.LoadJson("users.json")?["users"] as JsonArray ?? new JsonArray();
-                JsonNode user = users.FirstOrDefault(u => u?["username"]?.ToString() == userName && u?["password"]?.ToString() == password);
-                if (string.IsNullOrEmpty(userName) || user == null)
+                JsonArray users = content.LoadJson("users.json")["users"].AsArray();
+                JsonNode user = users.FirstOrDefault(u => u["username"].ToString() == userName && u["password"].ToString() == password);
+                if (user == null)
                 {
                     return Json(Error(Refused_Code, "wrong user name or password"));
                 }
                 return Json(new JsonObject
                 {
                     ["errorCode"] = "0",
-                    ["result"] = new JsonObject { ["id"] = user["id"]?.ToString(), ["username"] = userName },
+                    ["result"] = new JsonObject { ["id"] = user["id"].ToString(), ["username"] = userName },
                 });
             });
 
             // Video upload (multipart, file field "res"): {"errorCode":"0","result":{"resourceGroupId","resourceGroupUuid"}}.
             app.MapPost("/index.php/ResourceUploadApi/UploadVideo", async (HttpContext context) =>
             {
-                IFormCollection form = context.Request.HasFormContentType ? await context.Request.ReadFormAsync() : null;
-                IFormFile file = form?.Files.GetFile("res");
+                IFormCollection form = await context.Request.ReadFormAsync();
+                IFormFile file = form.Files.GetFile("res");
                 if (file == null || file.Length == 0)
                 {
                     return Json(Error(Refused_Code, "no video file in field res"));
@@ -206,12 +189,11 @@ namespace ContentServer
                     await file.CopyToAsync(buffer);
                     data = buffer.ToArray();
                 }
-                string key = form["characterSubType"];
-                JsonObject group = widgets.Upload(file.FileName, data, string.IsNullOrEmpty(key) ? "lowRes" : key, HostOf(context));
+                JsonObject group = widgets.Upload(file.FileName, data, form["characterSubType"], HostOf(context));
                 return Json(new JsonObject
                 {
                     ["errorCode"] = "0",
-                    ["result"] = new JsonObject { ["resourceGroupId"] = group["id"]?.ToString(), ["resourceGroupUuid"] = group["uuid"]?.ToString() },
+                    ["result"] = new JsonObject { ["resourceGroupId"] = group["id"].ToString(), ["resourceGroupUuid"] = group["uuid"].ToString() },
                 });
             });
 
@@ -219,7 +201,7 @@ namespace ContentServer
             app.MapPost("/service/index.php/VeldeTorToolApi/CreateVideoWidget", async (HttpContext context) =>
             {
                 Dictionary<string, string> form = await ReadFields(context.Request);
-                JsonObject widget = widgets.Create(Field(form, "resourceGroupId"), Field(form, "resourceGroupUuid"));
+                JsonObject widget = widgets.Create(form["resourceGroupId"], form["resourceGroupUuid"]);
                 if (widget == null)
                 {
                     return Json(Error(Refused_Code, "resource group not found"));
@@ -227,7 +209,7 @@ namespace ContentServer
                 return Json(new JsonObject
                 {
                     ["errorCode"] = "0",
-                    ["result"] = new JsonObject { ["id"] = widget["id"]?.ToString(), ["uuid"] = widget["uuid"]?.ToString() },
+                    ["result"] = new JsonObject { ["id"] = widget["id"].ToString(), ["uuid"] = widget["uuid"].ToString() },
                 });
             });
 
@@ -235,7 +217,7 @@ namespace ContentServer
             app.MapPost("/service/index.php/VeldeTorToolApi/UpdateVideoWidget", async (HttpContext context) =>
             {
                 Dictionary<string, string> form = await ReadFields(context.Request);
-                if (!widgets.Update(Field(form, "id"), form, HostOf(context)))
+                if (!widgets.Update(form["id"], form, HostOf(context)))
                 {
                     return Json(Error(Refused_Code, "video widget or resource group not found"));
                 }
@@ -246,7 +228,7 @@ namespace ContentServer
             app.MapPost("/service/index.php/VeldeTorToolApi/queryVideoWidget", async (HttpContext context) =>
             {
                 Dictionary<string, string> form = await ReadFields(context.Request);
-                string id = Field(form, "id");
+                string id = form["id"];
                 JsonObject widget = widgets.Get(id, HostOf(context));
                 if (widget == null)
                 {
@@ -255,14 +237,9 @@ namespace ContentServer
                 return Json(new JsonObject { ["errorCode"] = "0", ["result"] = widget.DeepClone() });
             });
 
-            // The bundles' HTTP middleware: echoes what it was sent.
+            // The bundles' HTTP middleware: echoes the method and form fields it was sent.
             app.Map("/echo", async (HttpContext context) =>
             {
-                JsonObject query = new JsonObject();
-                foreach (KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> pair in context.Request.Query)
-                {
-                    query[pair.Key] = pair.Value.ToString();
-                }
                 JsonObject fields = new JsonObject();
                 foreach (KeyValuePair<string, string> pair in await ReadFields(context.Request))
                 {
@@ -272,24 +249,11 @@ namespace ContentServer
                 {
                     ["errorCode"] = "0",
                     ["method"] = context.Request.Method,
-                    ["query"] = query,
                     ["form"] = fields,
                 });
             });
 
-            if (ownUploadDir)
-            {
-                app.Lifetime.ApplicationStopped.Register(() =>
-                {
-                    try
-                    {
-                        Directory.Delete(uploadDir, true);
-                    }
-                    catch (IOException)
-                    {
-                    }
-                });
-            }
+            app.Lifetime.ApplicationStopped.Register(() => Directory.Delete(uploadDir, true));
 
             await app.StartAsync();
             Console.WriteLine("listening on " + app.Urls.First());
@@ -299,7 +263,7 @@ namespace ContentServer
 
         private static string HostOf(HttpContext context)
         {
-            return context.Request.Host.HasValue ? context.Request.Host.Value : "console.arservice.example";
+            return context.Request.Host.Value;
         }
 
         private static JsonObject Error(string code, string message)
@@ -329,12 +293,6 @@ namespace ContentServer
                 }
             }
             return fields;
-        }
-
-        private static string Field(Dictionary<string, string> fields, string key)
-        {
-            string value;
-            return fields.TryGetValue(key, out value) ? value : null;
         }
     }
 }

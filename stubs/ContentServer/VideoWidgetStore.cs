@@ -34,24 +34,19 @@ namespace ContentServer
                 string groupId = NextId();
                 string resourceId = NextId();
                 string fileId = NextId();
-                string safeName = string.Concat(Path.GetFileName(fileName).Split(Path.GetInvalidFileNameChars()));
-                if (string.IsNullOrEmpty(safeName))
-                {
-                    safeName = "video";
-                }
-                string storedName = fileId + "-" + safeName;
+                string storedName = fileId + "-" + fileName;
                 string path = Path.Combine(m_UploadDir, storedName);
                 File.WriteAllBytes(path, data);
 
                 string timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString();
-                JsonObject entry = m_Content.MakeFileEntry("video", Guid.NewGuid().ToString(), fileId, safeName, path,
+                JsonObject entry = m_Content.MakeFileEntry("video", Guid.NewGuid().ToString(), fileId, fileName, path,
                     "http://" + host + "/uploads/" + Uri.EscapeDataString(storedName), timestamp);
                 JsonObject group = new JsonObject
                 {
                     ["type"] = "video",
                     ["id"] = groupId,
                     ["uuid"] = Guid.NewGuid().ToString(),
-                    ["name"] = safeName,
+                    ["name"] = fileName,
                     ["timestamp"] = timestamp,
                     ["resources"] = new JsonObject
                     {
@@ -77,7 +72,7 @@ namespace ContentServer
             lock (m_Lock)
             {
                 JsonObject group;
-                if (groupId == null || !m_Groups.TryGetValue(groupId, out group) || (!string.IsNullOrEmpty(groupUuid) && group["uuid"].ToString() != groupUuid))
+                if (!m_Groups.TryGetValue(groupId, out group) || group["uuid"].ToString() != groupUuid)
                 {
                     return null;
                 }
@@ -113,13 +108,9 @@ namespace ContentServer
             lock (m_Lock)
             {
                 JsonObject widget;
-                if (id != null && m_Widgets.TryGetValue(id, out widget))
+                if (m_Widgets.TryGetValue(id, out widget))
                 {
                     return widget;
-                }
-                if (!ContentStore.IsValidId(id))
-                {
-                    return null;
                 }
 
                 widget = m_Content.LoadJson(Path.Combine("videowidgets", id + ".json")) as JsonObject;
@@ -134,8 +125,8 @@ namespace ContentServer
         }
 
         /// <summary>
-        /// Sets the fields the editor sends; fields absent from the form stay as they were.
-        /// False when the widget or the named resource group is unknown.
+        /// Sets the fields the editor sends (it sends them all). False when the widget or a new
+        /// resource group is unknown.
         /// </summary>
         public bool Update(string id, IDictionary<string, string> form, string host)
         {
@@ -147,49 +138,22 @@ namespace ContentServer
 
             lock (m_Lock)
             {
-                string groupId;
+                string groupId = form["resourceGroupId"];
                 JsonObject group = null;
-                if (form.TryGetValue("resourceGroupId", out groupId) && !string.IsNullOrEmpty(groupId)
-                    && groupId != (widget["resourceGroup"] as JsonObject)?["id"]?.ToString())
+                if (groupId != widget["resourceGroup"]["id"].ToString() && !m_Groups.TryGetValue(groupId, out group))
                 {
-                    if (!m_Groups.TryGetValue(groupId, out group))
-                    {
-                        return false;
-                    }
+                    return false;
                 }
 
                 foreach (string key in new[] { "name", "priority", "autoScale", "autoPlay", "loopCount" })
                 {
-                    string value;
-                    if (form.TryGetValue(key, out value))
-                    {
-                        widget[key] = value;
-                    }
+                    widget[key] = form[key];
                 }
-                SetVector(widget, "position", form, "positionX", "positionY", "positionZ");
-                SetVector(widget, "scale", form, "scaleX", "scaleY", "scaleZ");
-                if (SetVector(widget, "rotation", form, "rotationX", "rotationY", "rotationZ"))
-                {
-                    // Euler angles now say the rotation; a stored quaternion would take precedence.
-                    widget.Remove("quaternion");
-                }
-
-                JsonObject fullScreen = widget["fullScreenInfo"] as JsonObject;
-                if (fullScreen == null)
-                {
-                    fullScreen = new JsonObject { ["enable"] = "0", ["delay"] = "120" };
-                    widget["fullScreenInfo"] = fullScreen;
-                }
-                string text;
-                if (form.TryGetValue("fullScreenEnable", out text))
-                {
-                    fullScreen["enable"] = text;
-                }
-                if (form.TryGetValue("fullScreenDelay", out text))
-                {
-                    fullScreen["delay"] = text;
-                }
-
+                widget["position"] = new JsonArray(form["positionX"], form["positionY"], form["positionZ"]);
+                widget["scale"] = new JsonArray(form["scaleX"], form["scaleY"], form["scaleZ"]);
+                widget["rotation"] = new JsonArray(form["rotationX"], form["rotationY"], form["rotationZ"]);
+                widget["fullScreenInfo"]["enable"] = form["fullScreenEnable"];
+                widget["fullScreenInfo"]["delay"] = form["fullScreenDelay"];
                 if (group != null)
                 {
                     widget["resourceGroup"] = group.DeepClone();
@@ -198,24 +162,8 @@ namespace ContentServer
             }
         }
 
-        private static bool SetVector(JsonObject widget, string key, IDictionary<string, string> form, string x, string y, string z)
-        {
-            string vx, vy, vz;
-            if (!form.TryGetValue(x, out vx) || !form.TryGetValue(y, out vy) || !form.TryGetValue(z, out vz))
-            {
-                return false;
-            }
-            widget[key] = new JsonArray(vx, vy, vz);
-            return true;
-        }
-
         private string NextId()
         {
-            while (m_Widgets.ContainsKey(m_NextId.ToString()) || m_Groups.ContainsKey(m_NextId.ToString())
-                || File.Exists(Path.Combine(m_Content.ContentDir, "videowidgets", m_NextId + ".json")))
-            {
-                m_NextId++;
-            }
             return (m_NextId++).ToString();
         }
     }

@@ -65,22 +65,17 @@ namespace EasyAR
             }
         }
 
-        /// <summary>
-        /// Starts the AR camera: opens and starts every camera device of the scene that is not
-        /// running yet. True when every device runs.
-        /// </summary>
-        public bool Start()
+        /// <summary>Starts the AR camera: opens and starts every camera device of the scene.</summary>
+        public void Start()
         {
-            bool allStarted = true;
             foreach (DeviceAbstractBehaviour device in Devices.ToArray())
             {
                 CameraDeviceBaseBehaviour camera = device as CameraDeviceBaseBehaviour;
-                if (camera != null && !camera.IsRunning)
+                if (camera != null)
                 {
-                    allStarted &= camera.OpenAndStart();
+                    camera.OpenAndStart();
                 }
             }
-            return allStarted;
         }
 
         // Behaviours register themselves when they are created, whatever Awake their subclass has.

@@ -11,18 +11,18 @@ namespace EasyAR
     public static class Device
     {
         /// <summary>
-        /// The camera sees the image target named targetIdOrName (its Target.Name, its Target.Id,
-        /// or the name of its GameObject). Only targets loaded into a tracking tracker are found,
-        /// and a target already found is not found again. True when a target was found.
+        /// The camera sees the image target whose GameObject is named name (the ie id). Only
+        /// targets loaded into a tracking tracker are found, and a target already found is not
+        /// found again. True when a target was found.
         /// </summary>
-        public static bool Found(string targetIdOrName)
+        public static bool Found(string name)
         {
             if (Engine.IsPaused)
             {
                 return false;
             }
             bool any = false;
-            foreach (ImageTargetBaseBehaviour target in Match(targetIdOrName))
+            foreach (ImageTargetBaseBehaviour target in Match(name))
             {
                 if (target.IsFound)
                 {
@@ -39,17 +39,17 @@ namespace EasyAR
         }
 
         /// <summary>
-        /// The camera loses the image target named targetIdOrName. Only a found target of a tracking
-        /// tracker is lost. True when a target was lost.
+        /// The camera loses the image target whose GameObject is named name. Only a found target
+        /// of a tracking tracker is lost. True when a target was lost.
         /// </summary>
-        public static bool Lost(string targetIdOrName)
+        public static bool Lost(string name)
         {
             if (Engine.IsPaused)
             {
                 return false;
             }
             bool any = false;
-            foreach (ImageTargetBaseBehaviour target in Match(targetIdOrName))
+            foreach (ImageTargetBaseBehaviour target in Match(name))
             {
                 if (!target.IsFound)
                 {
@@ -123,7 +123,7 @@ namespace EasyAR
             return any;
         }
 
-        private static List<ImageTargetBaseBehaviour> Match(string targetIdOrName)
+        private static List<ImageTargetBaseBehaviour> Match(string name)
         {
             List<ImageTargetBaseBehaviour> result = new List<ImageTargetBaseBehaviour>();
             foreach (ImageTrackerBaseBehaviour tracker in ARBuilder.Instance.ImageTrackerBehaviours)
@@ -134,13 +134,7 @@ namespace EasyAR
                 }
                 foreach (ImageTargetBaseBehaviour target in tracker.LoadedTargets)
                 {
-                    if (target.Target == null || result.Contains(target))
-                    {
-                        continue;
-                    }
-                    if (target.Target.Name == targetIdOrName
-                        || target.Target.Id.ToString() == targetIdOrName
-                        || target.gameObject.name == targetIdOrName)
+                    if (target.gameObject.name == name && !result.Contains(target))
                     {
                         result.Add(target);
                     }

@@ -60,7 +60,7 @@ namespace EasyAR
 
         internal void OnDeviceRunning(DeviceAbstractBehaviour device)
         {
-            if (m_Started && this != null && WorkStart != null)
+            if (m_Started && WorkStart != null)
             {
                 WorkStart(this, device);
             }
@@ -75,30 +75,22 @@ namespace EasyAR
             Front,
         }
 
-        private DeviceType m_CameraDeviceType = DeviceType.Back;
+        /// <summary>Which camera is used (Back at first); a change takes effect on the next OpenAndStart.</summary>
+        public DeviceType CameraDeviceType { get; set; }
 
-        /// <summary>Which camera is used; a change takes effect on the next OpenAndStart.</summary>
-        public DeviceType CameraDeviceType
-        {
-            get { return m_CameraDeviceType; }
-            set { m_CameraDeviceType = value; }
-        }
-
-        /// <summary>Opens the camera of CameraDeviceType and starts it; raises DeviceStart.</summary>
-        public bool OpenAndStart()
+        /// <summary>Opens the camera of CameraDeviceType and starts it, unless it runs; raises DeviceStart.</summary>
+        public void OpenAndStart()
         {
             if (!IsRunning)
             {
                 IsRunning = true;
                 RaiseDeviceStart(true);
             }
-            return true;
         }
 
-        public bool Close()
+        public void Close()
         {
             IsRunning = false;
-            return true;
         }
     }
 }

@@ -39,11 +39,9 @@ namespace EasyAR
         /// <summary>The target's meta data as the cloud stores it (Base64 text).</summary>
         public string MetaData { get; private set; }
 
-        internal bool IsDisposed { get; private set; }
-
+        /// <summary>Nothing to free: the target holds no native data here.</summary>
         public void Dispose()
         {
-            IsDisposed = true;
         }
     }
 
@@ -52,7 +50,7 @@ namespace EasyAR
         public event Action<TargetAbstractBehaviour> TargetFound;
         public event Action<TargetAbstractBehaviour> TargetLost;
 
-        /// <summary>When true, the GameObject is shown while the target is found and hidden when lost.</summary>
+        /// <summary>Set by the caller; src turns it off and shows its content itself.</summary>
         public bool GameObjectActiveControl = true;
 
         internal bool IsFound { get; set; }
@@ -60,10 +58,6 @@ namespace EasyAR
         internal void RaiseTargetFound()
         {
             IsFound = true;
-            if (GameObjectActiveControl)
-            {
-                gameObject.SetActive(true);
-            }
             if (TargetFound != null)
             {
                 TargetFound(this);
@@ -73,10 +67,6 @@ namespace EasyAR
         internal void RaiseTargetLost()
         {
             IsFound = false;
-            if (GameObjectActiveControl)
-            {
-                gameObject.SetActive(false);
-            }
             if (TargetLost != null)
             {
                 TargetLost(this);
@@ -89,15 +79,15 @@ namespace EasyAR
         public event Action<ImageTargetBaseBehaviour, ImageTrackerBaseBehaviour, bool> TargetLoad;
         public event Action<ImageTargetBaseBehaviour, ImageTrackerBaseBehaviour, bool> TargetUnload;
 
-        /// <summary>When true, Start loads the target into every image tracker of the scene.</summary>
+        /// <summary>Set by the caller; src turns it off and loads the target into the trackers itself.</summary>
         public bool ActiveTargetOnStart = true;
-
-        private string m_Path;
 
         /// <summary>The target made by SetupWithImage; null before.</summary>
         public ImageTarget Target { get; private set; }
 
         public Vector2 Size { get; private set; }
+
+        internal string ImagePath { get; private set; }
 
         /// <summary>
         /// Sets the target up from an image file. The file itself is read when a tracker loads the
@@ -110,30 +100,14 @@ namespace EasyAR
                 return false;
             }
             // Absolute is the only storage: the path is used as given.
-            m_Path = path;
+            ImagePath = path;
             Size = size;
             Target = new ImageTarget(name, null);
             return true;
         }
 
-        internal string ImagePath
-        {
-            get { return m_Path; }
-        }
-
         protected virtual void Awake()
         {
-        }
-
-        protected virtual void Start()
-        {
-            if (ActiveTargetOnStart && Target != null)
-            {
-                foreach (ImageTrackerBaseBehaviour tracker in ARBuilder.Instance.ImageTrackerBehaviours.ToArray())
-                {
-                    tracker.LoadImageTargetBehaviour(this);
-                }
-            }
         }
 
         /// <summary>Unloads the target from every tracker that holds it.</summary>

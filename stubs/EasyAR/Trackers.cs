@@ -87,21 +87,7 @@ namespace EasyAR
         /// </summary>
         public bool LoadImageTargetBehaviour(ImageTargetBaseBehaviour behaviour)
         {
-            if (behaviour == null)
-            {
-                return false;
-            }
-            bool status = false;
-            string path = behaviour.ImagePath;
-            try
-            {
-                status = behaviour.Target != null && !string.IsNullOrEmpty(path)
-                    && File.Exists(path) && new FileInfo(path).Length > 0;
-            }
-            catch (Exception)
-            {
-                status = false;
-            }
+            bool status = File.Exists(behaviour.ImagePath) && new FileInfo(behaviour.ImagePath).Length > 0;
             if (status && !m_Loaded.Contains(behaviour))
             {
                 m_Loaded.Add(behaviour);
@@ -124,7 +110,6 @@ namespace EasyAR
         public enum Status
         {
             Detected,
-            NotDetected,
         }
 
         public string Server;

@@ -16,7 +16,7 @@ namespace IFlySDK
         /// </summary>
         public static int MSPLogin(string usr, string pwd, string parameters)
         {
-            return SpeechCloud.Login(parameters);
+            return SpeechCloud.Login();
         }
 
         public static int MSPLogout()
@@ -31,12 +31,12 @@ namespace IFlySDK
         /// </summary>
         public static string QISRSessionBegin(string grammarList, string parameters, out int errorCode)
         {
-            return SpeechCloud.RecognitionBegin(parameters, out errorCode);
+            return SpeechCloud.RecognitionBegin(out errorCode);
         }
 
         /// <summary>
         /// Writes waveLen bytes of 16-bit PCM. audioStatus is the sample flag (1 first, 2 continue,
-        /// 4 last); after the last block no more audio is taken.
+        /// 4 last).
         /// </summary>
         public static int QISRAudioWrite(string sessionID, byte[] waveData, uint waveLen, int audioStatus, out int epStatus, out int recogStatus)
         {
@@ -65,15 +65,15 @@ namespace IFlySDK
         /// </summary>
         public static string QTTSSessionBegin(string parameters, out int errorCode)
         {
-            return SpeechCloud.SynthesisBegin(parameters, out errorCode);
+            return SpeechCloud.SynthesisBegin(out errorCode);
         }
 
         /// <summary>
-        /// Gives the session its text; textLen is the UTF-8 byte count to take.
+        /// Gives the session its text (textLen bytes of UTF-8: src gives all of it).
         /// </summary>
         public static int QTTSTextPut(string sessionID, string textString, uint textLen, string parameters)
         {
-            return SpeechCloud.SynthesisText(sessionID, textString, textLen);
+            return SpeechCloud.SynthesisText(sessionID, textString);
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 // Stand-in for the iFly speech cloud behind the MSC library. Nothing here recognises or
 // understands speech:
-// - synthesis gives 100 ms of a quiet 440 Hz tone (16-bit mono PCM at the session's sample_rate,
-//   16000 by default) per character of the text;
+// - synthesis gives 100 ms of a quiet 440 Hz tone (16-bit mono PCM at 16000 Hz, the rate src
+//   asks for) per character of the text;
 // - recognition gives the text of the environment variable IFLY_ASR_TEXT when it is set, else
 //   "audio N.N s" from the length of the audio written;
 // - semantics / QA gives the question text back as the answer.
@@ -21,7 +21,6 @@ namespace IFlySDK
         private const int MSP_ERROR_NOT_INIT = 10111;
         private const int MSP_ERROR_NO_DATA = 10118;
 
-        private const int MSP_EP_LOOKING_FOR_SPEECH = 0;
         private const int MSP_EP_IN_SPEECH = 1;
         private const int MSP_EP_AFTER_SPEECH = 3;
 
@@ -30,7 +29,7 @@ namespace IFlySDK
 
         private const int ISR_AUDIO_SAMPLE_LAST = 4;
 
-        private const int DefaultSampleRate = 16000;
+        private const int SampleRate = 16000;
         private const int ToneFrequency = 440;
         private const short ToneAmplitude = 1000;
         // 100 ms of audio per character.
@@ -40,7 +39,6 @@ namespace IFlySDK
 
         private class RecognitionSession
         {
-            public int SampleRate;
             public long AudioBytes;
             public bool AudioEnded;
             public bool ResultGiven;
@@ -49,7 +47,6 @@ namespace IFlySDK
 
         private class SynthesisSession
         {
-            public int SampleRate;
             public byte[] Pcm;
             public int Offset;
             public IntPtr Block = IntPtr.Zero;
@@ -61,7 +58,7 @@ namespace IFlySDK
         private static readonly Dictionary<string, SynthesisSession> s_Syntheses = new Dictionary<string, SynthesisSession>();
         private static IntPtr s_SearchResult = IntPtr.Zero;
 
-        public static int Login(string parameters)
+        public static int Login()
         {
             s_LoggedIn = true;
             return MSCDLL.MSP_SUCCESS;
@@ -78,48 +75,42 @@ namespace IFlySDK
         }
 
         #region Recognition
-        public static string RecognitionBegin(string parameters, out int errorCode)
+        public static string RecognitionBegin(out int errorCode)
         {
             if (!s_LoggedIn)
             {
                 errorCode = MSP_ERROR_NOT_INIT;
                 return null;
             }
-            RecognitionSession session = new RecognitionSession();
-            session.SampleRate = ReadSampleRate(parameters);
             string id = "isr" + (++s_NextSession);
-            s_Recognitions[id] = session;
+            s_Recognitions[id] = new RecognitionSession();
             errorCode = MSCDLL.MSP_SUCCESS;
             return id;
         }
 
         public static int RecognitionWrite(string sessionID, byte[] waveData, uint waveLen, int audioStatus, out int epStatus, out int recogStatus)
         {
-            epStatus = MSP_EP_LOOKING_FOR_SPEECH;
             recogStatus = MSP_REC_STATUS_INCOMPLETE;
-            RecognitionSession session;
-            if (sessionID == null || !s_Recognitions.TryGetValue(sessionID, out session))
+            RecognitionSession session = Find(s_Recognitions, sessionID);
+            if (session == null)
             {
+                epStatus = MSP_EP_IN_SPEECH;
                 return MSP_ERROR_INVALID_HANDLE;
-            }
-            if (session.AudioEnded || (waveLen > 0 && (waveData == null || waveData.Length < waveLen)))
-            {
-                return MSP_ERROR_INVALID_PARA;
             }
             session.AudioBytes += waveLen;
             if ((audioStatus & ISR_AUDIO_SAMPLE_LAST) != 0)
             {
                 session.AudioEnded = true;
             }
-            epStatus = session.AudioEnded ? MSP_EP_AFTER_SPEECH : (session.AudioBytes > 0 ? MSP_EP_IN_SPEECH : MSP_EP_LOOKING_FOR_SPEECH);
+            epStatus = session.AudioEnded ? MSP_EP_AFTER_SPEECH : MSP_EP_IN_SPEECH;
             return MSCDLL.MSP_SUCCESS;
         }
 
         public static IntPtr RecognitionResult(string sessionID, out int rsltStatus, out int errorCode)
         {
             rsltStatus = MSP_REC_STATUS_INCOMPLETE;
-            RecognitionSession session;
-            if (sessionID == null || !s_Recognitions.TryGetValue(sessionID, out session))
+            RecognitionSession session = Find(s_Recognitions, sessionID);
+            if (session == null)
             {
                 errorCode = MSP_ERROR_INVALID_HANDLE;
                 return IntPtr.Zero;
@@ -145,7 +136,7 @@ namespace IFlySDK
             string text = Environment.GetEnvironmentVariable("IFLY_ASR_TEXT");
             if (string.IsNullOrEmpty(text))
             {
-                double seconds = session.AudioBytes / 2.0 / session.SampleRate;
+                double seconds = session.AudioBytes / 2.0 / SampleRate;
                 text = string.Format(CultureInfo.InvariantCulture, "audio {0:0.0} s", seconds);
             }
             byte[] bytes = Encoding.UTF8.GetBytes(text);
@@ -157,8 +148,8 @@ namespace IFlySDK
 
         public static int RecognitionEnd(string sessionID)
         {
-            RecognitionSession session;
-            if (sessionID == null || !s_Recognitions.TryGetValue(sessionID, out session))
+            RecognitionSession session = Find(s_Recognitions, sessionID);
+            if (session == null)
             {
                 return MSP_ERROR_INVALID_HANDLE;
             }
@@ -169,41 +160,36 @@ namespace IFlySDK
         #endregion
 
         #region Synthesis
-        public static string SynthesisBegin(string parameters, out int errorCode)
+        public static string SynthesisBegin(out int errorCode)
         {
             if (!s_LoggedIn)
             {
                 errorCode = MSP_ERROR_NOT_INIT;
                 return null;
             }
-            SynthesisSession session = new SynthesisSession();
-            session.SampleRate = ReadSampleRate(parameters);
             string id = "tts" + (++s_NextSession);
-            s_Syntheses[id] = session;
+            s_Syntheses[id] = new SynthesisSession();
             errorCode = MSCDLL.MSP_SUCCESS;
             return id;
         }
 
-        public static int SynthesisText(string sessionID, string text, uint textLen)
+        /// <summary>src always gives the whole text (textLen is its UTF-8 byte count).</summary>
+        public static int SynthesisText(string sessionID, string text)
         {
-            SynthesisSession session;
-            if (sessionID == null || !s_Syntheses.TryGetValue(sessionID, out session))
+            SynthesisSession session = Find(s_Syntheses, sessionID);
+            if (session == null)
             {
                 return MSP_ERROR_INVALID_HANDLE;
             }
-            if (string.IsNullOrEmpty(text) || textLen == 0)
+            if (string.IsNullOrEmpty(text))
             {
                 return MSP_ERROR_INVALID_PARA;
             }
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
-            int taken = (int)Math.Min(textLen, (uint)bytes.Length);
-            int characters = Encoding.UTF8.GetString(bytes, 0, taken).Length;
-
-            int samples = characters * session.SampleRate / CharactersPerSecond;
+            int samples = text.Length * SampleRate / CharactersPerSecond;
             byte[] pcm = new byte[samples * 2];
             for (int i = 0; i < samples; ++i)
             {
-                short value = (short)(ToneAmplitude * Math.Sin(2.0 * Math.PI * ToneFrequency * i / session.SampleRate));
+                short value = (short)(ToneAmplitude * Math.Sin(2.0 * Math.PI * ToneFrequency * i / SampleRate));
                 pcm[i * 2] = (byte)(value & 0xff);
                 pcm[i * 2 + 1] = (byte)((value >> 8) & 0xff);
             }
@@ -216,21 +202,16 @@ namespace IFlySDK
         {
             audioLen = 0;
             synthStatus = (int)MSP_TTS_FLAG.MSP_TTS_FLAG_STILL_HAVE_DATA;
-            SynthesisSession session;
-            if (sessionID == null || !s_Syntheses.TryGetValue(sessionID, out session))
+            SynthesisSession session = Find(s_Syntheses, sessionID);
+            if (session == null)
             {
                 errorCode = MSP_ERROR_INVALID_HANDLE;
-                return IntPtr.Zero;
-            }
-            if (session.Pcm == null)
-            {
-                errorCode = MSP_ERROR_NO_DATA;
                 return IntPtr.Zero;
             }
             errorCode = MSCDLL.MSP_SUCCESS;
             FreeBlock(ref session.Block);
 
-            int block = Math.Min(session.Pcm.Length - session.Offset, session.SampleRate * 2 / BlocksPerSecond);
+            int block = Math.Min(session.Pcm.Length - session.Offset, SampleRate * 2 / BlocksPerSecond);
             if (block > 0)
             {
                 session.Block = Marshal.AllocHGlobal(block);
@@ -247,8 +228,8 @@ namespace IFlySDK
 
         public static int SynthesisEnd(string sessionID)
         {
-            SynthesisSession session;
-            if (sessionID == null || !s_Syntheses.TryGetValue(sessionID, out session))
+            SynthesisSession session = Find(s_Syntheses, sessionID);
+            if (session == null)
             {
                 return MSP_ERROR_INVALID_HANDLE;
             }
@@ -282,24 +263,11 @@ namespace IFlySDK
         }
         #endregion
 
-        /// <summary>
-        /// Reads "sample_rate = N" from a "key = value, key = value" parameter string.
-        /// </summary>
-        private static int ReadSampleRate(string parameters)
+        // The session of that ID, or null (also for a null ID, as src may end a session it never began).
+        private static T Find<T>(Dictionary<string, T> sessions, string sessionID) where T : class
         {
-            if (parameters != null)
-            {
-                foreach (string pair in parameters.Split(','))
-                {
-                    string[] parts = pair.Split('=');
-                    int rate;
-                    if (parts.Length == 2 && parts[0].Trim() == "sample_rate" && int.TryParse(parts[1].Trim(), out rate) && rate > 0)
-                    {
-                        return rate;
-                    }
-                }
-            }
-            return DefaultSampleRate;
+            T session;
+            return sessionID != null && sessions.TryGetValue(sessionID, out session) ? session : null;
         }
 
         private static void FreeBlock(ref IntPtr block)

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
@@ -32,7 +31,6 @@ namespace cn.easyar.veldetor.plugin
 
         // ---- input, messages, other apps ----
 
-        public static void sharePhotoDone() { Call("sharePhotoDone"); }
         public static void backKeyPressed() { Call("backKeyPressed"); }
         public static void backspaceKeyPressed() { Call("backspaceKeyPressed"); }
         public static void numberKeyPressed(string number) { Call("numberKeyPressed", number); }
@@ -65,36 +63,10 @@ namespace cn.easyar.veldetor.plugin
 
         // ---- getters: from environment settings ----
 
-        /// <summary>NATIVE_CPU_CORES, else the processor count.</summary>
-        public static int getCPUCores()
-        {
-            Call("getCPUCores");
-            return SettingInt("NATIVE_CPU_CORES", Environment.ProcessorCount);
-        }
-
-        /// <summary>NATIVE_CPU_MAX_FREQ (kHz), else 0 (unknown).</summary>
-        public static int getCPUMaxFreq()
-        {
-            Call("getCPUMaxFreq");
-            return SettingInt("NATIVE_CPU_MAX_FREQ", 0);
-        }
-
-        public static string getPhoneModel()
-        {
-            Call("getPhoneModel");
-            return Setting("NATIVE_PHONE_MODEL", "StandIn");
-        }
-
         public static string getVersionName()
         {
             Call("getVersionName");
             return Setting("NATIVE_VERSION_NAME", "1.0.0");
-        }
-
-        public static string getVersionCode()
-        {
-            Call("getVersionCode");
-            return Setting("NATIVE_VERSION_CODE", "1");
         }
 
         /// <summary>NATIVE_CHANNEL, else empty (the product channel).</summary>
@@ -135,7 +107,7 @@ namespace cn.easyar.veldetor.plugin
             Call("nativeUpdataIeIdFiles", ieID, fileJson);
             lock (s_IeFiles)
             {
-                s_IeFiles[ieID ?? string.Empty] = fileJson;
+                s_IeFiles[ieID] = fileJson;
             }
         }
 
@@ -146,7 +118,7 @@ namespace cn.easyar.veldetor.plugin
             lock (s_IeFiles)
             {
                 string json;
-                return s_IeFiles.TryGetValue(ieID ?? string.Empty, out json) ? json : "[]";
+                return s_IeFiles.TryGetValue(ieID, out json) ? json : "[]";
             }
         }
 
@@ -157,7 +129,8 @@ namespace cn.easyar.veldetor.plugin
         // A file is kept where the app's LocalFileManager lays its files out: SPFiles/LocalTarget
         // (datasets) or SPFiles/ResourceFile (the rest), then <type><id>/<fileName>,
         // the type shortened to MDataset/EDataset for metaio/easyar datasets; "<path>.part" while
-        // it downloads.
+        // it downloads. Files are known by the download requests of this run: a file already on
+        // disk is found when its download is asked for.
         // State of a file id: "1" downloading, "0" on disk, "-1" neither (also after a failure).
 
         private class Download
@@ -169,48 +142,25 @@ namespace cn.easyar.veldetor.plugin
         }
 
         private static readonly Dictionary<string, Download> s_Downloads = new Dictionary<string, Download>();
-        private static readonly object s_ClientLock = new object();
-        private static HttpClient s_Client;
-        private static string s_ClientProxy;
 
         /// <summary>
-        /// Starts downloading the file described by json ({"id","url","fileName","size",...}) in the
-        /// background, unless it is on disk or already downloading.
+        /// Starts downloading the file described by json (the web service's file entry: "id",
+        /// "type", "url", "fileName", "size", ... as text) in the background, unless it is on disk
+        /// or already downloading.
         /// </summary>
         public static void startDownloadFile(string json)
         {
             Call("startDownloadFile", json);
-            string id, url, fileName, type;
+            string id, url, path;
             long size;
-            try
+            using (JsonDocument document = JsonDocument.Parse(json))
             {
-                using (JsonDocument document = JsonDocument.Parse(json))
-                {
-                    JsonElement root = document.RootElement;
-                    id = Field(root, "id");
-                    url = Field(root, "url");
-                    fileName = Field(root, "fileName");
-                    type = Field(root, "type");
-                    long.TryParse(Field(root, "size"), NumberStyles.Integer, CultureInfo.InvariantCulture, out size);
-                }
+                JsonElement root = document.RootElement;
+                id = root.GetProperty("id").GetString();
+                url = root.GetProperty("url").GetString();
+                path = System.IO.Path.Combine(IdDirectory(root.GetProperty("type").GetString(), id), root.GetProperty("fileName").GetString());
+                size = long.Parse(root.GetProperty("size").GetString(), CultureInfo.InvariantCulture);
             }
-            catch (Exception e)
-            {
-                Console.Error.WriteLine("[native] bad download request: " + e.Message);
-                return;
-            }
-            if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(url))
-            {
-                Console.Error.WriteLine("[native] download request without id or url: " + json);
-                return;
-            }
-
-            Uri uri;
-            if (string.IsNullOrEmpty(fileName) && Uri.TryCreate(url, UriKind.Absolute, out uri))
-            {
-                fileName = System.IO.Path.GetFileName(uri.AbsolutePath);
-            }
-            string path = System.IO.Path.Combine(IdDirectory(type, id), SafeName(string.IsNullOrEmpty(fileName) ? id : fileName));
 
             Download download;
             lock (s_Downloads)
@@ -233,34 +183,35 @@ namespace cn.easyar.veldetor.plugin
         public static string searchFileState(string fileID)
         {
             Call("searchFileState", fileID);
+            Download download = Find(fileID);
+            if (download == null)
+            {
+                return "-1";
+            }
             lock (s_Downloads)
             {
-                Download download;
-                if (fileID != null && s_Downloads.TryGetValue(fileID, out download) && download.Running)
+                if (download.Running)
                 {
                     return "1";
                 }
             }
-            string path = KnownPath(fileID);
-            return path != null && File.Exists(path) ? "0" : "-1";
+            return File.Exists(download.Path) ? "0" : "-1";
         }
 
         /// <summary>The fraction downloaded, 0..1, as text.</summary>
         public static string getFileDownloadProgress(string fileID)
         {
             Call("getFileDownloadProgress", fileID);
+            Download download = Find(fileID);
             float progress = 0f;
-            lock (s_Downloads)
+            if (download != null && File.Exists(download.Path))
             {
-                Download download;
-                if (fileID != null && s_Downloads.TryGetValue(fileID, out download) && download.Running)
-                {
-                    progress = download.Total > 0 ? Math.Min(1f, (float)download.Received / download.Total) : 0f;
-                    return progress.ToString(CultureInfo.InvariantCulture);
-                }
+                progress = 1f;
             }
-            string path = KnownPath(fileID);
-            progress = path != null && File.Exists(path) ? 1f : 0f;
+            else if (download != null && download.Total > 0)
+            {
+                progress = Math.Min(1f, (float)Interlocked.Read(ref download.Received) / Interlocked.Read(ref download.Total));
+            }
             return progress.ToString(CultureInfo.InvariantCulture);
         }
 
@@ -268,7 +219,8 @@ namespace cn.easyar.veldetor.plugin
         public static string getFilePath(string fileID)
         {
             Call("getFilePath", fileID);
-            return KnownPath(fileID) ?? string.Empty;
+            Download download = Find(fileID);
+            return download != null ? download.Path : string.Empty;
         }
 
         private static void Fetch(string url, Download download)
@@ -277,7 +229,7 @@ namespace cn.easyar.veldetor.plugin
             try
             {
                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(download.Path));
-                using (HttpResponseMessage response = Client().GetAsync(url, HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult())
+                using (HttpResponseMessage response = WWW.Client().GetAsync(url, HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult())
                 {
                     response.EnsureSuccessStatusCode();
                     long? length = response.Content.Headers.ContentLength;
@@ -319,115 +271,28 @@ namespace cn.easyar.veldetor.plugin
             }
         }
 
-        // The path of a file id: from its download request, else a finished file found on disk.
-        private static string KnownPath(string fileID)
+        // The download asked for that file id in this run, or null.
+        private static Download Find(string fileID)
         {
-            if (string.IsNullOrEmpty(fileID))
-            {
-                return null;
-            }
             lock (s_Downloads)
             {
                 Download download;
-                if (s_Downloads.TryGetValue(fileID, out download))
-                {
-                    return download.Path;
-                }
+                return s_Downloads.TryGetValue(fileID, out download) ? download : null;
             }
-            foreach (string type in s_FileTypes)
-            {
-                string dir = IdDirectory(type, fileID);
-                if (Directory.Exists(dir))
-                {
-                    foreach (string file in Directory.GetFiles(dir))
-                    {
-                        if (!file.EndsWith(".part", StringComparison.Ordinal))
-                        {
-                            return file;
-                        }
-                    }
-                }
-            }
-            return null;
         }
-
-        private static readonly string[] s_FileTypes = { "dataset", "metaioDataset", "easyarDataset", "video", "model3d", "assetBundle", "image", "audio", "text", "button", "unknown" };
 
         private static string IdDirectory(string type, string id)
         {
-            type = string.IsNullOrEmpty(type) ? "unknown" : type;
             bool dataset = type.EndsWith("dataset", StringComparison.OrdinalIgnoreCase);
-            string shortType = string.Equals(type, "metaioDataset", StringComparison.OrdinalIgnoreCase) ? "MDataset"
-                : string.Equals(type, "easyarDataset", StringComparison.OrdinalIgnoreCase) ? "EDataset" : type;
-            return System.IO.Path.Combine(Application.persistentDataPath, "SPFiles", dataset ? "LocalTarget" : "ResourceFile", SafeName(shortType + id));
-        }
-
-        private static string SafeName(string name)
-        {
-            char[] invalid = System.IO.Path.GetInvalidFileNameChars();
-            char[] chars = name.ToCharArray();
-            for (int i = 0; i < chars.Length; i++)
-            {
-                if (Array.IndexOf(invalid, chars[i]) >= 0 || chars[i] == '\\')
-                {
-                    chars[i] = '_';
-                }
-            }
-            string safe = new string(chars);
-            return safe == "." || safe == ".." || safe.Length == 0 ? "_" + safe : safe;
-        }
-
-        private static string Field(JsonElement root, string name)
-        {
-            JsonElement value;
-            if (!root.TryGetProperty(name, out value))
-            {
-                return null;
-            }
-            return value.ValueKind == JsonValueKind.String ? value.GetString() : value.ValueKind == JsonValueKind.Null ? null : value.GetRawText();
-        }
-
-        // One client per proxy setting (http_proxy, else HTTP_PROXY).
-        private static HttpClient Client()
-        {
-            string proxy = Environment.GetEnvironmentVariable("http_proxy");
-            if (string.IsNullOrEmpty(proxy))
-            {
-                proxy = Environment.GetEnvironmentVariable("HTTP_PROXY");
-            }
-            if (string.IsNullOrEmpty(proxy))
-            {
-                proxy = null;
-            }
-            lock (s_ClientLock)
-            {
-                if (s_Client == null || s_ClientProxy != proxy)
-                {
-                    HttpClientHandler handler = new HttpClientHandler();
-                    if (proxy != null)
-                    {
-                        handler.Proxy = new WebProxy(proxy);
-                        handler.UseProxy = true;
-                    }
-                    s_Client = new HttpClient(handler);
-                    s_ClientProxy = proxy;
-                }
-                return s_Client;
-            }
+            string shortType = type == "metaioDataset" ? "MDataset" : type == "easyarDataset" ? "EDataset" : type;
+            return System.IO.Path.Combine(Application.persistentDataPath, "SPFiles", dataset ? "LocalTarget" : "ResourceFile", shortType + id);
         }
 
         // ---- settings and the call log ----
 
         private static string Setting(string name, string fallback)
         {
-            string value = Environment.GetEnvironmentVariable(name);
-            return value ?? fallback;
-        }
-
-        private static int SettingInt(string name, int fallback)
-        {
-            int value;
-            return int.TryParse(Environment.GetEnvironmentVariable(name), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : fallback;
+            return Environment.GetEnvironmentVariable(name) ?? fallback;
         }
 
         private static void Call(string method, params object[] args)

@@ -1,6 +1,5 @@
 // Stand-in for the TinyJSON library: JSON text loaded into a tree of variants (object, array,
-// string, number, boolean) read with indexers, casts and Make<T>. Parsing is done by
-// System.Text.Json.
+// value) read with indexers, casts and Make<T>. Parsing is done by System.Text.Json.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,40 +25,34 @@ namespace TinyJSON
         /// <summary>The member named key of an object; KeyNotFoundException when it has none.</summary>
         public virtual Variant this[string key]
         {
-            get { throw new InvalidCastException("Not a JSON object: " + GetType().Name); }
+            get { throw new InvalidCastException("Not a JSON object."); }
         }
 
-        /// <summary>The value converted to T (string or a number or bool type).</summary>
+        // The value as text: what a string holds, a number's digits, true/false.
+        internal virtual string Text
+        {
+            get { throw new InvalidCastException("Not a JSON value."); }
+        }
+
+        /// <summary>The value as T (src reads strings this way).</summary>
         public T Make<T>()
         {
-            object value;
-            if (typeof(T) == typeof(string))
-            {
-                value = ToText();
-            }
-            else
-            {
-                value = Convert.ChangeType(ToText(), typeof(T), CultureInfo.InvariantCulture);
-            }
-            return (T)value;
+            return (T)(object)Text;
         }
-
-        // The value as invariant text: what a string holds, a number's digits, "True"/"False".
-        internal abstract string ToText();
 
         public static explicit operator string(Variant variant)
         {
-            return variant == null ? null : variant.ToText();
+            return variant == null ? null : variant.Text;
         }
 
         public static explicit operator float(Variant variant)
         {
-            return float.Parse(variant.ToText(), NumberStyles.Float, CultureInfo.InvariantCulture);
+            return float.Parse(variant.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         public static explicit operator int(Variant variant)
         {
-            return (int)double.Parse(variant.ToText(), NumberStyles.Float, CultureInfo.InvariantCulture);
+            return (int)double.Parse(variant.Text, NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         internal static Variant FromElement(JsonElement element)
@@ -70,75 +63,43 @@ namespace TinyJSON
                     ProxyObject obj = new ProxyObject();
                     foreach (JsonProperty property in element.EnumerateObject())
                     {
-                        obj.Add(property.Name, FromElement(property.Value));
+                        obj.Members[property.Name] = FromElement(property.Value);
                     }
                     return obj;
                 case JsonValueKind.Array:
                     ProxyArray array = new ProxyArray();
                     foreach (JsonElement item in element.EnumerateArray())
                     {
-                        array.Add(FromElement(item));
+                        array.Items.Add(FromElement(item));
                     }
                     return array;
-                case JsonValueKind.String:
-                    return new ProxyString(element.GetString());
-                case JsonValueKind.Number:
-                    return new ProxyNumber(element.GetRawText());
-                case JsonValueKind.True:
-                    return new ProxyBoolean(true);
-                case JsonValueKind.False:
-                    return new ProxyBoolean(false);
-                default:
+                case JsonValueKind.Null:
                     return null;
+                case JsonValueKind.String:
+                    return new ProxyValue(element.GetString());
+                default:
+                    return new ProxyValue(element.GetRawText());
             }
         }
     }
 
     public sealed class ProxyObject : Variant
     {
-        private readonly Dictionary<string, Variant> m_Members = new Dictionary<string, Variant>();
+        internal readonly Dictionary<string, Variant> Members = new Dictionary<string, Variant>();
 
         public override Variant this[string key]
         {
-            get
-            {
-                Variant value;
-                if (!m_Members.TryGetValue(key, out value))
-                {
-                    throw new KeyNotFoundException("No member \"" + key + "\" in JSON object.");
-                }
-                return value;
-            }
-        }
-
-        internal void Add(string key, Variant value)
-        {
-            m_Members[key] = value;
-        }
-
-        internal override string ToText()
-        {
-            throw new InvalidCastException("A JSON object has no scalar value.");
+            get { return Members[key]; }
         }
     }
 
     public sealed class ProxyArray : Variant, IEnumerable<Variant>
     {
-        private readonly List<Variant> m_Items = new List<Variant>();
-
-        internal void Add(Variant item)
-        {
-            m_Items.Add(item);
-        }
-
-        internal override string ToText()
-        {
-            throw new InvalidCastException("A JSON array has no scalar value.");
-        }
+        internal readonly List<Variant> Items = new List<Variant>();
 
         public IEnumerator<Variant> GetEnumerator()
         {
-            return m_Items.GetEnumerator();
+            return Items.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -147,48 +108,18 @@ namespace TinyJSON
         }
     }
 
-    public sealed class ProxyString : Variant
-    {
-        private readonly string m_Value;
-
-        internal ProxyString(string value)
-        {
-            m_Value = value;
-        }
-
-        internal override string ToText()
-        {
-            return m_Value;
-        }
-    }
-
-    public sealed class ProxyNumber : Variant
+    public sealed class ProxyValue : Variant
     {
         private readonly string m_Text;
 
-        internal ProxyNumber(string text)
+        internal ProxyValue(string text)
         {
             m_Text = text;
         }
 
-        internal override string ToText()
+        internal override string Text
         {
-            return m_Text;
-        }
-    }
-
-    public sealed class ProxyBoolean : Variant
-    {
-        private readonly bool m_Value;
-
-        internal ProxyBoolean(bool value)
-        {
-            m_Value = value;
-        }
-
-        internal override string ToText()
-        {
-            return m_Value ? "True" : "False";
+            get { return m_Text; }
         }
     }
 }

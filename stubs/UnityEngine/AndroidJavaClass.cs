@@ -30,8 +30,7 @@ namespace UnityEngine
 
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
         {
-            object result = Invoke(methodName, args);
-            return result == null ? default(ReturnType) : (ReturnType)Convert.ChangeType(result, typeof(ReturnType));
+            return (ReturnType)Invoke(methodName, args);
         }
 
         private object Invoke(string methodName, object[] args)
@@ -41,7 +40,7 @@ namespace UnityEngine
             {
                 throw new Exception("java.lang.NoSuchMethodError: " + methodName);
             }
-            return method.Invoke(null, args ?? new object[0]);
+            return method.Invoke(null, args);
         }
 
         public void Dispose()

@@ -10,19 +10,12 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor,
-        OSXPlayer,
-        WindowsPlayer,
-        WindowsEditor,
         IPhonePlayer,
-        Android,
-        LinuxPlayer,
-        LinuxEditor
+        Android
     }
 
     public enum SystemLanguage
     {
-        Chinese,
         ChineseSimplified,
         ChineseTraditional,
         English,
@@ -34,7 +27,6 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 

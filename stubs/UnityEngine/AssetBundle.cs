@@ -28,7 +28,6 @@ namespace UnityEngine
             {
                 Debug.LogError("AssetBundle: the data is not a bundle: " + e.Message);
             }
-            request.isDone = true;
             return request;
         }
 
@@ -45,14 +44,13 @@ namespace UnityEngine
             {
                 request.asset = m_Root;
             }
-            request.isDone = true;
             return request;
         }
 
         /// <summary>Frees the bundle; with true its loaded assets are destroyed too (copies in the scene stay).</summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
-            if (unloadAllLoadedObjects && m_Root != null)
+            if (unloadAllLoadedObjects)
             {
                 UnityPlayer.DestroyNow(m_Root);
             }

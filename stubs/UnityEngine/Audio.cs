@@ -99,11 +99,6 @@ namespace UnityEngine
 
     public enum FFTWindow
     {
-        Rectangular = 0,
-        Triangle = 1,
-        Hamming = 2,
-        Hanning = 3,
-        Blackman = 4,
         BlackmanHarris = 5
     }
 
@@ -118,11 +113,9 @@ namespace UnityEngine
         private double m_StartPosition;
         private double m_StartClock;
         private float m_Pitch = 1f;
-        private readonly List<KeyValuePair<AudioClip, double>> m_OneShots = new List<KeyValuePair<AudioClip, double>>();
 
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         /// <summary>Kept as set; this stand-in starts a source only through Play.</summary>
         public bool playOnAwake { get; set; } = true;
 
@@ -171,8 +164,6 @@ namespace UnityEngine
                 m_Paused = false;
                 m_StartPosition = 0;
             }
-            double now = Now;
-            m_OneShots.RemoveAll(kv => kv.Value <= now);
         }
 
         public bool isPlaying
@@ -180,28 +171,20 @@ namespace UnityEngine
             get
             {
                 Advance();
-                return m_Playing || m_OneShots.Count > 0;
+                return m_Playing;
             }
         }
 
         /// <summary>Play position in seconds within the clip.</summary>
-        public float time
+        private float PlayPosition()
         {
-            get
+            Advance();
+            if (m_Clip == null || m_Clip.length <= 0f)
             {
-                Advance();
-                if (m_Clip == null || m_Clip.length <= 0f)
-                {
-                    return 0f;
-                }
-                double pos = RawPosition();
-                return (float)(loop ? pos % m_Clip.length : Math.Min(pos, m_Clip.length));
+                return 0f;
             }
-            set
-            {
-                m_StartPosition = Math.Max(0f, value);
-                m_StartClock = Now;
-            }
+            double pos = RawPosition();
+            return (float)(loop ? pos % m_Clip.length : Math.Min(pos, m_Clip.length));
         }
 
         /// <summary>Starts the clip; after Pause it goes on from where it was paused, otherwise from the start.</summary>
@@ -236,36 +219,17 @@ namespace UnityEngine
             }
         }
 
-        public void UnPause()
-        {
-            if (m_Paused)
-            {
-                m_Paused = false;
-                m_Playing = true;
-                m_StartClock = Now;
-            }
-        }
-
         public void Stop()
         {
             m_Playing = false;
             m_Paused = false;
             m_StartPosition = 0;
-            m_OneShots.Clear();
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
-            if (clip == null)
-            {
-                return;
-            }
-            m_OneShots.Add(new KeyValuePair<AudioClip, double>(clip, Now + clip.length / Math.Max(0.0001, Math.Abs(m_Pitch))));
         }
 
         /// <summary>
         /// Magnitude spectrum (bins 0 .. nyquist) of the 2·n clip samples that end at the play
-        /// position, windowed and scaled by volume. Silent when nothing plays.
+        /// position, windowed (Blackman-Harris, the one window src asks for) and scaled by volume.
+        /// Silent when nothing plays.
         /// </summary>
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
         {
@@ -280,14 +244,14 @@ namespace UnityEngine
                 Debug.LogError("Length of samples buffer must be a power of two between 64 and 8192.");
                 return;
             }
-            if (!isPlaying || mute || m_Clip == null || !m_Playing || channel < 0 || channel >= m_Clip.channels)
+            if (!isPlaying || m_Clip == null || channel < 0 || channel >= m_Clip.channels)
             {
                 return;
             }
             int size = n * 2;
             double[] re = new double[size];
             double[] im = new double[size];
-            int end = (int)(time * m_Clip.frequency);
+            int end = (int)(PlayPosition() * m_Clip.frequency);
             double windowSum = 0;
             for (int i = 0; i < size; i++)
             {
@@ -297,7 +261,7 @@ namespace UnityEngine
                     frame = ((frame % m_Clip.samples) + m_Clip.samples) % m_Clip.samples;
                 }
                 double s = frame >= 0 && frame < m_Clip.samples ? m_Clip.Sample(frame, channel) : 0.0;
-                double w = Window(window, i, size);
+                double w = BlackmanHarris(i, size);
                 windowSum += w;
                 re[i] = s * w * volume;
             }
@@ -309,24 +273,10 @@ namespace UnityEngine
             }
         }
 
-        private static double Window(FFTWindow window, int i, int size)
+        private static double BlackmanHarris(int i, int size)
         {
             double x = 2.0 * Math.PI * i / (size - 1);
-            switch (window)
-            {
-                case FFTWindow.Triangle:
-                    return 1.0 - Math.Abs((i - (size - 1) / 2.0) / ((size - 1) / 2.0));
-                case FFTWindow.Hamming:
-                    return 0.54 - 0.46 * Math.Cos(x);
-                case FFTWindow.Hanning:
-                    return 0.5 - 0.5 * Math.Cos(x);
-                case FFTWindow.Blackman:
-                    return 0.42 - 0.5 * Math.Cos(x) + 0.08 * Math.Cos(2 * x);
-                case FFTWindow.BlackmanHarris:
-                    return 0.35875 - 0.48829 * Math.Cos(x) + 0.14128 * Math.Cos(2 * x) - 0.01168 * Math.Cos(3 * x);
-                default:
-                    return 1.0;
-            }
+            return 0.35875 - 0.48829 * Math.Cos(x) + 0.14128 * Math.Cos(2 * x) - 0.01168 * Math.Cos(3 * x);
         }
 
         /// <summary>In-place iterative radix-2 FFT (length a power of two).</summary>

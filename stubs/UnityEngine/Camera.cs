@@ -1,33 +1,18 @@
 // Stand-in for the Unity engine: Camera. No rendering; it keeps its settings, projects points with a real
-// perspective (or orthographic) projection from its transform, and Render() clears its target texture.
+// perspective projection (Unity's default 60 degree field of view) from its transform, and Render() clears
+// its target texture.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
-    }
-
     public sealed class Camera : Behaviour
     {
-        private float m_Aspect = -1f;
+        private const float FieldOfView = 60f;
+        private static readonly Color s_BackgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
 
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
+        public float nearClipPlane { get; } = 0.3f;
         public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
-        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture { get; set; }
 
         /// <summary>The first enabled camera tagged "MainCamera", else the first enabled camera.</summary>
@@ -51,14 +36,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The enabled cameras, by depth (stable for equal depths).</summary>
+        /// <summary>The enabled cameras, in scene order.</summary>
         public static Camera[] allCameras
         {
-            get
-            {
-                List<Camera> live = Live();
-                return live.OrderBy(c => c.depth).ToArray();
-            }
+            get { return Live().ToArray(); }
         }
 
         /// <summary>Enabled cameras on active scene objects, in scene order.</summary>
@@ -75,30 +56,8 @@ namespace UnityEngine
             return live;
         }
 
-        public int pixelWidth
-        {
-            get { return Math.Max(1, (int)(rect.width * TargetWidth)); }
-        }
-
-        public int pixelHeight
-        {
-            get { return Math.Max(1, (int)(rect.height * TargetHeight)); }
-        }
-
-        private int TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
-        private int TargetHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
-
-        /// <summary>Width over height of the pixel rect unless set.</summary>
-        public float aspect
-        {
-            get { return m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; }
-            set { m_Aspect = value; }
-        }
-
-        public void ResetAspect()
-        {
-            m_Aspect = -1f;
-        }
+        private int pixelWidth { get { return Math.Max(1, targetTexture != null ? targetTexture.width : Screen.width); } }
+        private int pixelHeight { get { return Math.Max(1, targetTexture != null ? targetTexture.height : Screen.height); } }
 
         /// <summary>
         /// Takes the other camera's settings, its world position and rotation, and its layer.
@@ -110,18 +69,8 @@ namespace UnityEngine
                 Debug.LogError("Camera.CopyFrom: other camera is null");
                 return;
             }
-            fieldOfView = other.fieldOfView;
-            nearClipPlane = other.nearClipPlane;
-            farClipPlane = other.farClipPlane;
-            orthographic = other.orthographic;
-            orthographicSize = other.orthographicSize;
-            depth = other.depth;
             cullingMask = other.cullingMask;
-            clearFlags = other.clearFlags;
-            backgroundColor = other.backgroundColor;
-            rect = other.rect;
             targetTexture = other.targetTexture;
-            m_Aspect = other.m_Aspect;
             if (transform != null && other.transform != null)
             {
                 transform.position = other.transform.position;
@@ -133,10 +82,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// Nothing is drawn; a target texture is cleared to the background colour when the clear
-        /// flags ask for it (the skybox counts as the background colour).
-        /// </summary>
+        /// <summary>Nothing is drawn; a target texture is cleared to the background colour.</summary>
         public void Render()
         {
             RenderTexture target = targetTexture;
@@ -144,10 +90,7 @@ namespace UnityEngine
             {
                 return;
             }
-            if (clearFlags == CameraClearFlags.SolidColor || clearFlags == CameraClearFlags.Skybox)
-            {
-                Rendering.PixelOps.Fill(target.PixelBuffer(true), backgroundColor);
-            }
+            Rendering.PixelOps.Fill(target.PixelBuffer(true), s_BackgroundColor);
         }
 
         // --- projection ---
@@ -158,8 +101,8 @@ namespace UnityEngine
         /// <summary>Half height and half width of the view at distance z along the view axis.</summary>
         private void HalfExtents(float z, out float halfW, out float halfH)
         {
-            halfH = orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * 0.5 * Math.PI / 180.0) * z;
-            halfW = halfH * aspect;
+            halfH = (float)Math.Tan(FieldOfView * 0.5 * Math.PI / 180.0) * z;
+            halfW = halfH * pixelWidth / pixelHeight;
         }
 
         public Vector3 ViewportToWorldPoint(Vector3 position)
@@ -170,7 +113,7 @@ namespace UnityEngine
             return CamPosition + CamRotation * local;
         }
 
-        public Vector3 WorldToViewportPoint(Vector3 position)
+        private Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 local = Quaternion.Inverse(CamRotation) * (position - CamPosition);
             float halfW, halfH;
@@ -190,26 +133,21 @@ namespace UnityEngine
             return ViewportToScreenPoint(WorldToViewportPoint(position));
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 position)
+        private Vector3 ScreenToViewportPoint(Vector3 position)
         {
-            float px = rect.x * TargetWidth;
-            float py = rect.y * TargetHeight;
-            return new Vector3((position.x - px) / pixelWidth, (position.y - py) / pixelHeight, position.z);
+            return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
+        private Vector3 ViewportToScreenPoint(Vector3 position)
         {
-            float px = rect.x * TargetWidth;
-            float py = rect.y * TargetHeight;
-            return new Vector3(px + position.x * pixelWidth, py + position.y * pixelHeight, position.z);
+            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
         }
 
         /// <summary>A ray from the near plane through the viewport point.</summary>
-        public Ray ViewportPointToRay(Vector3 position)
+        private Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            Vector3 direction = orthographic ? CamRotation * new Vector3(0f, 0f, 1f) : origin - CamPosition;
-            return new Ray(origin, direction.normalized);
+            return new Ray(origin, (origin - CamPosition).normalized);
         }
 
         public Ray ScreenPointToRay(Vector3 position)

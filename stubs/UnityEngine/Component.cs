@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: Component and Behaviour (the parts of a GameObject, enabled state).
-using System;
-
 namespace UnityEngine
 {
     public class Component : Object
@@ -14,29 +12,13 @@ namespace UnityEngine
 
         public Transform transform
         {
-            get { return m_GameObject == null ? null : m_GameObject.transform; }
+            get { return m_GameObject.transform; }
         }
 
         public override string name
         {
-            get { return m_GameObject == null ? base.name : m_GameObject.name; }
-            set
-            {
-                if (m_GameObject == null)
-                {
-                    base.name = value;
-                }
-                else
-                {
-                    m_GameObject.name = value;
-                }
-            }
-        }
-
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
+            get { return m_GameObject.name; }
+            set { m_GameObject.name = value; }
         }
 
         /// <summary>Runs right after the component is attached (before Awake); colliders size themselves here.</summary>
@@ -49,19 +31,9 @@ namespace UnityEngine
             return m_GameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return m_GameObject.GetComponent(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return m_GameObject.GetComponents<T>();
-        }
-
         public T GetComponentInChildren<T>()
         {
-            return m_GameObject.GetComponentInChildren<T>();
+            return m_GameObject.GetComponentInChildren<T>(false);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -71,7 +43,7 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>()
         {
-            return m_GameObject.GetComponentsInChildren<T>();
+            return m_GameObject.GetComponentsInChildren<T>(false);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -84,39 +56,14 @@ namespace UnityEngine
             return m_GameObject.GetComponentInParent<T>();
         }
 
-        public void SendMessage(string methodName)
-        {
-            m_GameObject.SendMessage(methodName);
-        }
-
         public void SendMessage(string methodName, object value)
         {
             m_GameObject.SendMessage(methodName, value);
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            m_GameObject.SendMessage(methodName, options);
-        }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             m_GameObject.SendMessage(methodName, value, options);
-        }
-
-        public void BroadcastMessage(string methodName)
-        {
-            m_GameObject.BroadcastMessage(methodName);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            m_GameObject.BroadcastMessage(methodName, parameter);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            m_GameObject.BroadcastMessage(methodName, parameter, options);
         }
 
         // ---- Unity 4 shortcut properties ----
@@ -151,10 +98,7 @@ namespace UnityEngine
                     return;
                 }
                 m_Enabled = value;
-                if (m_GameObject != null)
-                {
-                    UnityPlayer.RefreshBehaviour(this);
-                }
+                UnityPlayer.RefreshBehaviour(this);
             }
         }
 
@@ -165,7 +109,7 @@ namespace UnityEngine
 
         public bool isActiveAndEnabled
         {
-            get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; }
+            get { return m_Enabled && m_GameObject.activeInHierarchy; }
         }
     }
 }

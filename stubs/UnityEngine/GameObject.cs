@@ -6,18 +6,13 @@ namespace UnityEngine
 {
     public enum PrimitiveType
     {
-        Sphere = 0,
-        Capsule = 1,
-        Cylinder = 2,
-        Cube = 3,
-        Plane = 4,
-        Quad = 5
+        Quad
     }
 
     public enum SendMessageOptions
     {
-        RequireReceiver = 0,
-        DontRequireReceiver = 1
+        RequireReceiver,
+        DontRequireReceiver
     }
 
     public sealed class GameObject : Object
@@ -51,11 +46,6 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public string tag { get; set; } = "Untagged";
 
         public int layer { get; set; }
@@ -84,11 +74,7 @@ namespace UnityEngine
 
         internal bool IsInScene
         {
-            get
-            {
-                Transform root = transform.root;
-                return !root.gameObject.m_IsAsset && !m_Destroyed;
-            }
+            get { return !IsAssetTree && !m_Destroyed; }
         }
 
         public void SetActive(bool value)
@@ -101,7 +87,7 @@ namespace UnityEngine
             UnityPlayer.RefreshActivation(this);
         }
 
-        /// <summary>Sets activeSelf without messages (copies and templates under construction).</summary>
+        /// <summary>Sets activeSelf without messages (copies under construction).</summary>
         internal void SetActiveSilently(bool value)
         {
             m_ActiveSelf = value;
@@ -116,21 +102,11 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
-            if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
+            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                Debug.LogError("AddComponent: cannot add type " + componentType);
-                return null;
-            }
-            if (componentType == typeof(Transform))
-            {
-                return transform;
-            }
-            foreach (object attr in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                RequireComponent req = (RequireComponent)attr;
-                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
+                if (GetComponent(req.m_Type) == null)
                 {
-                    AddComponent(req.m_Type0);
+                    AddComponent(req.m_Type);
                 }
             }
             Component c = CreateComponent(componentType);
@@ -163,13 +139,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            List<T> list = new List<T>();
-            CollectComponents(typeof(T), list, false, true);
-            return list.ToArray();
         }
 
         public T GetComponentInChildren<T>()
@@ -261,19 +230,9 @@ namespace UnityEngine
 
         // ---- messages ----
 
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
         public void SendMessage(string methodName, object value)
         {
             SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            SendMessage(methodName, null, options);
         }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -285,67 +244,14 @@ namespace UnityEngine
             }
         }
 
-        public void BroadcastMessage(string methodName)
-        {
-            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool received = Broadcast(methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        private bool Broadcast(string methodName, object parameter)
-        {
-            bool received = UnityPlayer.SendMessageTo(this, methodName, parameter);
-            foreach (Transform child in new List<Transform>(transform.m_Children))
-            {
-                received |= child.gameObject.Broadcast(methodName, parameter);
-            }
-            return received;
-        }
-
         // ---- static ----
 
+        /// <summary>The first active GameObject of the scene with that name.</summary>
         public static GameObject Find(string name)
         {
-            if (string.IsNullOrEmpty(name))
-            {
-                return null;
-            }
-            string[] parts = name.TrimStart('/').Split('/');
             foreach (GameObject go in UnityPlayer.SceneGameObjects())
             {
-                if (!go.activeInHierarchy || go.name != parts[parts.Length - 1])
-                {
-                    continue;
-                }
-                // A path must match the names of the parents upwards.
-                Transform t = go.transform;
-                bool match = true;
-                for (int i = parts.Length - 2; i >= 0; i--)
-                {
-                    t = t.parent;
-                    if (t == null || t.name != parts[i])
-                    {
-                        match = false;
-                        break;
-                    }
-                }
-                if (match && name.StartsWith("/") && t.parent != null)
-                {
-                    match = false;
-                }
-                if (match)
+                if (go.activeInHierarchy && go.name == name)
                 {
                     return go;
                 }
@@ -353,50 +259,19 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>A unit quad (mesh, renderer, a box collider fitted to the mesh); no rendering happens here.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             GameObject go = new GameObject(type.ToString());
-            MeshFilter filter = go.AddComponent<MeshFilter>();
-            filter.mesh = PrimitiveMesh(type);
-            go.AddComponent<MeshRenderer>();
-            BoxCollider box = go.AddComponent<BoxCollider>();
-            box.FitTo(filter.mesh.vertices);
-            return go;
-        }
-
-        private static Mesh PrimitiveMesh(PrimitiveType type)
-        {
             Mesh mesh = new Mesh();
             mesh.name = type.ToString();
-            float h = 0.5f;
-            switch (type)
-            {
-                case PrimitiveType.Quad:
-                    mesh.vertices = new Vector3[] { new Vector3(-h, -h, 0), new Vector3(h, -h, 0), new Vector3(-h, h, 0), new Vector3(h, h, 0) };
-                    mesh.uv = new Vector2[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
-                    mesh.triangles = new int[] { 0, 3, 1, 3, 0, 2 };
-                    break;
-                case PrimitiveType.Plane:
-                    mesh.vertices = new Vector3[] { new Vector3(-5, 0, -5), new Vector3(5, 0, -5), new Vector3(-5, 0, 5), new Vector3(5, 0, 5) };
-                    mesh.uv = new Vector2[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
-                    mesh.triangles = new int[] { 0, 2, 3, 0, 3, 1 };
-                    break;
-                default:
-                    // A box stands for every solid primitive: no rendering happens here.
-                    List<Vector3> v = new List<Vector3>();
-                    for (int i = 0; i < 8; i++)
-                    {
-                        v.Add(new Vector3((i & 1) == 0 ? -h : h, (i & 2) == 0 ? -h : h, (i & 4) == 0 ? -h : h));
-                    }
-                    mesh.vertices = v.ToArray();
-                    mesh.triangles = new int[]
-                    {
-                        0, 2, 3, 0, 3, 1, 4, 5, 7, 4, 7, 6, 0, 1, 5, 0, 5, 4,
-                        2, 6, 7, 2, 7, 3, 0, 4, 6, 0, 6, 2, 1, 3, 7, 1, 7, 5
-                    };
-                    break;
-            }
-            return mesh;
+            mesh.vertices = new Vector3[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) };
+            mesh.uv = new Vector2[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
+            mesh.triangles = new int[] { 0, 3, 1, 3, 0, 2 };
+            go.AddComponent<MeshFilter>().mesh = mesh;
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<BoxCollider>();
+            return go;
         }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Mesh, BoneWeight, MeshTopology and the skinning enums. Plain data, no GPU upload.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -64,11 +63,6 @@ namespace UnityEngine
 
         internal override Object CloneAsset()
         {
-            return Clone();
-        }
-
-        internal Mesh Clone()
-        {
             Mesh m = new Mesh();
             m.name = name;
             m.m_Vertices = (Vector3[])m_Vertices.Clone();
@@ -84,8 +78,6 @@ namespace UnityEngine
             }
             return m;
         }
-
-        public int vertexCount { get { return m_Vertices.Length; } }
 
         // Arrays are copied in and out, as the engine does.
         public Vector3[] vertices
@@ -168,21 +160,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>All triangle submeshes joined; setting makes a single triangle submesh.</summary>
+        /// <summary>Setting makes a single triangle submesh.</summary>
         public int[] triangles
         {
-            get
-            {
-                List<int> all = new List<int>();
-                foreach (SubMesh sm in m_SubMeshes)
-                {
-                    if (sm.Topology == MeshTopology.Triangles)
-                    {
-                        all.AddRange(sm.Indices);
-                    }
-                }
-                return all.ToArray();
-            }
             set
             {
                 subMeshCount = 1;

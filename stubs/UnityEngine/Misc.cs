@@ -23,17 +23,7 @@ namespace UnityEngine
             Write(null, message);
         }
 
-        public static void Log(object message, Object context)
-        {
-            Write(null, message);
-        }
-
         public static void LogWarning(object message)
-        {
-            Write("Warning: ", message);
-        }
-
-        public static void LogWarning(object message, Object context)
         {
             Write("Warning: ", message);
         }
@@ -43,17 +33,7 @@ namespace UnityEngine
             Write("Error: ", message);
         }
 
-        public static void LogError(object message, Object context)
-        {
-            Write("Error: ", message);
-        }
-
         public static void LogException(Exception exception)
-        {
-            Write("Exception: ", exception);
-        }
-
-        public static void LogException(Exception exception, Object context)
         {
             Write("Exception: ", exception);
         }
@@ -68,26 +48,16 @@ namespace UnityEngine
 
     public static class Time
     {
-        private static float s_Time;
-
         public static int frameCount { get; private set; }
 
         /// <summary>Seconds of the last frame (wall clock, at most a third of a second), scaled by timeScale.</summary>
         public static float deltaTime { get; private set; }
 
-        public static float time
-        {
-            get { return s_Time; }
-        }
+        public static float time { get; private set; }
 
         public static float fixedTime
         {
-            get { return s_Time; }
-        }
-
-        public static float realtimeSinceStartup
-        {
-            get { return (float)UnityPlayer.RealTime; }
+            get { return time; }
         }
 
         public static float timeScale { get; set; } = 1.0f;
@@ -96,18 +66,17 @@ namespace UnityEngine
         {
             frameCount++;
             deltaTime = Math.Min(realDelta, 1.0f / 3.0f) * timeScale;
-            s_Time += deltaTime;
+            time += deltaTime;
         }
     }
 
     public enum ScreenOrientation
     {
-        Unknown = 0,
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
+        Unknown,
+        Portrait,
+        PortraitUpsideDown,
+        LandscapeLeft,
+        LandscapeRight
     }
 
     public static class Screen
@@ -146,13 +115,11 @@ namespace UnityEngine
         private static readonly object s_Lock = new object();
         private static string s_LoadedFrom;
         private static Dictionary<string, int> s_Ints = new Dictionary<string, int>();
-        private static Dictionary<string, float> s_Floats = new Dictionary<string, float>();
         private static Dictionary<string, string> s_Strings = new Dictionary<string, string>();
 
         private class Store
         {
             public Dictionary<string, int> ints { get; set; }
-            public Dictionary<string, float> floats { get; set; }
             public Dictionary<string, string> strings { get; set; }
         }
 
@@ -170,7 +137,6 @@ namespace UnityEngine
             }
             s_LoadedFrom = path;
             s_Ints = new Dictionary<string, int>();
-            s_Floats = new Dictionary<string, float>();
             s_Strings = new Dictionary<string, string>();
             if (!File.Exists(path))
             {
@@ -182,7 +148,6 @@ namespace UnityEngine
                 if (store != null)
                 {
                     s_Ints = store.ints ?? s_Ints;
-                    s_Floats = store.floats ?? s_Floats;
                     s_Strings = store.strings ?? s_Strings;
                 }
             }
@@ -195,13 +160,7 @@ namespace UnityEngine
         private static void Remove(string key)
         {
             s_Ints.Remove(key);
-            s_Floats.Remove(key);
             s_Strings.Remove(key);
-        }
-
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
         }
 
         public static int GetInt(string key, int defaultValue)
@@ -221,32 +180,6 @@ namespace UnityEngine
                 EnsureLoaded();
                 Remove(key);
                 s_Ints[key] = value;
-                Save();
-            }
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0.0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            lock (s_Lock)
-            {
-                EnsureLoaded();
-                float value;
-                return s_Floats.TryGetValue(key, out value) ? value : defaultValue;
-            }
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            lock (s_Lock)
-            {
-                EnsureLoaded();
-                Remove(key);
-                s_Floats[key] = value;
                 Save();
             }
         }
@@ -282,7 +215,7 @@ namespace UnityEngine
             lock (s_Lock)
             {
                 EnsureLoaded();
-                return s_Ints.ContainsKey(key) || s_Floats.ContainsKey(key) || s_Strings.ContainsKey(key);
+                return s_Ints.ContainsKey(key) || s_Strings.ContainsKey(key);
             }
         }
 
@@ -296,27 +229,11 @@ namespace UnityEngine
             }
         }
 
-        public static void DeleteAll()
+        /// <summary>Writes the file (every Set writes it, so nothing is lost on a kill).</summary>
+        private static void Save()
         {
-            lock (s_Lock)
-            {
-                EnsureLoaded();
-                s_Ints.Clear();
-                s_Floats.Clear();
-                s_Strings.Clear();
-                Save();
-            }
-        }
-
-        /// <summary>Writes the file (every Set also writes it, so nothing is lost on a kill).</summary>
-        public static void Save()
-        {
-            lock (s_Lock)
-            {
-                EnsureLoaded();
-                Store store = new Store { ints = s_Ints, floats = s_Floats, strings = s_Strings };
-                File.WriteAllText(s_LoadedFrom, JsonSerializer.Serialize(store));
-            }
+            Store store = new Store { ints = s_Ints, strings = s_Strings };
+            File.WriteAllText(s_LoadedFrom, JsonSerializer.Serialize(store));
         }
     }
 
@@ -343,33 +260,29 @@ namespace UnityEngine
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute
-    {
-        public readonly float min;
-        public readonly float max;
-
-        public RangeAttribute(float min, float max)
-        {
-            this.min = min;
-            this.max = max;
-        }
-    }
-
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute
     {
+    }
+
+    /// <summary>Only an editor hint; nothing reads it.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : Attribute
+    {
+        public RangeAttribute(float min, float max)
+        {
+        }
     }
 
     /// <summary>AddComponent adds the named component type first when it is missing.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal readonly Type m_Type0;
+        internal readonly Type m_Type;
 
         public RequireComponent(Type requiredComponent)
         {
-            m_Type0 = requiredComponent;
+            m_Type = requiredComponent;
         }
     }
 }

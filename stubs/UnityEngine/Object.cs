@@ -1,36 +1,19 @@
 // Stand-in for the Unity engine: UnityEngine.Object (null-on-destroy, Destroy, Instantiate, FindObjectOfType)
 // and HideFlags. No real engine runs here; the player loop lives in UnityPlayer.cs.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    [Flags]
     public enum HideFlags
     {
-        None = 0,
         HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
         HideAndDontSave = 61
     }
 
     public class Object
     {
-        private static int s_NextInstanceID = 1;
-
         private string m_Name = string.Empty;
-        private readonly int m_InstanceID;
         internal bool m_Destroyed;
-
-        public Object()
-        {
-            m_InstanceID = System.Threading.Interlocked.Increment(ref s_NextInstanceID);
-        }
 
         public virtual string name
         {
@@ -39,16 +22,6 @@ namespace UnityEngine
         }
 
         public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID()
-        {
-            return m_InstanceID;
-        }
-
-        internal bool IsAlive
-        {
-            get { return !m_Destroyed; }
-        }
 
         public override string ToString()
         {
@@ -67,25 +40,19 @@ namespace UnityEngine
 
         public override int GetHashCode()
         {
-            return m_InstanceID;
+            return base.GetHashCode();
         }
 
         public static bool operator ==(Object x, Object y)
         {
-            bool xNull = ReferenceEquals(x, null) || x.m_Destroyed;
-            bool yNull = ReferenceEquals(y, null) || y.m_Destroyed;
-            if (xNull || yNull)
+            // Two destroyed objects are still only equal to themselves, like Unity.
+            if (ReferenceEquals(y, null))
             {
-                if (xNull && yNull)
-                {
-                    // Two destroyed objects are still only equal to themselves, like Unity.
-                    if (!ReferenceEquals(x, null) && !ReferenceEquals(y, null))
-                    {
-                        return ReferenceEquals(x, y);
-                    }
-                    return true;
-                }
-                return false;
+                return ReferenceEquals(x, null) || x.m_Destroyed;
+            }
+            if (ReferenceEquals(x, null))
+            {
+                return y.m_Destroyed;
             }
             return ReferenceEquals(x, y);
         }
@@ -105,51 +72,35 @@ namespace UnityEngine
         /// <summary>Destroys the object at the end of the frame.</summary>
         public static void Destroy(Object obj)
         {
-            if (ReferenceEquals(obj, null) || obj.m_Destroyed)
+            if (obj)
             {
-                return;
+                UnityPlayer.ScheduleDestroy(obj);
             }
-            UnityPlayer.ScheduleDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)
         {
-            DestroyImmediate(obj, false);
+            UnityPlayer.DestroyNow(obj);
         }
 
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
-            if (ReferenceEquals(obj, null) || obj.m_Destroyed)
-            {
-                return;
-            }
             UnityPlayer.DestroyNow(obj);
-        }
-
-        public static void DontDestroyOnLoad(Object target)
-        {
-            // Only one scene is ever loaded here, so every object already survives.
-        }
-
-        /// <summary>Called when the object is destroyed; GameObject and Component tear down their parts.</summary>
-        internal virtual void DestroyInternal()
-        {
-            m_Destroyed = true;
         }
 
         // ---- instantiate ----
 
         public static Object Instantiate(Object original)
         {
-            return ObjectCloner.Clone(original, null, false, default(Vector3), default(Quaternion));
+            return ObjectCloner.Clone(original, false, default(Vector3), default(Quaternion));
         }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
-            return ObjectCloner.Clone(original, null, true, position, rotation);
+            return ObjectCloner.Clone(original, true, position, rotation);
         }
 
-        /// <summary>A plain copy of a non-scene object (asset); GameObjects and components are copied by ObjectCloner.</summary>
+        /// <summary>A plain copy of a non-scene object (asset); GameObjects are copied by ObjectCloner.</summary>
         internal virtual Object CloneAsset()
         {
             Object copy = (Object)MemberwiseClone();
@@ -161,14 +112,9 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            return (T)FindObjectOfType(typeof(T));
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            foreach (Object o in UnityPlayer.FindSceneObjects(type))
+            foreach (Object o in UnityPlayer.FindSceneObjects(typeof(T)))
             {
-                return o;
+                return (T)o;
             }
             return null;
         }

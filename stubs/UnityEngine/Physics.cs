@@ -4,28 +4,18 @@ using System;
 
 namespace UnityEngine
 {
-    public class Collider : Component
+    public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
 
-        public Rigidbody attachedRigidbody
-        {
-            get { return GetComponentInParent<Rigidbody>(); }
-        }
-
         /// <summary>The entry distance along the ray (param of origin + s * direction) in local space, or false.</summary>
-        internal virtual bool RaycastLocal(Vector3 origin, Vector3 direction, out float s, out Vector3 normal)
-        {
-            s = 0f;
-            normal = new Vector3(0f, 0f, 0f);
-            return false;
-        }
+        internal abstract bool RaycastLocal(Vector3 origin, Vector3 direction, out float s, out Vector3 normal);
     }
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = new Vector3(0f, 0f, 0f);
-        public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
+        private Vector3 m_Center = new Vector3(0f, 0f, 0f);
+        private Vector3 m_Size = new Vector3(1f, 1f, 1f);
 
         /// <summary>Like Unity, a box added beside a mesh takes the mesh's bounds.</summary>
         internal override void OnAttached()
@@ -37,9 +27,9 @@ namespace UnityEngine
             }
         }
 
-        internal void FitTo(Vector3[] vertices)
+        private void FitTo(Vector3[] vertices)
         {
-            if (vertices == null || vertices.Length == 0)
+            if (vertices.Length == 0)
             {
                 return;
             }
@@ -50,16 +40,16 @@ namespace UnityEngine
                 min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
                 max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
             }
-            center = (min + max) * 0.5f;
-            size = max - min;
+            m_Center = (min + max) * 0.5f;
+            m_Size = max - min;
         }
 
         internal override bool RaycastLocal(Vector3 origin, Vector3 direction, out float s, out Vector3 normal)
         {
             float[] o = { origin.x, origin.y, origin.z };
             float[] d = { direction.x, direction.y, direction.z };
-            float[] c = { center.x, center.y, center.z };
-            float[] h = { Math.Abs(size.x) * 0.5f, Math.Abs(size.y) * 0.5f, Math.Abs(size.z) * 0.5f };
+            float[] c = { m_Center.x, m_Center.y, m_Center.z };
+            float[] h = { Math.Abs(m_Size.x) * 0.5f, Math.Abs(m_Size.y) * 0.5f, Math.Abs(m_Size.z) * 0.5f };
             float near = float.NegativeInfinity;
             float far = float.PositiveInfinity;
             int axis = 0;
@@ -124,7 +114,7 @@ namespace UnityEngine
 
         public Rigidbody rigidbody
         {
-            get { return collider != null ? collider.attachedRigidbody : null; }
+            get { return collider != null ? collider.GetComponentInParent<Rigidbody>() : null; }
         }
 
         /// <summary>The rigidbody's transform when one is attached, else the collider's.</summary>
@@ -147,23 +137,18 @@ namespace UnityEngine
             get { return -1; }
         }
 
-        public Vector3 barycentricCoordinate { get; internal set; }
-        public Vector2 textureCoord { get; internal set; }
-        public Vector2 textureCoord2 { get; internal set; }
-        public Vector2 lightmapCoord { get; internal set; }
+        public Vector3 barycentricCoordinate { get; }
+        public Vector2 textureCoord { get; }
+        public Vector2 textureCoord2 { get; }
+        public Vector2 lightmapCoord { get; }
     }
 
     public static class Physics
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
+        /// <summary>The nearest enabled collider of an active object along the ray.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-        {
-            return Raycast(ray, out hitInfo, float.PositiveInfinity);
-        }
-
-        /// <summary>The nearest enabled collider of an active object along the ray within maxDistance.</summary>
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = new RaycastHit();
             Vector3 origin = ray.origin;
@@ -189,7 +174,7 @@ namespace UnityEngine
                 float s;
                 Vector3 localNormal;
                 // Local and world points share the ray parameter, and dir has unit length.
-                if (col.RaycastLocal(localOrigin, localDir, out s, out localNormal) && s <= maxDistance && s < best)
+                if (col.RaycastLocal(localOrigin, localDir, out s, out localNormal) && s < best)
                 {
                     best = s;
                     hit = true;

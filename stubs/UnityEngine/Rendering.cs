@@ -11,18 +11,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        public Material sharedMaterial
-        {
-            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
-            set
-            {
-                // Arrays are replaced, never changed in place, so a copied renderer keeps its own.
-                Material[] list = m_Materials.Length == 0 ? new Material[1] : (Material[])m_Materials.Clone();
-                list[0] = value;
-                m_Materials = list;
-            }
-        }
-
         public Material[] sharedMaterials
         {
             get { return (Material[])m_Materials.Clone(); }
@@ -38,10 +26,18 @@ namespace UnityEngine
             get
             {
                 Material m = Instantiated(m_Materials.Length == 0 ? null : m_Materials[0]);
-                sharedMaterial = m;
+                SetFirst(m);
                 return m;
             }
-            set { sharedMaterial = value; }
+            set { SetFirst(value); }
+        }
+
+        private void SetFirst(Material value)
+        {
+            // Arrays are replaced, never changed in place, so a copied renderer keeps its own.
+            Material[] list = m_Materials.Length == 0 ? new Material[1] : (Material[])m_Materials.Clone();
+            list[0] = value;
+            m_Materials = list;
         }
 
         public Material[] materials
@@ -91,15 +87,10 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         private Mesh m_Mesh;
-        private bool m_Owned;
 
-        public Mesh sharedMesh
-        {
-            get { return m_Mesh; }
-            set { m_Mesh = value; m_Owned = false; }
-        }
+        public Mesh sharedMesh { get { return m_Mesh; } }
 
-        /// <summary>The first read copies the shared mesh for this filter alone.</summary>
+        /// <summary>The filter's mesh; an empty one is made on the first read when none was set.</summary>
         public Mesh mesh
         {
             get
@@ -107,18 +98,10 @@ namespace UnityEngine
                 if (m_Mesh == null)
                 {
                     m_Mesh = new Mesh();
-                    m_Owned = true;
-                }
-                else if (!m_Owned)
-                {
-                    Mesh copy = m_Mesh.Clone();
-                    copy.name = m_Mesh.name + " Instance";
-                    m_Mesh = copy;
-                    m_Owned = true;
                 }
                 return m_Mesh;
             }
-            set { m_Mesh = value; m_Owned = true; }
+            set { m_Mesh = value; }
         }
     }
 
@@ -126,15 +109,11 @@ namespace UnityEngine
     {
         private Vector3[] m_Positions = new Vector3[0];
 
-        public float startWidth { get; set; } = 1.0f;
-        public float endWidth { get; set; } = 1.0f;
-
         public int positionCount { get { return m_Positions.Length; } }
 
+        /// <summary>Nothing is drawn and nothing reads the widths back, so they are not kept.</summary>
         public void SetWidth(float start, float end)
         {
-            startWidth = start;
-            endWidth = end;
         }
 
         /// <summary>Keeps the existing points that still fit; new ones start at the origin.</summary>
@@ -174,22 +153,12 @@ namespace UnityEngine
 
     public enum TextAnchor
     {
-        UpperLeft = 0,
-        UpperCenter = 1,
-        UpperRight = 2,
-        MiddleLeft = 3,
-        MiddleCenter = 4,
-        MiddleRight = 5,
-        LowerLeft = 6,
-        LowerCenter = 7,
-        LowerRight = 8
+        MiddleCenter = 4
     }
 
     public enum TextAlignment
     {
-        Left = 0,
-        Center = 1,
-        Right = 2
+        Center = 1
     }
 
     /// <summary>Needs a MeshRenderer beside it, as in the engine.</summary>
@@ -199,18 +168,13 @@ namespace UnityEngine
         public string text { get; set; } = "Hello World";
         public Font font { get; set; }
         public int fontSize { get; set; }
-        public TextAnchor anchor { get; set; } = TextAnchor.UpperLeft;
-        public TextAlignment alignment { get; set; } = TextAlignment.Left;
+        public TextAnchor anchor { get; set; }
+        public TextAlignment alignment { get; set; }
     }
 
     public sealed class Font : Object
     {
         private Material m_Material;
-
-        public Font()
-        {
-            name = "";
-        }
 
         public Font(string name)
         {
@@ -230,7 +194,6 @@ namespace UnityEngine
                 }
                 return m_Material;
             }
-            set { m_Material = value; }
         }
     }
 
@@ -262,8 +225,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isSupported { get { return true; } }
-
         public static void WarmupAllShaders()
         {
         }
@@ -285,7 +246,7 @@ namespace UnityEngine
             this.shader = shader;
         }
 
-        public Material(Material source)
+        internal Material(Material source)
         {
             name = source.name;
             shader = source.shader;

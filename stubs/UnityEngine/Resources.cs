@@ -1,49 +1,25 @@
 // Stand-in for the Unity engine: Resources.Load (files in every folder named Resources under
 // Application.dataPath), Resources.GetBuiltinResource (the engine's fonts) and TextAsset. Text files
-// give TextAssets, .prefab files (the JSON form in PrefabJson.cs) give GameObject templates, .png/.jpg
-// give Texture2D, .wav gives an AudioClip.
+// (.txt, .json) give TextAssets, .prefab files (the JSON form in PrefabJson.cs) give GameObject templates.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine
 {
     public class TextAsset : Object
     {
-        private readonly byte[] m_Bytes;
-
-        internal TextAsset(string name, byte[] bytes)
+        internal TextAsset(string name, string text)
         {
             this.name = name;
-            m_Bytes = bytes;
+            this.text = text;
         }
 
-        public string text
-        {
-            get
-            {
-                // A UTF-8 byte order mark is not part of the text.
-                int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
-                return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
-            }
-        }
-
-        public byte[] bytes
-        {
-            get { return m_Bytes; }
-        }
-
-        public override string ToString()
-        {
-            return text;
-        }
+        public string text { get; private set; }
     }
 
     public static class Resources
     {
-        private static readonly string[] s_TextExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml" };
-        private static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg" };
         private static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
 
         public static Object Load(string path)
@@ -57,16 +33,11 @@ namespace UnityEngine
         }
 
         /// <summary>The asset at path (no extension, '/' separated) of that type in any Resources folder; loaded once.</summary>
-        public static Object Load(string path, Type systemTypeInstance)
+        private static Object Load(string path, Type type)
         {
-            if (string.IsNullOrEmpty(path))
-            {
-                return null;
-            }
-            string relative = path.Replace('\\', '/').Trim('/');
             foreach (string dir in ResourceFolders())
             {
-                string basePath = Path.Combine(dir, relative.Replace('/', Path.DirectorySeparatorChar));
+                string basePath = Path.Combine(dir, path);
                 string folder = Path.GetDirectoryName(basePath);
                 if (!Directory.Exists(folder))
                 {
@@ -75,7 +46,7 @@ namespace UnityEngine
                 string fileName = Path.GetFileName(basePath);
                 foreach (string file in Directory.GetFiles(folder))
                 {
-                    if (Path.GetFileNameWithoutExtension(file) != fileName || !systemTypeInstance.IsAssignableFrom(AssetType(file)))
+                    if (Path.GetFileNameWithoutExtension(file) != fileName || !type.IsAssignableFrom(AssetType(file)))
                     {
                         continue;
                     }
@@ -101,21 +72,13 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>
-        /// An asset built into the engine, loaded with it: here only its fonts ("Arial.ttf" and the
-        /// like), one object per path; null for anything else.
-        /// </summary>
+        /// <summary>An asset built into the engine: here only its fonts ("Arial.ttf"), one object per path.</summary>
         public static T GetBuiltinResource<T>(string path) where T : Object
         {
-            if (typeof(T) != typeof(Font) || string.IsNullOrEmpty(path) || !path.EndsWith(".ttf", StringComparison.OrdinalIgnoreCase))
-            {
-                Debug.LogError("The resource " + path + " could not be loaded from the resource file!");
-                return null;
-            }
             lock (s_Cache)
             {
                 Object asset;
-                if (!s_Cache.TryGetValue("builtin:" + path, out asset) || asset == null)
+                if (!s_Cache.TryGetValue("builtin:" + path, out asset))
                 {
                     asset = new Font(Path.GetFileNameWithoutExtension(path));
                     s_Cache["builtin:" + path] = asset;
@@ -141,76 +104,43 @@ namespace UnityEngine
 
         private static List<string> ResourceFolders()
         {
-            List<string> folders = new List<string>();
-            string root = Application.dataPath;
-            if (!Directory.Exists(root))
-            {
-                return folders;
-            }
-            if (Path.GetFileName(root) == "Resources")
-            {
-                folders.Add(root);
-            }
-            folders.AddRange(Directory.GetDirectories(root, "Resources", SearchOption.AllDirectories));
+            List<string> folders = new List<string>(Directory.GetDirectories(Application.dataPath, "Resources", SearchOption.AllDirectories));
             folders.Sort(StringComparer.Ordinal);
             return folders;
         }
 
         private static Type AssetType(string file)
         {
-            string ext = Path.GetExtension(file).ToLowerInvariant();
-            if (Array.IndexOf(s_TextExtensions, ext) >= 0)
+            switch (Path.GetExtension(file).ToLowerInvariant())
             {
-                return typeof(TextAsset);
+                case ".txt":
+                case ".json":
+                    return typeof(TextAsset);
+                case ".prefab":
+                    return typeof(GameObject);
+                default:
+                    return typeof(void);
             }
-            if (Array.IndexOf(s_ImageExtensions, ext) >= 0)
-            {
-                return typeof(Texture2D);
-            }
-            if (ext == ".prefab")
-            {
-                return typeof(GameObject);
-            }
-            if (ext == ".wav")
-            {
-                return typeof(AudioClip);
-            }
-            return typeof(void);
         }
 
         private static Object LoadFile(string file)
         {
             string name = Path.GetFileNameWithoutExtension(file);
-            Type type = AssetType(file);
             try
             {
-                if (type == typeof(TextAsset))
+                if (AssetType(file) == typeof(TextAsset))
                 {
-                    return new TextAsset(name, File.ReadAllBytes(file));
+                    return new TextAsset(name, File.ReadAllText(file));
                 }
-                if (type == typeof(GameObject))
-                {
-                    GameObject template = PrefabJson.Read(File.ReadAllText(file));
-                    template.name = name;
-                    return template;
-                }
-                if (type == typeof(Texture2D))
-                {
-                    Texture2D tex = new Texture2D(2, 2);
-                    tex.name = name;
-                    tex.LoadImage(File.ReadAllBytes(file));
-                    return tex;
-                }
-                if (type == typeof(AudioClip))
-                {
-                    return Wav.Decode(name, File.ReadAllBytes(file));
-                }
+                GameObject template = PrefabJson.Read(File.ReadAllText(file));
+                template.name = name;
+                return template;
             }
             catch (Exception e)
             {
                 Debug.LogError("Resources: cannot load " + file + ": " + e.Message);
+                return null;
             }
-            return null;
         }
     }
 }

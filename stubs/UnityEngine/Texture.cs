@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Texture, Texture2D, RenderTexture and Sprite. Pixels live in a Color[] buffer
-// (rows bottom first); LoadImage reads PNG/JPEG sizes (PNG pixels are decoded when asked for) and EncodeToPNG
+// (rows bottom first); LoadImage reads the PNG size (pixels are decoded when asked for) and EncodeToPNG
 // writes a real PNG.
 using System;
 using System.Collections.Generic;
@@ -16,35 +16,24 @@ namespace UnityEngine
 
     public enum FilterMode
     {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public enum TextureFormat
     {
         Alpha8 = 1,
-        ARGB4444 = 2,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGB24 = 3
     }
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        RGB565 = 4,
-        ARGB4444 = 5,
-        ARGB1555 = 6,
-        Default = 7
+        ARGB32 = 0
     }
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
+        public virtual int width { get { return 0; } }
+        public virtual int height { get { return 0; } }
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
@@ -63,22 +52,20 @@ namespace UnityEngine
         private Color[] m_Pixels;
         private byte[] m_PngBytes;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true)
-        {
-        }
-
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+        public Texture2D(int width, int height)
         {
             name = "";
             m_Width = Math.Max(0, width);
             m_Height = Math.Max(0, height);
-            this.format = format;
         }
 
-        public override int width { get { return m_Width; } set { } }
-        public override int height { get { return m_Height; } set { } }
+        /// <summary>Pixels are kept as colours whatever the format.</summary>
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height)
+        {
+        }
 
-        public TextureFormat format { get; private set; }
+        public override int width { get { return m_Width; } }
+        public override int height { get { return m_Height; } }
 
         internal override Object CloneAsset()
         {
@@ -105,77 +92,21 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Takes the size of a PNG (IHDR) or JPEG (SOF) image; PNG pixels are decoded when first
-        /// needed. Other data leaves the texture as it was and returns false.
+        /// Takes the size of a PNG image (IHDR); its pixels are decoded when first needed. Other
+        /// data leaves the texture as it was and returns false.
         /// </summary>
         public bool LoadImage(byte[] data)
         {
             int w, h;
-            if (PngCodec.ReadSize(data, out w, out h))
-            {
-                m_Width = w;
-                m_Height = h;
-                format = TextureFormat.ARGB32;
-                m_Pixels = null;
-                m_PngBytes = (byte[])data.Clone();
-                return true;
-            }
-            if (ReadJpegSize(data, out w, out h))
-            {
-                m_Width = w;
-                m_Height = h;
-                format = TextureFormat.RGB24;
-                m_Pixels = null;
-                m_PngBytes = null;
-                return true;
-            }
-            return false;
-        }
-
-        private static bool ReadJpegSize(byte[] d, out int w, out int h)
-        {
-            w = h = 0;
-            if (d == null || d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8)
+            if (!PngCodec.ReadSize(data, out w, out h))
             {
                 return false;
             }
-            int i = 2;
-            while (i + 3 < d.Length)
-            {
-                if (d[i] != 0xFF)
-                {
-                    return false;
-                }
-                byte marker = d[i + 1];
-                if (marker == 0xFF)
-                {
-                    i++;
-                    continue;
-                }
-                if (marker == 0xD8 || marker == 0x01 || (marker >= 0xD0 && marker <= 0xD7))
-                {
-                    i += 2;
-                    continue;
-                }
-                int len = (d[i + 2] << 8) | d[i + 3];
-                bool sof = marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC;
-                if (sof)
-                {
-                    if (i + 8 >= d.Length)
-                    {
-                        return false;
-                    }
-                    h = (d[i + 5] << 8) | d[i + 6];
-                    w = (d[i + 7] << 8) | d[i + 8];
-                    return w > 0 && h > 0;
-                }
-                if (marker == 0xD9 || marker == 0xDA)
-                {
-                    return false;
-                }
-                i += 2 + len;
-            }
-            return false;
+            m_Width = w;
+            m_Height = h;
+            m_Pixels = null;
+            m_PngBytes = (byte[])data.Clone();
+            return true;
         }
 
         public Color[] GetPixels()
@@ -199,16 +130,12 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Reads a rectangle of the active RenderTexture into this texture at (destX, destY). With
-        /// no active target the screen is read, and the screen keeps nothing drawn: opaque black.
+        /// Reads a rectangle of the screen into this texture at (destX, destY). The screen keeps
+        /// nothing drawn: opaque black.
         /// </summary>
         public void ReadPixels(Rect source, int destX, int destY)
         {
             Color[] dst = PixelBuffer(true);
-            RenderTexture rt = RenderTexture.active;
-            Color[] src = rt == null ? null : rt.PixelBuffer(false);
-            int sw = rt == null ? Screen.width : rt.width;
-            int sh = rt == null ? Screen.height : rt.height;
             int x0 = (int)source.x;
             int y0 = (int)source.y;
             int w = (int)source.width;
@@ -221,11 +148,11 @@ namespace UnityEngine
                     int sy = y0 + y;
                     int dx = destX + x;
                     int dy = destY + y;
-                    if (sx < 0 || sy < 0 || sx >= sw || sy >= sh || dx < 0 || dy < 0 || dx >= m_Width || dy >= m_Height)
+                    if (sx < 0 || sy < 0 || sx >= Screen.width || sy >= Screen.height || dx < 0 || dy < 0 || dx >= m_Width || dy >= m_Height)
                     {
                         continue;
                     }
-                    dst[dy * m_Width + dx] = src == null ? new Color(0f, 0f, 0f, 1f) : src[sy * sw + sx];
+                    dst[dy * m_Width + dx] = new Color(0f, 0f, 0f, 1f);
                 }
             }
         }
@@ -242,22 +169,21 @@ namespace UnityEngine
 
         private int m_Width;
         private int m_Height;
+        private int m_Depth;
         private Color[] m_Pixels;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.ARGB32)
         {
         }
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        private RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             name = "";
             m_Width = width;
             m_Height = height;
-            this.depth = depth;
-            this.format = format == RenderTextureFormat.Default ? RenderTextureFormat.ARGB32 : format;
+            m_Depth = depth;
+            this.format = format;
         }
-
-        public static RenderTexture active { get; set; }
 
         internal override Object CloneAsset()
         {
@@ -266,10 +192,9 @@ namespace UnityEngine
             return copy;
         }
 
-        public override int width { get { return m_Width; } set { m_Width = value; m_Pixels = null; } }
-        public override int height { get { return m_Height; } set { m_Height = value; m_Pixels = null; } }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
+        public override int width { get { return m_Width; } }
+        public override int height { get { return m_Height; } }
+        public RenderTextureFormat format { get; }
 
         /// <summary>Only allocated once something is drawn into it (Blit from pixels, Camera.Render).</summary>
         internal override Color[] PixelBuffer(bool create)
@@ -281,26 +206,15 @@ namespace UnityEngine
             return m_Pixels;
         }
 
-        public static RenderTexture GetTemporary(int width, int height)
-        {
-            return GetTemporary(width, height, 0, RenderTextureFormat.Default);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-        {
-            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
-        }
-
         /// <summary>Reuses a released texture of the same size, depth and format, else makes one.</summary>
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
-            RenderTextureFormat f = format == RenderTextureFormat.Default ? RenderTextureFormat.ARGB32 : format;
             lock (s_Pool)
             {
                 for (int i = 0; i < s_Pool.Count; i++)
                 {
                     RenderTexture rt = s_Pool[i];
-                    if (rt.m_Width == width && rt.m_Height == height && rt.depth == depthBuffer && rt.format == f)
+                    if (rt.m_Width == width && rt.m_Height == height && rt.m_Depth == depthBuffer && rt.format == format)
                     {
                         s_Pool.RemoveAt(i);
                         if (rt != null)
@@ -311,7 +225,7 @@ namespace UnityEngine
                     }
                 }
             }
-            return new RenderTexture(width, height, depthBuffer, f);
+            return new RenderTexture(width, height, depthBuffer, format);
         }
 
         public static void ReleaseTemporary(RenderTexture temp)
@@ -334,13 +248,10 @@ namespace UnityEngine
     {
         private Sprite()
         {
+            name = "";
         }
 
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
-        /// <summary>pivot is given normalized (0..1) and kept in pixels, as the engine reports it.</summary>
+        /// <summary>Nothing reads a sprite's parts back, so it keeps none.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             if ((object)texture == null)
@@ -348,16 +259,11 @@ namespace UnityEngine
                 Debug.LogError("Sprite.Create: texture is null");
                 return null;
             }
-            Sprite s = new Sprite();
-            s.name = "";
-            s.texture = texture;
-            s.rect = rect;
-            s.pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
-            return s;
+            return new Sprite();
         }
     }
 
-    /// <summary>PNG size reading, decoding (8-bit outputs from any bit depth, non-interlaced) and RGBA8 encoding.</summary>
+    /// <summary>PNG size reading, decoding (8-bit RGB/RGBA, non-interlaced) and RGBA8 encoding.</summary>
     internal static class PngCodec
     {
         private static readonly byte[] Signature = { 137, 80, 78, 71, 13, 10, 26, 10 };
@@ -391,7 +297,10 @@ namespace UnityEngine
             return (d[i] << 24) | (d[i + 1] << 16) | (d[i + 2] << 8) | d[i + 3];
         }
 
-        /// <summary>Decodes to a w×h buffer, bottom row first. Undecodable data gives a clear buffer.</summary>
+        /// <summary>
+        /// Decodes an 8-bit RGB or RGBA non-interlaced PNG (the content's images and what
+        /// EncodeToPNG writes) to a w×h buffer, bottom row first. Other data gives a clear buffer.
+        /// </summary>
         public static Color[] Decode(byte[] d, int w, int h)
         {
             Color[] result = new Color[w * h];
@@ -400,58 +309,30 @@ namespace UnityEngine
                 int bitDepth = d[24];
                 int colorType = d[25];
                 int interlace = d[28];
-                if (interlace != 0)
+                if (bitDepth != 8 || (colorType != 2 && colorType != 6) || interlace != 0)
                 {
-                    Debug.LogWarning("PNG: interlaced images are not decoded by the stand-in");
+                    Debug.LogWarning("PNG: only 8-bit RGB/RGBA non-interlaced images are decoded by the stand-in");
                     return result;
                 }
-                byte[] palette = null;
-                byte[] paletteAlpha = null;
-                int[] transparentKey = null;
                 MemoryStream idat = new MemoryStream();
                 int pos = 8;
                 while (pos + 8 <= d.Length)
                 {
                     int len = ReadInt(d, pos);
                     string type = System.Text.Encoding.ASCII.GetString(d, pos + 4, 4);
-                    int data = pos + 8;
                     if (type == "IDAT")
                     {
-                        idat.Write(d, data, len);
-                    }
-                    else if (type == "PLTE")
-                    {
-                        palette = new byte[len];
-                        Array.Copy(d, data, palette, 0, len);
-                    }
-                    else if (type == "tRNS")
-                    {
-                        if (colorType == 3)
-                        {
-                            paletteAlpha = new byte[len];
-                            Array.Copy(d, data, paletteAlpha, 0, len);
-                        }
-                        else if (colorType == 0 && len >= 2)
-                        {
-                            transparentKey = new int[] { (d[data] << 8) | d[data + 1] };
-                        }
-                        else if (colorType == 2 && len >= 6)
-                        {
-                            transparentKey = new int[] { (d[data] << 8) | d[data + 1], (d[data + 2] << 8) | d[data + 3], (d[data + 4] << 8) | d[data + 5] };
-                        }
+                        idat.Write(d, pos + 8, len);
                     }
                     else if (type == "IEND")
                     {
                         break;
                     }
-                    pos = data + len + 4;
+                    pos += 12 + len;
                 }
 
-                int channels = colorType == 0 ? 1 : colorType == 2 ? 3 : colorType == 3 ? 1 : colorType == 4 ? 2 : 4;
-                int bitsPerPixel = channels * bitDepth;
-                int bpp = Math.Max(1, bitsPerPixel / 8);
-                int stride = (w * bitsPerPixel + 7) / 8;
-
+                int bpp = colorType == 6 ? 4 : 3;
+                int stride = w * bpp;
                 byte[] raw;
                 idat.Position = 0;
                 using (ZLibStream z = new ZLibStream(idat, CompressionMode.Decompress))
@@ -463,7 +344,6 @@ namespace UnityEngine
 
                 byte[] prev = new byte[stride];
                 byte[] cur = new byte[stride];
-                int maxSample = (1 << bitDepth) - 1;
                 for (int y = 0; y < h; y++)
                 {
                     int rowStart = y * (stride + 1);
@@ -471,57 +351,14 @@ namespace UnityEngine
                     {
                         break;
                     }
-                    int filter = raw[rowStart];
                     Array.Copy(raw, rowStart + 1, cur, 0, stride);
-                    Unfilter(filter, cur, prev, bpp);
-
+                    Unfilter(raw[rowStart], cur, prev, bpp);
                     int outRow = (h - 1 - y) * w;
-                    int[] s = new int[channels];
                     for (int x = 0; x < w; x++)
                     {
-                        for (int c = 0; c < channels; c++)
-                        {
-                            s[c] = Sample(cur, x * channels + c, bitDepth);
-                        }
-                        float r, g, b, a = 1f;
-                        if (colorType == 3)
-                        {
-                            int idx = s[0];
-                            r = palette != null && idx * 3 + 2 < palette.Length ? palette[idx * 3] / 255f : 0f;
-                            g = palette != null && idx * 3 + 2 < palette.Length ? palette[idx * 3 + 1] / 255f : 0f;
-                            b = palette != null && idx * 3 + 2 < palette.Length ? palette[idx * 3 + 2] / 255f : 0f;
-                            if (paletteAlpha != null && idx < paletteAlpha.Length)
-                            {
-                                a = paletteAlpha[idx] / 255f;
-                            }
-                        }
-                        else if (channels <= 2)
-                        {
-                            r = g = b = (float)s[0] / maxSample;
-                            if (channels == 2)
-                            {
-                                a = (float)s[1] / maxSample;
-                            }
-                            else if (transparentKey != null && s[0] == transparentKey[0])
-                            {
-                                a = 0f;
-                            }
-                        }
-                        else
-                        {
-                            r = (float)s[0] / maxSample;
-                            g = (float)s[1] / maxSample;
-                            b = (float)s[2] / maxSample;
-                            if (channels == 4)
-                            {
-                                a = (float)s[3] / maxSample;
-                            }
-                            else if (transparentKey != null && s[0] == transparentKey[0] && s[1] == transparentKey[1] && s[2] == transparentKey[2])
-                            {
-                                a = 0f;
-                            }
-                        }
-                        result[outRow + x] = new Color(r, g, b, a);
+                        int i = x * bpp;
+                        float a = bpp == 4 ? cur[i + 3] / 255f : 1f;
+                        result[outRow + x] = new Color(cur[i] / 255f, cur[i + 1] / 255f, cur[i + 2] / 255f, a);
                     }
                     byte[] t = prev;
                     prev = cur;
@@ -533,21 +370,6 @@ namespace UnityEngine
                 Debug.LogWarning("PNG decode failed: " + e.Message);
             }
             return result;
-        }
-
-        private static int Sample(byte[] row, int index, int bitDepth)
-        {
-            if (bitDepth == 8)
-            {
-                return row[index];
-            }
-            if (bitDepth == 16)
-            {
-                return (row[index * 2] << 8) | row[index * 2 + 1];
-            }
-            int bitPos = index * bitDepth;
-            int shift = 8 - bitDepth - (bitPos % 8);
-            return (row[bitPos / 8] >> shift) & ((1 << bitDepth) - 1);
         }
 
         private static void Unfilter(int filter, byte[] cur, byte[] prev, int bpp)

@@ -1,11 +1,9 @@
 // Stand-in for the Unity engine: Transform (hierarchy and local/world position, rotation, scale).
-using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> m_Children = new List<Transform>();
         private Transform m_Parent;
@@ -32,30 +30,15 @@ namespace UnityEngine
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
-            if (ReferenceEquals(parent, null) || parent.m_Destroyed)
-            {
-                parent = null;
-            }
             if (ReferenceEquals(parent, m_Parent))
             {
                 return;
-            }
-            for (Transform p = parent; p != null; p = p.m_Parent)
-            {
-                if (ReferenceEquals(p, this))
-                {
-                    Debug.LogError("SetParent: a transform cannot become a child of itself or of its children");
-                    return;
-                }
             }
             Vector3 worldPos = position;
             Quaternion worldRot = rotation;
             Vector3 worldScale = lossyScale;
 
-            if (m_Parent != null)
-            {
-                m_Parent.m_Children.Remove(this);
-            }
+            DetachFromParent();
             m_Parent = parent;
             if (parent != null)
             {
@@ -69,21 +52,17 @@ namespace UnityEngine
                 Vector3 ps = parent == null ? new Vector3(1f, 1f, 1f) : parent.lossyScale;
                 m_LocalScale = new Vector3(Div(worldScale.x, ps.x), Div(worldScale.y, ps.y), Div(worldScale.z, ps.z));
             }
-            if (m_GameObject != null)
-            {
-                UnityPlayer.RefreshActivation(m_GameObject);
-            }
+            UnityPlayer.RefreshActivation(m_GameObject);
         }
 
-        /// <summary>Links under a parent keeping the local pose, without messages (copies and templates).</summary>
+        /// <summary>Links under a parent keeping the local pose, without messages (templates under construction).</summary>
         internal void SetParentRaw(Transform parent)
         {
-            DetachFromParent();
             m_Parent = parent;
             parent.m_Children.Add(this);
         }
 
-        /// <summary>Unparents without keeping the world pose or running messages (tear-down).</summary>
+        /// <summary>Unparents without keeping the world pose or running messages.</summary>
         internal void DetachFromParent()
         {
             if (m_Parent != null)
@@ -116,36 +95,19 @@ namespace UnityEngine
             return m_Children[index];
         }
 
+        /// <summary>The descendant at a '/' separated path of child names.</summary>
         public Transform Find(string name)
         {
             Transform t = this;
             foreach (string part in name.Split('/'))
             {
-                if (part.Length == 0)
-                {
-                    continue;
-                }
-                Transform found = null;
-                foreach (Transform child in t.m_Children)
-                {
-                    if (child.name == part)
-                    {
-                        found = child;
-                        break;
-                    }
-                }
-                if (found == null)
+                t = t.m_Children.Find(child => child.name == part);
+                if (t == null)
                 {
                     return null;
                 }
-                t = found;
             }
             return t;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Transform>(m_Children).GetEnumerator();
         }
 
         // ---- local pose ----
@@ -168,12 +130,6 @@ namespace UnityEngine
             set { m_LocalScale = value; }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { m_LocalRotation = Quaternion.Euler(value); }
-        }
-
         // ---- world pose ----
 
         public Vector3 position
@@ -186,12 +142,6 @@ namespace UnityEngine
         {
             get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
             set { m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
         }
 
         public Vector3 lossyScale

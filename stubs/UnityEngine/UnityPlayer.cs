@@ -17,7 +17,6 @@ namespace UnityEngine
             NextFrame,
             Seconds,
             EndOfFrame,
-            FixedUpdate,
             Coroutine,
             Condition
         }
@@ -59,7 +58,6 @@ namespace UnityEngine
                     CallMessage(mb, "FixedUpdate");
                 }
             }
-            ResumeCoroutines(WaitKind.FixedUpdate);
 
             foreach (MonoBehaviour mb in LiveBehaviours())
             {
@@ -337,7 +335,7 @@ namespace UnityEngine
                     CallMessage(mb, "OnDisable");
                 }
                 // Deactivating a GameObject stops the coroutines of its scripts.
-                StopCoroutines(mb, c => true);
+                StopCoroutines(mb, null);
             }
         }
 
@@ -380,19 +378,11 @@ namespace UnityEngine
             Component c = obj as Component;
             if (c != null)
             {
-                if (c is Transform)
-                {
-                    Debug.LogError("Can't destroy Transform component of '" + c.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead.");
-                    return;
-                }
                 TearDown(c);
-                if (c.m_GameObject != null)
-                {
-                    c.m_GameObject.m_Components.Remove(c);
-                }
+                c.m_GameObject.m_Components.Remove(c);
                 return;
             }
-            obj.DestroyInternal();
+            obj.m_Destroyed = true;
         }
 
         private static void DestroyTree(GameObject go)
@@ -414,7 +404,7 @@ namespace UnityEngine
             {
                 DestroyTree(child.gameObject);
             }
-            go.DestroyInternal();
+            go.m_Destroyed = true;
             s_GameObjects.Remove(go);
         }
 
@@ -432,13 +422,13 @@ namespace UnityEngine
                     mb.m_EnableCalled = false;
                     CallMessage(mb, "OnDisable");
                 }
-                StopCoroutines(mb, co => true);
+                StopCoroutines(mb, null);
                 if (mb.m_Awoken)
                 {
                     CallMessage(mb, "OnDestroy");
                 }
             }
-            c.DestroyInternal();
+            c.m_Destroyed = true;
         }
 
         // ---- messages ----
@@ -484,7 +474,7 @@ namespace UnityEngine
                 IEnumerator routine = result as IEnumerator;
                 if (routine != null)
                 {
-                    StartCoroutine(mb, routine, method.Name);
+                    StartCoroutine(mb, routine);
                 }
             }
             catch (TargetInvocationException e)
@@ -498,7 +488,7 @@ namespace UnityEngine
         }
 
         /// <summary>The method a message of that name reaches: one parameter taking value, else none.</summary>
-        internal static MethodInfo FindMessageMethod(Type type, string name, object value)
+        private static MethodInfo FindMessageMethod(Type type, string name, object value)
         {
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
             {
@@ -578,9 +568,9 @@ namespace UnityEngine
         /// One camera's image-effect pass: OnPreRender on its scripts, the OnRenderImage chain from a
         /// frame texture to the camera's target (or a screen texture), then OnPostRender.
         /// </summary>
-        public static void RenderCamera(Camera cam)
+        private static void RenderCamera(Camera cam)
         {
-            if (cam == null || !cam.enabled || !cam.gameObject.activeInHierarchy)
+            if (!cam.enabled || !cam.gameObject.activeInHierarchy)
             {
                 return;
             }
@@ -647,7 +637,7 @@ namespace UnityEngine
 
         // ---- coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null)
             {
@@ -661,17 +651,17 @@ namespace UnityEngine
             Coroutine co = new Coroutine();
             co.m_Owner = owner;
             co.m_Routine = routine;
-            co.m_MethodName = methodName;
             s_Coroutines.Add(co);
             Step(co);
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> match)
+        /// <summary>Stops the owner's coroutines running that routine, or all of them when routine is null.</summary>
+        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
         {
             foreach (Coroutine co in s_Coroutines.ToArray())
             {
-                if (ReferenceEquals(co.m_Owner, owner) && !co.m_Done && match(co))
+                if (ReferenceEquals(co.m_Owner, owner) && !co.m_Done && (routine == null || co.m_Routine == routine))
                 {
                     co.m_Stopped = true;
                     co.m_Done = true;
@@ -715,13 +705,9 @@ namespace UnityEngine
 
         private static void SetWait(Coroutine co, object current)
         {
-            co.m_WaitOn = null;
-            co.m_Condition = null;
-            if (current == null)
-            {
-                co.m_WaitKind = WaitKind.NextFrame;
-            }
-            else if (current is WaitForSeconds)
+            co.m_WaitOn = current as Coroutine;
+            co.m_WaitFor = current as CustomYieldInstruction;
+            if (current is WaitForSeconds)
             {
                 co.m_WaitKind = WaitKind.Seconds;
                 // Game seconds, as in Unity: Time.timeScale (as it is now) shortens or stretches the wait.
@@ -731,47 +717,19 @@ namespace UnityEngine
             {
                 co.m_WaitKind = WaitKind.EndOfFrame;
             }
-            else if (current is WaitForFixedUpdate)
-            {
-                co.m_WaitKind = WaitKind.FixedUpdate;
-            }
-            else if (current is Coroutine)
+            else if (co.m_WaitOn != null)
             {
                 co.m_WaitKind = WaitKind.Coroutine;
-                co.m_WaitOn = (Coroutine)current;
             }
-            else if (current is CustomYieldInstruction)
+            else if (co.m_WaitFor != null)
             {
-                CustomYieldInstruction custom = (CustomYieldInstruction)current;
+                // WWW: waited for until it is done.
                 co.m_WaitKind = WaitKind.Condition;
-                co.m_Condition = () => !custom.keepWaiting;
-            }
-            else if (current is AsyncOperation)
-            {
-                AsyncOperation op = (AsyncOperation)current;
-                co.m_WaitKind = WaitKind.Condition;
-                co.m_Condition = () => op.isDone;
-            }
-            else if (current is IEnumerator)
-            {
-                // A yielded enumerator runs as a nested coroutine of the same script.
-                co.m_WaitKind = WaitKind.Coroutine;
-                co.m_WaitOn = StartCoroutine(co.m_Owner, (IEnumerator)current, null);
             }
             else
             {
-                // Anything with a bool isDone (WWW, web requests) is waited for until it is done.
-                PropertyInfo isDone = current.GetType().GetProperty("isDone", BindingFlags.Instance | BindingFlags.Public);
-                if (isDone != null && isDone.PropertyType == typeof(bool))
-                {
-                    object target = current;
-                    co.m_WaitKind = WaitKind.Condition;
-                    co.m_Condition = () => (bool)isDone.GetValue(target, null);
-                }
-                else
-                {
-                    co.m_WaitKind = WaitKind.NextFrame;
-                }
+                // null or a number: the next frame.
+                co.m_WaitKind = WaitKind.NextFrame;
             }
         }
 
@@ -784,17 +742,9 @@ namespace UnityEngine
                 case WaitKind.Seconds:
                     return RealTime >= co.m_ResumeAt;
                 case WaitKind.Coroutine:
-                    return co.m_WaitOn == null || (co.m_WaitOn.m_Done && !co.m_WaitOn.m_Stopped);
+                    return co.m_WaitOn.m_Done && !co.m_WaitOn.m_Stopped;
                 case WaitKind.Condition:
-                    try
-                    {
-                        return co.m_Condition();
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                        return true;
-                    }
+                    return !co.m_WaitFor.keepWaiting;
                 default:
                     return false;
             }
@@ -814,14 +764,9 @@ namespace UnityEngine
                 {
                     due = co.m_WaitKind == WaitKind.EndOfFrame;
                 }
-                else if (phase == WaitKind.FixedUpdate)
-                {
-                    due = co.m_WaitKind == WaitKind.FixedUpdate && co.m_StepFrame < frame;
-                }
                 else
                 {
-                    due = co.m_WaitKind != WaitKind.EndOfFrame && co.m_WaitKind != WaitKind.FixedUpdate
-                        && co.m_StepFrame < frame && Ready(co);
+                    due = co.m_WaitKind != WaitKind.EndOfFrame && co.m_StepFrame < frame && Ready(co);
                 }
                 if (due)
                 {

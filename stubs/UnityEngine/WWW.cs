@@ -14,10 +14,7 @@ namespace UnityEngine
 {
     public enum ThreadPriority
     {
-        Low = 0,
-        BelowNormal = 1,
-        Normal = 2,
-        High = 4
+        BelowNormal = 1
     }
 
     public class WWW : CustomYieldInstruction, IDisposable
@@ -37,9 +34,6 @@ namespace UnityEngine
         private long m_BytesDownloaded;
         private long m_ContentLength = -1;
         private long m_BytesUploaded;
-        private string m_Charset;
-        private Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
-        private Texture2D m_Texture;
         private AudioClip m_AudioClip;
 
         public WWW(string url)
@@ -56,11 +50,6 @@ namespace UnityEngine
             Start();
         }
 
-        public string url
-        {
-            get { return m_Url; }
-        }
-
         public bool isDone
         {
             get { return m_IsDone; }
@@ -71,7 +60,7 @@ namespace UnityEngine
             get { return !m_IsDone; }
         }
 
-        public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
+        public ThreadPriority threadPriority { get; set; }
 
         public float progress
         {
@@ -102,11 +91,6 @@ namespace UnityEngine
             }
         }
 
-        public int bytesDownloaded
-        {
-            get { return (int)Interlocked.Read(ref m_BytesDownloaded); }
-        }
-
         /// <summary>Null on success; the failure (or the HTTP status line for status 400 and up) otherwise.</summary>
         public string error
         {
@@ -120,51 +104,7 @@ namespace UnityEngine
 
         public string text
         {
-            get
-            {
-                if (!m_IsDone || m_Bytes == null)
-                {
-                    return string.Empty;
-                }
-                return DecodeText(m_Bytes, m_Charset);
-            }
-        }
-
-        public Dictionary<string, string> responseHeaders
-        {
-            get { return m_IsDone ? m_ResponseHeaders : new Dictionary<string, string>(); }
-        }
-
-        public Texture2D texture
-        {
-            get
-            {
-                if (!m_IsDone)
-                {
-                    return null;
-                }
-                if (m_Texture == null)
-                {
-                    m_Texture = new Texture2D(2, 2);
-                    m_Texture.LoadImage(bytes);
-                }
-                return m_Texture;
-            }
-        }
-
-        public AudioClip audioClip
-        {
-            get { return GetAudioClip(true, false); }
-        }
-
-        public AudioClip GetAudioClip()
-        {
-            return GetAudioClip(true, false);
-        }
-
-        public AudioClip GetAudioClip(bool threeD)
-        {
-            return GetAudioClip(threeD, false);
+            get { return m_IsDone && m_Bytes != null ? Encoding.UTF8.GetString(m_Bytes) : string.Empty; }
         }
 
         /// <summary>Decodes the downloaded bytes as a 16-bit PCM WAV file.</summary>
@@ -176,7 +116,7 @@ namespace UnityEngine
             }
             if (m_AudioClip == null)
             {
-                m_AudioClip = DecodeWav(m_Bytes, ClipName());
+                m_AudioClip = Wav.Decode(ClipName(), m_Bytes);
             }
             return m_AudioClip;
         }
@@ -191,11 +131,6 @@ namespace UnityEngine
 
         public static string EscapeURL(string s)
         {
-            return EscapeURL(s, Encoding.UTF8);
-        }
-
-        public static string EscapeURL(string s, Encoding e)
-        {
             if (s == null)
             {
                 return null;
@@ -204,25 +139,9 @@ namespace UnityEngine
             {
                 return string.Empty;
             }
-            byte[] raw = e.GetBytes(s);
+            byte[] raw = Encoding.UTF8.GetBytes(s);
             byte[] escaped = WebUtility.UrlEncodeToBytes(raw, 0, raw.Length);
             return Encoding.ASCII.GetString(escaped);
-        }
-
-        public static string UnEscapeURL(string s)
-        {
-            return UnEscapeURL(s, Encoding.UTF8);
-        }
-
-        public static string UnEscapeURL(string s, Encoding e)
-        {
-            if (s == null)
-            {
-                return null;
-            }
-            byte[] raw = Encoding.ASCII.GetBytes(s);
-            byte[] unescaped = WebUtility.UrlDecodeToBytes(raw, 0, raw.Length);
-            return e.GetString(unescaped);
         }
 
         private void Start()
@@ -263,25 +182,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>src's file URLs are "file://" followed by the plain absolute path.</summary>
         private void ReadFile()
         {
             string path = m_Url.Substring("file://".Length);
-            if (path.StartsWith("localhost/", StringComparison.OrdinalIgnoreCase))
-            {
-                path = path.Substring("localhost".Length);
-            }
             if (!File.Exists(path))
             {
-                string unescaped = Uri.UnescapeDataString(path);
-                if (File.Exists(unescaped))
-                {
-                    path = unescaped;
-                }
-                else
-                {
-                    m_Error = "Couldn't open file " + path;
-                    return;
-                }
+                m_Error = "Couldn't open file " + path;
+                return;
             }
             byte[] data = File.ReadAllBytes(path);
             Interlocked.Exchange(ref m_ContentLength, data.Length);
@@ -307,22 +215,9 @@ namespace UnityEngine
             using (HttpResponseMessage response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token))
             {
                 string status = (int)response.StatusCode + " " + response.ReasonPhrase;
-                m_ResponseHeaders["STATUS"] = "HTTP/" + response.Version.ToString(2) + " " + status;
-                foreach (KeyValuePair<string, IEnumerable<string>> header in response.Headers)
-                {
-                    m_ResponseHeaders[header.Key.ToUpperInvariant()] = string.Join(", ", header.Value);
-                }
-                foreach (KeyValuePair<string, IEnumerable<string>> header in response.Content.Headers)
-                {
-                    m_ResponseHeaders[header.Key.ToUpperInvariant()] = string.Join(", ", header.Value);
-                }
                 if (response.Content.Headers.ContentLength.HasValue)
                 {
                     Interlocked.Exchange(ref m_ContentLength, response.Content.Headers.ContentLength.Value);
-                }
-                if (response.Content.Headers.ContentType != null)
-                {
-                    m_Charset = response.Content.Headers.ContentType.CharSet;
                 }
 
                 using (Stream body = await response.Content.ReadAsStreamAsync(token))
@@ -345,8 +240,9 @@ namespace UnityEngine
             }
         }
 
-        // One client per proxy setting, so a proxy set later in the process is honoured.
-        private static HttpClient Client()
+        // One client per proxy setting (http_proxy, else HTTP_PROXY), so a proxy set later in the process is
+        // honoured. The native app stand-in downloads with it too.
+        internal static HttpClient Client()
         {
             string proxy = Environment.GetEnvironmentVariable("http_proxy");
             if (string.IsNullOrEmpty(proxy))
@@ -377,106 +273,13 @@ namespace UnityEngine
 
         private string ClipName()
         {
-            try
+            string path = m_Url;
+            int query = path.IndexOfAny(new char[] { '?', '#' });
+            if (query >= 0)
             {
-                string path = m_Url;
-                int query = path.IndexOfAny(new char[] { '?', '#' });
-                if (query >= 0)
-                {
-                    path = path.Substring(0, query);
-                }
-                return Path.GetFileNameWithoutExtension(path);
+                path = path.Substring(0, query);
             }
-            catch (ArgumentException)
-            {
-                return string.Empty;
-            }
-        }
-
-        private static string DecodeText(byte[] data, string charset)
-        {
-            if (data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF)
-            {
-                return Encoding.UTF8.GetString(data, 3, data.Length - 3);
-            }
-            Encoding encoding = Encoding.UTF8;
-            if (!string.IsNullOrEmpty(charset))
-            {
-                try
-                {
-                    encoding = Encoding.GetEncoding(charset.Trim('"'));
-                }
-                catch (ArgumentException)
-                {
-                    encoding = Encoding.UTF8;
-                }
-            }
-            return encoding.GetString(data);
-        }
-
-        private static AudioClip DecodeWav(byte[] data, string name)
-        {
-            if (data.Length < 12 || Encoding.ASCII.GetString(data, 0, 4) != "RIFF" || Encoding.ASCII.GetString(data, 8, 4) != "WAVE")
-            {
-                Debug.LogError("WWW: the data is not a WAV file: " + name);
-                return null;
-            }
-            int channels = 0;
-            int frequency = 0;
-            int bitsPerSample = 0;
-            int format = 0;
-            int dataOffset = -1;
-            int dataLength = 0;
-            int pos = 12;
-            while (pos + 8 <= data.Length)
-            {
-                string id = Encoding.ASCII.GetString(data, pos, 4);
-                int size = BitConverter.ToInt32(data, pos + 4);
-                int start = pos + 8;
-                if (size < 0 || size > data.Length - start)
-                {
-                    size = data.Length - start;
-                }
-                if (id == "fmt " && size >= 16)
-                {
-                    format = BitConverter.ToUInt16(data, start);
-                    channels = BitConverter.ToUInt16(data, start + 2);
-                    frequency = BitConverter.ToInt32(data, start + 4);
-                    bitsPerSample = BitConverter.ToUInt16(data, start + 14);
-                    if (format == 0xFFFE && size >= 26)
-                    {
-                        // WAVE_FORMAT_EXTENSIBLE: the real format is the first word of the sub-format GUID.
-                        format = BitConverter.ToUInt16(data, start + 24);
-                    }
-                }
-                else if (id == "data")
-                {
-                    dataOffset = start;
-                    dataLength = size;
-                    break;
-                }
-                pos = start + size + (size & 1);
-            }
-            if (format != 1 || bitsPerSample != 16 || channels <= 0 || frequency <= 0 || dataOffset < 0)
-            {
-                Debug.LogError("WWW: only 16-bit PCM WAV files are decoded: " + name);
-                return null;
-            }
-            int count = dataLength / 2;
-            int frames = count / channels;
-            if (frames <= 0)
-            {
-                Debug.LogError("WWW: the WAV file holds no samples: " + name);
-                return null;
-            }
-            float[] samples = new float[frames * channels];
-            for (int i = 0; i < samples.Length; i++)
-            {
-                samples[i] = BitConverter.ToInt16(data, dataOffset + i * 2) / 32768f;
-            }
-            AudioClip clip = AudioClip.Create(name, frames, channels, frequency, false);
-            clip.SetData(samples, 0);
-            return clip;
+            return Path.GetFileNameWithoutExtension(path);
         }
 
         /// <summary>Request body that counts the bytes sent, for uploadProgress.</summary>
@@ -534,15 +337,10 @@ namespace UnityEngine
 
         public void AddField(string fieldName, string value)
         {
-            AddField(fieldName, value, Encoding.UTF8);
-        }
-
-        public void AddField(string fieldName, string value, Encoding e)
-        {
             m_Names.Add(fieldName);
-            m_Values.Add(e.GetBytes(value ?? string.Empty));
+            m_Values.Add(Encoding.UTF8.GetBytes(value ?? string.Empty));
             m_FileNames.Add(null);
-            m_Types.Add("text/plain; charset=\"" + e.WebName + "\"");
+            m_Types.Add("text/plain; charset=\"utf-8\"");
         }
 
         public void AddField(string fieldName, int i)
@@ -550,26 +348,16 @@ namespace UnityEngine
             AddField(fieldName, i.ToString());
         }
 
-        public void AddBinaryData(string fieldName, byte[] contents)
-        {
-            AddBinaryData(fieldName, contents, null, null);
-        }
-
         public void AddBinaryData(string fieldName, byte[] contents, string fileName)
-        {
-            AddBinaryData(fieldName, contents, fileName, null);
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
             m_ContainsFiles = true;
             m_Names.Add(fieldName);
             m_Values.Add(contents ?? new byte[0]);
             m_FileNames.Add(fileName ?? (fieldName + ".dat"));
-            m_Types.Add(mimeType ?? "application/octet-stream");
+            m_Types.Add("application/octet-stream");
         }
 
-        public Dictionary<string, string> headers
+        internal Dictionary<string, string> headers
         {
             get
             {
@@ -586,7 +374,7 @@ namespace UnityEngine
             }
         }
 
-        public byte[] data
+        internal byte[] data
         {
             get
             {

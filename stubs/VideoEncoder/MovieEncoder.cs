@@ -2,7 +2,6 @@
 // recorder). It writes a plain movie file instead of H.264: the text "MPNG1", a line of JSON
 // (width, height, frame rate, quality and the recording's information), then one record per frame:
 // the frame time in milliseconds (Int64), the PNG length (Int32) and the PNG bytes.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -12,7 +11,7 @@ namespace VideoEncoder
 {
     public class MovieEncoder
     {
-        private BinaryWriter m_Writer;
+        private readonly BinaryWriter m_Writer;
 
         /// <summary>Creates (or overwrites) the file at path and writes its header.</summary>
         public MovieEncoder(string path, int width, int height, int frameRate, string quality, IDictionary<string, string> info)
@@ -26,8 +25,6 @@ namespace VideoEncoder
                 ["quality"] = quality,
                 ["info"] = info
             };
-            string directory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path));
-            Directory.CreateDirectory(directory);
             m_Writer = new BinaryWriter(File.Create(path));
             m_Writer.Write(Encoding.ASCII.GetBytes("MPNG1\n"));
             m_Writer.Write(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(header) + "\n"));
@@ -40,25 +37,16 @@ namespace VideoEncoder
         /// <summary>Appends one PNG frame shown at timeMs after the start.</summary>
         public void AddFrame(byte[] png, long timeMs)
         {
-            if (m_Writer == null)
-            {
-                throw new InvalidOperationException("The movie is finished.");
-            }
             m_Writer.Write(timeMs);
             m_Writer.Write(png.Length);
             m_Writer.Write(png);
             FrameCount++;
         }
 
-        /// <summary>Closes the file; later calls do nothing.</summary>
+        /// <summary>Closes the file.</summary>
         public void Finish()
         {
-            if (m_Writer == null)
-            {
-                return;
-            }
             m_Writer.Dispose();
-            m_Writer = null;
         }
     }
 }
