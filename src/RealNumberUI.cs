@@ -6,18 +6,14 @@ using UnityEngine.UI;
 /// </summary>
 public class RealNumberUI : MonoBehaviour
 {
-    private int m_NumberValue;
-
     public int NumberValue
     {
-        get { return m_NumberValue; }
         set
         {
-            m_NumberValue = value;
             Text text = GetComponent<Text>();
             if (text != null)
             {
-                text.text = m_NumberValue.ToString();
+                text.text = value.ToString();
             }
         }
     }

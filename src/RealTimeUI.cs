@@ -6,18 +6,14 @@ using UnityEngine.UI;
 /// </summary>
 public class RealTimeUI : MonoBehaviour
 {
-    private int m_TimeValue;
-
     public int TimeValue
     {
-        get { return m_TimeValue; }
         set
         {
-            m_TimeValue = value;
             Text text = GetComponent<Text>();
             if (text != null)
             {
-                text.text = string.Format("{0}:{1:00}", m_TimeValue / 60, m_TimeValue % 60);
+                text.text = string.Format("{0}:{1:00}", value / 60, value % 60);
             }
         }
     }

@@ -5,27 +5,23 @@ using UnityEngine;
 
 public class UnityBoneWeight
 {
-    public static Dictionary<string, object> toDict(BoneWeight bw)
-    {
-        Dictionary<string, object> dict = new Dictionary<string, object>();
-        dict.Add("type", "BoneWeight");
-        dict.Add("boneIndex0", bw.boneIndex0);
-        dict.Add("boneIndex1", bw.boneIndex1);
-        dict.Add("boneIndex2", bw.boneIndex2);
-        dict.Add("boneIndex3", bw.boneIndex3);
-        dict.Add("weight0", bw.weight0);
-        dict.Add("weight1", bw.weight1);
-        dict.Add("weight2", bw.weight2);
-        dict.Add("weight3", bw.weight3);
-        return dict;
-    }
-
     public static Dictionary<string, object>[] toDictArray(BoneWeight[] bws)
     {
         Dictionary<string, object>[] dicts = new Dictionary<string, object>[bws.Length];
         for (int i = 0; i < dicts.Length; i++)
         {
-            dicts[i] = toDict(bws[i]);
+            BoneWeight bw = bws[i];
+            Dictionary<string, object> dict = new Dictionary<string, object>();
+            dict.Add("type", "BoneWeight");
+            dict.Add("boneIndex0", bw.boneIndex0);
+            dict.Add("boneIndex1", bw.boneIndex1);
+            dict.Add("boneIndex2", bw.boneIndex2);
+            dict.Add("boneIndex3", bw.boneIndex3);
+            dict.Add("weight0", bw.weight0);
+            dict.Add("weight1", bw.weight1);
+            dict.Add("weight2", bw.weight2);
+            dict.Add("weight3", bw.weight3);
+            dicts[i] = dict;
         }
         return dicts;
     }

@@ -15,25 +15,22 @@ public class Utils
     private static readonly HashSet<string> s_GivenStrings = new HashSet<string>();
 
     /// <summary>
-    /// A random name of lower-case letters and digits (side files differ on case-insensitive file
-    /// systems too); a name is not given twice in one run, so side files never overwrite each other.
+    /// A random name of lower-case letters and digits; a name is not given twice in one run, so
+    /// side files never overwrite each other.
     /// </summary>
     public static string RandomString(int length)
     {
-        lock (s_Random)
+        while (true)
         {
-            while (true)
+            char[] chars = new char[length];
+            for (int i = 0; i < length; i++)
             {
-                char[] chars = new char[length];
-                for (int i = 0; i < length; i++)
-                {
-                    chars[i] = Random_Chars[s_Random.Next(Random_Chars.Length)];
-                }
-                string str = new string(chars);
-                if (s_GivenStrings.Add(str))
-                {
-                    return str;
-                }
+                chars[i] = Random_Chars[s_Random.Next(Random_Chars.Length)];
+            }
+            string str = new string(chars);
+            if (s_GivenStrings.Add(str))
+            {
+                return str;
             }
         }
     }

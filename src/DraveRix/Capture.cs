@@ -9,7 +9,7 @@ namespace DraveRix
     /// <summary>
     /// Records the screen into a movie file through the device's encoder: at the end of each frame,
     /// at most Frame_Rate times a second, the screen is read and handed over as a PNG. Paused time
-    /// is left out of the movie. Created on first use when the scene holds none.
+    /// is left out of the movie.
     /// </summary>
     public class Capture : MonoBehaviour
     {
@@ -29,11 +29,6 @@ namespace DraveRix
         {
             get
             {
-                if (s_Instance == null)
-                {
-                    GameObject obj = new GameObject("Capture");
-                    s_Instance = obj.AddComponent<Capture>();
-                }
                 return s_Instance;
             }
         }

@@ -5,64 +5,43 @@ using UnityEngine;
 namespace DraveRix
 {
     /// <summary>
-    /// Persistent string store. Values shared among apps are files under
-    /// persistentDataPath/InfoCache, one per key; the others are kept in PlayerPrefs. A key holds
-    /// one value in one of the two stores.
+    /// Persistent string store shared among apps: one file per key under
+    /// persistentDataPath/InfoCache.
     /// </summary>
     public static class InfoCache
     {
-        private const string Shared_Folder_Name = "InfoCache";
-        private const string Private_Key_Pref = "InfoCache_";
+        private const string Folder_Name = "InfoCache";
 
         /// <summary>
-        /// Returns null when the key has no value in the chosen store.
+        /// Returns null when the key has no value.
         /// </summary>
         public static string ReadInfo(string key, bool shareAmongMaterApp)
         {
-            if (shareAmongMaterApp)
-            {
-                string path = GetSharedFilePath(key);
-                return File.Exists(path) ? File.ReadAllText(path, Encoding.UTF8) : null;
-            }
-            return PlayerPrefs.HasKey(Private_Key_Pref + key) ? PlayerPrefs.GetString(Private_Key_Pref + key) : null;
+            string path = GetFilePath(key);
+            return File.Exists(path) ? File.ReadAllText(path, Encoding.UTF8) : null;
         }
 
         public static void SaveInfo(string key, string value, bool shareAmongMaterApp)
         {
-            DeleteInfo(key);
-            if (shareAmongMaterApp)
-            {
-                string path = GetSharedFilePath(key);
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, value, Encoding.UTF8);
-            }
-            else
-            {
-                PlayerPrefs.SetString(Private_Key_Pref + key, value);
-            }
+            string path = GetFilePath(key);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, value, Encoding.UTF8);
             if (Config.EnableDebugLog())
             {
                 Debug.Log("[Unity] Info saved : " + key);
             }
         }
 
-        /// <summary>
-        /// Removes the key from both stores.
-        /// </summary>
         public static void DeleteInfo(string key)
         {
-            string path = GetSharedFilePath(key);
+            string path = GetFilePath(key);
             if (File.Exists(path))
             {
                 File.Delete(path);
             }
-            if (PlayerPrefs.HasKey(Private_Key_Pref + key))
-            {
-                PlayerPrefs.DeleteKey(Private_Key_Pref + key);
-            }
         }
 
-        private static string GetSharedFilePath(string key)
+        private static string GetFilePath(string key)
         {
             // Keys may hold any character, so the file name is the hex of the key's UTF-8 bytes.
             StringBuilder fileName = new StringBuilder();
@@ -70,7 +49,7 @@ namespace DraveRix
             {
                 fileName.Append(b.ToString("x2"));
             }
-            return Path.Combine(Path.Combine(Application.persistentDataPath, Shared_Folder_Name), fileName.ToString());
+            return Path.Combine(Path.Combine(Application.persistentDataPath, Folder_Name), fileName.ToString());
         }
     }
 }

@@ -41,7 +41,6 @@ namespace DraveRix.MiniJSON
                     Dictionary<string, object> dict = new Dictionary<string, object>();
                     foreach (JsonProperty property in element.EnumerateObject())
                     {
-                        // A repeated key keeps its last value.
                         dict[property.Name] = ReadElement(property.Value);
                     }
                     return dict;
@@ -124,10 +123,6 @@ namespace DraveRix.MiniJSON
                 }
                 builder.Append(']');
             }
-            else if (value is char)
-            {
-                WriteString(builder, value.ToString());
-            }
             else if (value is float)
             {
                 builder.Append(((float)value).ToString("R", CultureInfo.InvariantCulture));
@@ -136,8 +131,7 @@ namespace DraveRix.MiniJSON
             {
                 builder.Append(((double)value).ToString("R", CultureInfo.InvariantCulture));
             }
-            else if (value is int || value is uint || value is long || value is ulong || value is short
-                || value is ushort || value is byte || value is sbyte || value is decimal)
+            else if (value is int || value is long)
             {
                 builder.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
             }

@@ -19,16 +19,9 @@ namespace DraveRix
             m_PoolName = poolName;
             m_MaxCount = maxCount;
 
-            List<object> savedIDs = Json.Deserialize(PlayerPrefs.GetString(m_PoolName, "[]")) as List<object>;
-            if (savedIDs != null)
+            foreach (object id in Json.Deserialize(PlayerPrefs.GetString(m_PoolName, "[]")) as List<object>)
             {
-                foreach (object id in savedIDs)
-                {
-                    if (id is string && !m_IDs.Contains((string)id))
-                    {
-                        m_IDs.Add((string)id);
-                    }
-                }
+                m_IDs.Add((string)id);
             }
             // A pool saved with a larger cap keeps only its most recent IDs.
             Trim();
@@ -69,7 +62,7 @@ namespace DraveRix
 
         private void Trim()
         {
-            while (m_IDs.Count > m_MaxCount && m_IDs.Count > 0)
+            while (m_IDs.Count > m_MaxCount)
             {
                 m_IDs.RemoveAt(m_IDs.Count - 1);
             }

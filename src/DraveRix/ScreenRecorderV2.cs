@@ -4,23 +4,15 @@ namespace DraveRix
 {
     /// <summary>
     /// Screen recording into the path the native side gives; the recording itself is Capture's.
-    /// The video quality set here applies to every recording. Created on first use when the scene
-    /// holds none.
+    /// The video quality set here applies to every recording.
     /// </summary>
     public class ScreenRecorderV2 : MonoBehaviour
     {
-        private static string s_VideoQuality = string.Empty;
-
         private static ScreenRecorderV2 s_Instance;
         public static ScreenRecorderV2 Instance
         {
             get
             {
-                if (s_Instance == null)
-                {
-                    GameObject obj = new GameObject("ScreenRecorderV2");
-                    s_Instance = obj.AddComponent<ScreenRecorderV2>();
-                }
                 return s_Instance;
             }
         }
@@ -28,13 +20,7 @@ namespace DraveRix
         /// <summary>
         /// The quality text last sent by the native side, handed to the encoder as it is.
         /// </summary>
-        public static string VideoQuality
-        {
-            get
-            {
-                return s_VideoQuality;
-            }
-        }
+        public static string VideoQuality { get; private set; } = string.Empty;
 
         void Awake()
         {
@@ -43,7 +29,7 @@ namespace DraveRix
 
         public static void SetVideoQuality(string quality)
         {
-            s_VideoQuality = quality;
+            VideoQuality = quality;
             if (Config.EnableDebugLog())
             {
                 Debug.Log("[Unity] Video quality : " + quality);

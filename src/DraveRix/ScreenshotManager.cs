@@ -6,8 +6,7 @@ using UnityEngine;
 namespace DraveRix
 {
     /// <summary>
-    /// Saves the screen as a PNG under persistentDataPath/Screenshots. Created on first use when
-    /// the scene holds none.
+    /// Saves the screen as a PNG under persistentDataPath/Screenshots.
     /// </summary>
     public class ScreenshotManager : MonoBehaviour
     {
@@ -18,11 +17,6 @@ namespace DraveRix
         {
             get
             {
-                if (s_Instance == null)
-                {
-                    GameObject obj = new GameObject("ScreenshotManager");
-                    s_Instance = obj.AddComponent<ScreenshotManager>();
-                }
                 return s_Instance;
             }
         }
@@ -63,10 +57,7 @@ namespace DraveRix
                 Debug.Log(string.Format("[Unity] Screenshot saved : {0} ({1}x{2})", path, width, height));
             }
 
-            if (callback != null)
-            {
-                callback(path, width, height);
-            }
+            callback(path, width, height);
         }
     }
 }

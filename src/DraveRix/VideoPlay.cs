@@ -5,7 +5,7 @@ namespace DraveRix
 {
     /// <summary>
     /// Plays a local video full screen on a quad of the scene (named by the caller) through the
-    /// AR video player. Created on first use when the scene holds none.
+    /// AR video player.
     /// </summary>
     public class VideoPlay : MonoBehaviour
     {
@@ -17,11 +17,6 @@ namespace DraveRix
         {
             get
             {
-                if (s_Instance == null)
-                {
-                    GameObject obj = new GameObject("VideoPlay");
-                    s_Instance = obj.AddComponent<VideoPlay>();
-                }
                 return s_Instance;
             }
         }

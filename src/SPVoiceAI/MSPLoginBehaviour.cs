@@ -15,41 +15,21 @@ namespace SPVoiceAI
         //是否已登录
         private bool m_isLogin;
 
+        //登录
         void Awake()
         {
-            Login();
-        }
-
-        void OnDestroy()
-        {
-            Logout();
-        }
-
-        /// <summary>
-        /// 登录
-        /// </summary>
-        private void Login()
-        {
-            if (m_isLogin)
-            {
-                return;
-            }
             string login_params = "appid = " + AppID + ", work_dir = " + Application.persistentDataPath;
             int errorCode = MSCDLL.MSPLogin(null, null, login_params);
             m_isLogin = MSPLOG.Debug("MSPLogin", errorCode);
         }
 
-        /// <summary>
-        /// 登出
-        /// </summary>
-        private void Logout()
+        //登出
+        void OnDestroy()
         {
-            if (!m_isLogin)
+            if (m_isLogin)
             {
-                return;
+                MSPLOG.Debug("MSPLogout", MSCDLL.MSPLogout());
             }
-            MSPLOG.Debug("MSPLogout", MSCDLL.MSPLogout());
-            m_isLogin = false;
         }
     }
 }

@@ -286,19 +286,3 @@ namespace UnityEngine
         }
     }
 }
-
-namespace UnityEngine.Serialization
-{
-    // src names this namespace in a using; nothing in it is called.
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace UnityEngine.SceneManagement
-{
-    // src names this namespace in a using; nothing in it is called.
-    internal static class NamespaceMarker
-    {
-    }
-}
