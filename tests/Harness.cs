@@ -104,6 +104,24 @@ namespace Tests
             UnityPlayer.SendMessage(Player.Scene.ReceiverName, method, arg);
         }
 
+        /// <summary>
+        /// ShowARWithIeID and waits until it is built, unless an object of that name (one of its
+        /// nodes) is in the scene already; returns that object.
+        /// </summary>
+        public static GameObject ShowIe(string ieId, string objectName)
+        {
+            GameObject go = GameObject.Find(objectName);
+            if (go == null)
+            {
+                int mark = Mark();
+                Send("ShowARWithIeID", ieId);
+                Assert.Equal("unityBuildCompletedCallBack(" + ieId + ", True)", WaitFor(mark, "unityBuildCompletedCallBack(" + ieId));
+                go = GameObject.Find(objectName);
+            }
+            Assert.NotNull(go);
+            return go;
+        }
+
         /// <summary>Runs frames until a native call starting with prefix comes after mark; returns it, or null.</summary>
         public static string WaitFor(int mark, string prefix, double seconds = 20)
         {

@@ -24,16 +24,7 @@ namespace Tests
         /// <summary>Shows ie 1040 unless its bundle is already shown; returns a component of the bundle.</summary>
         private static T Bundle<T>(string objectName) where T : Component
         {
-            GameObject node = GameObject.Find("middleware1040");
-            if (node == null)
-            {
-                int mark = World.Mark();
-                World.Send("ShowARWithIeID", "1040");
-                Assert.Equal("unityBuildCompletedCallBack(1040, True)", World.WaitFor(mark, "unityBuildCompletedCallBack(1040"));
-                node = GameObject.Find("middleware1040");
-            }
-            Assert.NotNull(node);
-            return node.GetComponent<DraveRix.SPPAssetBundleBehaviour>().BundleRoot.transform.Find(objectName).GetComponent<T>();
+            return World.ShowIe("1040", "middleware1040").GetComponent<DraveRix.SPPAssetBundleBehaviour>().BundleRoot.transform.Find(objectName).GetComponent<T>();
         }
 
         private static List<string> Events(Component c)

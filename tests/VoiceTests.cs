@@ -28,16 +28,7 @@ namespace Tests
         /// <summary>Shows ie 1050 unless its bundle is already in the scene; returns its VoiceCustom.</summary>
         private static VoiceCustom Voice()
         {
-            GameObject go = GameObject.Find("Voice1050");
-            if (go == null)
-            {
-                int mark = World.Mark();
-                World.Send("ShowARWithIeID", "1050");
-                Assert.Equal("unityBuildCompletedCallBack(1050, True)", World.WaitFor(mark, "unityBuildCompletedCallBack(1050"));
-                go = GameObject.Find("Voice1050");
-            }
-            Assert.NotNull(go);
-            return go.GetComponent<VoiceCustom>();
+            return World.ShowIe("1050", "Voice1050").GetComponent<VoiceCustom>();
         }
 
         private static List<string> Events(VoiceCustom voice)
