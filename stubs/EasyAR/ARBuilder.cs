@@ -31,38 +31,29 @@ namespace EasyAR
         /// </summary>
         public List<ImageTrackerBaseBehaviour> ImageTrackerBehaviours
         {
-            get
-            {
-                m_ImageTrackerBehaviours.RemoveAll(b => b == null);
-                return m_ImageTrackerBehaviours;
-            }
+            get { return Live(m_ImageTrackerBehaviours); }
         }
 
         public List<ARCameraBaseBehaviour> ARCameraBehaviours
         {
-            get
-            {
-                m_ARCameraBehaviours.RemoveAll(b => b == null);
-                return m_ARCameraBehaviours;
-            }
+            get { return Live(m_ARCameraBehaviours); }
         }
 
         internal List<DeviceAbstractBehaviour> Devices
         {
-            get
-            {
-                m_Devices.RemoveAll(b => b == null);
-                return m_Devices;
-            }
+            get { return Live(m_Devices); }
         }
 
         internal List<DeviceUserAbstractBehaviour> DeviceUsers
         {
-            get
-            {
-                m_DeviceUsers.RemoveAll(b => b == null);
-                return m_DeviceUsers;
-            }
+            get { return Live(m_DeviceUsers); }
+        }
+
+        // Destroyed behaviours are dropped; the same list object is handed out on every read.
+        private static List<T> Live<T>(List<T> list) where T : UnityEngine.Object
+        {
+            list.RemoveAll(b => b == null);
+            return list;
         }
 
         /// <summary>Starts the AR camera: opens and starts every camera device of the scene.</summary>

@@ -50,28 +50,23 @@ namespace UnityEngine
 
         private static void BeforeSerialize(Component c)
         {
-            ISerializationCallbackReceiver receiver = c as ISerializationCallbackReceiver;
-            if (receiver != null)
-            {
-                try
-                {
-                    receiver.OnBeforeSerialize();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
+            Serialization(c, r => r.OnBeforeSerialize());
         }
 
         internal static void AfterDeserialize(Component c)
+        {
+            Serialization(c, r => r.OnAfterDeserialize());
+        }
+
+        // A serialization callback of the component, if it has them; an exception is logged as Unity does.
+        private static void Serialization(Component c, Action<ISerializationCallbackReceiver> callback)
         {
             ISerializationCallbackReceiver receiver = c as ISerializationCallbackReceiver;
             if (receiver != null)
             {
                 try
                 {
-                    receiver.OnAfterDeserialize();
+                    callback(receiver);
                 }
                 catch (Exception e)
                 {
