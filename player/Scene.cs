@@ -58,7 +58,12 @@ namespace Player
 
             GameObject loading = new GameObject("Loading");
             loading.SetActive(false);
-            loading.AddComponent<Animation>().AddClip(new AnimationClip { name = "UFOLoadingEnter", length = 0.5f }, "UFOLoadingEnter");
+            // The enter clip calls UFOEnterOver at its end, which plays the loop clip.
+            AnimationClip enter = new AnimationClip { name = "UFOLoadingEnter", length = 0.5f };
+            enter.AddEvent(new AnimationEvent { time = enter.length, functionName = "UFOEnterOver" });
+            Animation ufo = loading.AddComponent<Animation>();
+            ufo.AddClip(enter, enter.name);
+            ufo.AddClip(new AnimationClip { name = "UFOLoadingLoop", length = 1f, wrapMode = WrapMode.Loop }, "UFOLoadingLoop");
             PercentScript percent = loading.AddComponent<PercentScript>();
             percent.PercentageText = new GameObject("PercentageText").AddComponent<Text>();
             percent.UFOImage = new GameObject("UFOImage").AddComponent<RawImage>();

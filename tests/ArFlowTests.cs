@@ -109,39 +109,47 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_StartUpPreloadsBuiltinIesAndThePoolsEarlierLoadsFilled()
+        public void J7_StartUpPreloadsBuiltinIesAndThePoolsEarlierLoadsFilledInTheirOrder()
         {
+            Load("1003");
             Load("1011");
             RestrictedCache ies = new RestrictedCache(TargetManager.Cloud_Cache_Pool_Name, 10);
             Assert.Contains("1011", ies.ReadFromCache());
-            // An id the service no longer knows, left in the pool by an earlier run.
+            // 1011 used after 1003, then an id the service no longer knows, left by an earlier run.
+            ies.SaveInCache("1003");
+            ies.SaveInCache("1011");
             ies.SaveInCache("9999");
 
-            // The next start of the app: a TargetManager reads the saved pools and its built-in list.
-            List<string> loaded = new List<string>();
-            EventHandler<TargetManager.AddTargetEventArgs> onLoaded = (sender, e) =>
+            // The next two starts of the app: a TargetManager reads the saved pools and its built-in list.
+            for (int start = 0; start < 2; start++)
             {
-                if (e.Successed)
+                List<string> loaded = new List<string>();
+                EventHandler<TargetManager.AddTargetEventArgs> onLoaded = (sender, e) =>
                 {
-                    e.ARPatterns.ForEach(p => loaded.Add(p.IeID));
+                    if (e.Successed)
+                    {
+                        e.ARPatterns.ForEach(p => loaded.Add(p.IeID));
+                    }
+                };
+                TargetManager.LoadedPatternEvent += onLoaded;
+                GameObject next = new GameObject("NextStartTargetManager");
+                try
+                {
+                    TargetManager manager = next.AddComponent<TargetManager>();
+                    manager.BuiltinIeIDList.AddRange(new[] { "1012", "" });
+                    // Room for every pooled ie, so this start evicts none of the shared scene's content.
+                    manager.MaxIeAmount = 100;
+                    Assert.True(UnityPlayer.FramesUntil(() => loaded.Contains("1011") && loaded.Contains("1012")
+                        && !new RestrictedCache(TargetManager.Cloud_Cache_Pool_Name, 10).ReadFromCache().Contains("9999"), 20));
                 }
-            };
-            TargetManager.LoadedPatternEvent += onLoaded;
-            GameObject next = new GameObject("NextStartTargetManager");
-            try
-            {
-                TargetManager start = next.AddComponent<TargetManager>();
-                start.BuiltinIeIDList.AddRange(new[] { "1012", "" });
-                // Room for every pooled ie, so this start evicts none of the shared scene's content.
-                start.MaxIeAmount = 100;
-                Assert.True(UnityPlayer.FramesUntil(() => loaded.Contains("1011") && loaded.Contains("1012")
-                    && !new RestrictedCache(TargetManager.Cloud_Cache_Pool_Name, 10).ReadFromCache().Contains("9999"), 20));
-            }
-            finally
-            {
-                TargetManager.LoadedPatternEvent -= onLoaded;
-                UnityEngine.Object.Destroy(next);
-                UnityPlayer.Frames(1);
+                finally
+                {
+                    TargetManager.LoadedPatternEvent -= onLoaded;
+                    UnityEngine.Object.Destroy(next);
+                    UnityPlayer.Frames(1);
+                }
+                // The pool keeps its order: a pool with room for two drops all but 1003 and 1011.
+                Assert.Equal(new[] { "1003", "1011" }, new RestrictedCache(TargetManager.Cloud_Cache_Pool_Name, 2).ReadFromCache());
             }
             Assert.DoesNotContain("1012", new RestrictedCache(TargetManager.Cloud_Cache_Pool_Name, 10).ReadFromCache());
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
@@ -90,6 +91,23 @@ namespace Tests
             Array.Copy(BundlePacker.Pack(Asset_Bundle).BundleData, corrupt, corrupt.Length);
             corrupt[9] = 0;
             Assert.Equal(BundleUnpacker.UnpackBundleResult.Failed, BundleUnpacker.Unpack(corrupt).Result);
+
+            // An older triple-DES bundle comes back whole, and cut inside its last block it fails.
+            byte[] payload = new byte[1000];
+            new Random(1).NextBytes(payload);
+            Type keys = typeof(DataCryptography).Assembly.GetType("BradaLia.BundleCryptoConfig");
+            byte[] cipher = (byte[])typeof(DataCryptography).GetMethod("TripleDESEncryptData", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[]
+            {
+                payload, keys.GetField("Triple_DES_Crypto_Key_Ver1_0_0").GetValue(null), keys.GetField("Triple_DES_Crypto_IV_Ver1_0_0").GetValue(null)
+            });
+            byte[] older = new byte[corrupt.Length + cipher.Length];
+            corrupt.CopyTo(older, 0);
+            cipher.CopyTo(older, corrupt.Length);
+            BundleUnpacker.UnpackedBundle whole = BundleUnpacker.Unpack(older);
+            Assert.Equal(BundleUnpacker.UnpackBundleResult.Succesed, whole.Result);
+            Assert.Equal(payload, whole.BundleData);
+            Array.Resize(ref older, older.Length - 3);
+            Assert.Equal(BundleUnpacker.UnpackBundleResult.Failed, BundleUnpacker.Unpack(older).Result);
         }
     }
 }

@@ -32,28 +32,37 @@ namespace Tests
         [Fact]
         public void J20_ProjectFilesAreDownloadedAndCheckedAndAWrongHashFailsTheDownload()
         {
-            int mark = World.Mark();
-            World.Send("LoadSceneWithIeID", "1021");
-            Assert.Equal("unityDownLoadCompletedCallBack(1021, True)", World.WaitFor(mark, "unityDownLoadCompletedCallBack(1021"));
-            List<int> progress = new List<int>();
-            foreach (string call in World.CallsSince(mark))
-            {
-                Match match = Regex.Match(call, @"^unityDownLoadProgressCallBack\(1021, (\d+)\)$");
-                if (match.Success)
-                {
-                    progress.Add(int.Parse(match.Groups[1].Value));
-                }
-            }
-            Assert.NotEmpty(progress);
-            Assert.Equal(progress, progress.FindAll(p => p >= 0 && p <= 100));
-            Assert.Equal(File.ReadAllBytes(Content("files/image-1021.png")), File.ReadAllBytes(UIPlugin.getFilePath("402111")));
-            Assert.Equal(File.ReadAllBytes(Content("files/audio-1021.wav")), File.ReadAllBytes(UIPlugin.getFilePath("402121")));
-
-            // ie 1022 shares 1021's marker, so only its picture is fetched, from a server whose
-            // hashes are wrong: the check fails and so does the download.
+            // ie 1022 shares 1021's marker (its dataset) and has a picture of its own. From a server
+            // whose hashes are wrong, the marker fails its check and the request is answered False.
             Process server = World.StartServer(new Dictionary<string, string> { { "CONTENT_WRONG_HASH", "1" } }, out string url);
             try
             {
+                Environment.SetEnvironmentVariable("http_proxy", url);
+                int mark = World.Mark();
+                World.Send("LoadSceneWithIeID", "1022");
+                Assert.Equal("unityDownLoadCompletedCallBack(1022, False)", World.WaitFor(mark, "unityDownLoadCompletedCallBack(1022"));
+                Assert.Contains("showMessage(" + (int)UIMessage.DownloadResFailedInCheckout + ")", World.CallsSince(mark));
+
+                Environment.SetEnvironmentVariable("http_proxy", World.ServerUrl);
+                mark = World.Mark();
+                World.Send("LoadSceneWithIeID", "1021");
+                Assert.Equal("unityDownLoadCompletedCallBack(1021, True)", World.WaitFor(mark, "unityDownLoadCompletedCallBack(1021"));
+                List<int> progress = new List<int>();
+                foreach (string call in World.CallsSince(mark))
+                {
+                    Match match = Regex.Match(call, @"^unityDownLoadProgressCallBack\(1021, (\d+)\)$");
+                    if (match.Success)
+                    {
+                        progress.Add(int.Parse(match.Groups[1].Value));
+                    }
+                }
+                Assert.NotEmpty(progress);
+                Assert.Equal(progress, progress.FindAll(p => p >= 0 && p <= 100));
+                Assert.Equal(File.ReadAllBytes(Content("files/image-1021.png")), File.ReadAllBytes(UIPlugin.getFilePath("402111")));
+                Assert.Equal(File.ReadAllBytes(Content("files/audio-1021.wav")), File.ReadAllBytes(UIPlugin.getFilePath("402121")));
+
+                // 1022 asked for again, its marker now on disk: only its picture is fetched, and
+                // it fails the check.
                 Environment.SetEnvironmentVariable("http_proxy", url);
                 mark = World.Mark();
                 World.Send("LoadSceneWithIeID", "1022");
@@ -136,7 +145,8 @@ namespace Tests
             Player.Program.Run("@found 1023");
             UnityPlayer.FramesUntil(() =>
             {
-                if (percent.gameObject.activeSelf)
+                // Shown: the words in white, over the white UFO, once the enter animation is over.
+                if (percent.gameObject.activeSelf && percent.PercentageText.color.Equals(Color.white) && percent.UFOImage.color.Equals(Color.white))
                 {
                     texts.Add(percent.PercentageText.text);
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using BradaLia;
@@ -146,17 +145,9 @@ namespace Tests
                 CommonConfig.ReadConfig();
                 Assert.Equal(extras + 2, CommonConfig.Config.ExtrasVersion);
 
-                // The editor's way: every static [BumpableVersion] method of a [BumpableVersion] class.
-                List<MethodInfo> bumps = typeof(CommonConfig).Assembly.GetTypes()
-                    .Where(t => t.IsClass && t.IsDefined(typeof(BumpableVersionAttribute), false))
-                    .SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Static))
-                    .Where(m => m.IsDefined(typeof(BumpableVersionAttribute), false)).ToList();
-                Assert.Contains(bumps, m => m.DeclaringType == typeof(MiddlewareConfig));
-                Assert.Contains(bumps, m => m.DeclaringType.Name == "BundleCryptography");
-                foreach (MethodInfo bump in bumps)
-                {
-                    bump.Invoke(null, null);
-                }
+                // A config of the older cipher (minor 0): BumpVersion runs every [BumpableVersion] method.
+                Assert.True(CommonConfig.BumpMinorVersion(0, true));
+                CommonConfig.BumpVersion();
                 CommonConfig.ReadConfig();
                 Assert.Equal(1u, CommonConfig.Config.MinorVersion);
                 Assert.True(CommonConfig.Config.ExtrasVersion >= MiddlewareConfig.Config.MiddlewareVersion);

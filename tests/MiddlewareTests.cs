@@ -82,6 +82,9 @@ namespace Tests
             int clientCount = Events(client).Count;
             try
             {
+                // A server that no client has reached stops, and its port can be listened on again.
+                server.StartListening();
+                server.Disconnect();
                 server.StartListening();
                 client.StartConnect();
                 Assert.True(UnityPlayer.FramesUntil(() => client.IsActive && server.IsActive, 10));

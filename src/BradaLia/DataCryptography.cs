@@ -75,8 +75,9 @@ namespace BradaLia
 					using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
 					{
 						Debug.Log("CipherText length: " + cipherText.Length);
-						plainText = new byte[msDecrypt.Length];
-						csDecrypt.Read(plainText, 0, (int)msDecrypt.Length);
+						MemoryStream msPlain = new MemoryStream();
+						csDecrypt.CopyTo(msPlain);
+						plainText = msPlain.ToArray();
 
 						int tailPadding = plainText[plainText.Length - 1];
 						int newLength = plainText.Length - tailPadding;

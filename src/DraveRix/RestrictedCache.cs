@@ -53,11 +53,13 @@ namespace DraveRix
         }
 
         /// <summary>
-        /// The live list, most recent first.
+        /// A copy of the list, oldest first: saving the IDs again in this order keeps the order.
         /// </summary>
         public List<string> ReadFromCache()
         {
-            return m_IDs;
+            List<string> ids = new List<string>(m_IDs);
+            ids.Reverse();
+            return ids;
         }
 
         private void Trim()

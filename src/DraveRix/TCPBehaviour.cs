@@ -59,17 +59,16 @@ namespace DraveRix
 			
 			// An empty IP listens on all interfaces; a non-empty one must parse or this throws.
 			IPEndPoint EP = new IPEndPoint(string.IsNullOrEmpty(IP) ? IPAddress.Any : IPAddress.Parse(IP), PortNumber);
-			TcpListener server = new TcpListener(EP);
-			server.Start();
+			m_Listener = new TcpListener(EP);
+			m_Listener.Start();
 			
-			server.BeginAcceptTcpClient(Utils.LoggedCallback(AcceptClientCallback), server);
+			m_Listener.BeginAcceptTcpClient(Utils.LoggedCallback(AcceptClientCallback), m_Listener);
 		}
 		
 		private void AcceptClientCallback (IAsyncResult ar)
 		{
 			// Only one client is accepted; no further accept is started.
-			m_Listener = ar.AsyncState as TcpListener;
-			m_Client = m_Listener.EndAcceptTcpClient(ar);
+			m_Client = (ar.AsyncState as TcpListener).EndAcceptTcpClient(ar);
 			
 			// Zero or negative timeouts keep the socket defaults.
 			if (SendTimeout > 0)

@@ -746,10 +746,21 @@ namespace DraveRix
                     UnityEngine.Debug.Log(string.Format("[Unity] Download prepare {0}%,result: {1}", resourceDownloader.DownloadProgress, resourceDownloader.DownloadStatus));
                 }
 
+                if (!successed)
+                {
+                    // A failed download forgets its half-prepared ies, as StopAllRequest does, so a
+                    // later request starts them afresh; the handler receives an empty list.
+                    foreach (ARPattern pattern in patterns)
+                    {
+                        m_IeIDStatusDict.Remove(pattern.IeID);
+                        m_ProcessingIeDict.Remove(pattern.IeID);
+                    }
+                    patterns.Clear();
+                }
+
                 if (resultHandler != null)
                 {
-                    // On download failure the handler receives null instead of the list.
-                    resultHandler(successed, successed ? patterns : null);
+                    resultHandler(successed, patterns);
                 }
 
             }

@@ -111,6 +111,7 @@ namespace LandeVik
 
         public static void BumpVersion()
         {
+            ExecuteVersionBump(GetBumpMethods(GetBumpableTypes()));
         }
 
         private static List<Type> GetBumpableTypes()

@@ -1,6 +1,7 @@
 // Stand-in for the Unity player loop: the scene's objects, script messages (Awake, OnEnable, Start,
-// FixedUpdate, Update, LateUpdate, OnPreRender, OnRenderImage, OnPostRender, OnDisable, OnDestroy),
-// coroutines and end-of-frame destroys. The player program and the tests drive it frame by frame.
+// FixedUpdate, Update, animation events, LateUpdate, OnPreRender, OnRenderImage, OnPostRender,
+// OnDisable, OnDestroy), coroutines and end-of-frame destroys. The player program and the tests
+// drive it frame by frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -69,6 +70,11 @@ namespace UnityEngine
             }
 
             ResumeCoroutines(WaitKind.NextFrame);
+
+            foreach (Animation anim in FindSceneObjects(typeof(Animation)))
+            {
+                anim.SendDueEvents();
+            }
 
             foreach (MonoBehaviour mb in LiveBehaviours())
             {
