@@ -1,7 +1,7 @@
-// Stand-in for the Unity engine: the legacy Animation component, AnimationClip, AnimationEvent, WrapMode and
-// Keyframe. Clips keep their settings; Play finds the named clip, and no curves are sampled. Once the
-// played clip's time (game time since Play) reaches one of its events, the frame loop sends that
-// event's function by message to the Animation's GameObject, once per Play.
+// Stand-in for the Unity engine: the legacy Animation component, AnimationClip, AnimationEvent,
+// WrapMode and Keyframe. Clips keep their settings; Play finds the named clip, and no curves are
+// sampled. Once the played clip's time (game time since Play) reaches one of its events, the frame
+// loop sends that event's function by message to the Animation's GameObject, once per Play.
 using System.Collections.Generic;
 
 namespace UnityEngine
