@@ -201,6 +201,20 @@ namespace Tests
 
             // Com id 1040009 has no resources in the bundle's config: left empty.
             Assert.Equal(string.Empty, root.transform.Find("Missing").GetComponent<TextTemplate>().SingleText);
+
+            // Templates added at run time keep what they were given through a copy.
+            GameObject added = new GameObject("AddedTemplates");
+            added.AddComponent<TextTemplate>().SingleText = "added caption";
+            added.AddComponent<VideoTemplate>().SingleVideo = "added.mp4";
+            added.AddComponent<AudioTemplate>().SingleClip = clip;
+            added.AddComponent<ImageTemplate>().SingleTexture = image.AllTextures[0];
+            GameObject copy = (GameObject)UnityEngine.Object.Instantiate(added);
+            Assert.Equal("added caption", copy.GetComponent<TextTemplate>().SingleText);
+            Assert.Equal("added.mp4", copy.GetComponent<VideoTemplate>().SingleVideo);
+            Assert.Same(clip, copy.GetComponent<AudioTemplate>().SingleClip);
+            Assert.Same(image.AllTextures[0], copy.GetComponent<ImageTemplate>().SingleTexture);
+            UnityEngine.Object.Destroy(added);
+            UnityEngine.Object.Destroy(copy);
         }
 
         [Fact]
@@ -325,12 +339,22 @@ namespace Tests
             // A 440 Hz tone at 8 kHz: 128 bins of 31.25 Hz, the peak at bin 14.
             Assert.InRange(Array.IndexOf(bins, bins.Max()), 13, 15);
             Assert.True(audio.PitchAmplitude > 1f);
+            // A spectrum component added at run time, its level never set, samples at the default level.
+            AudioInfo fresh = new GameObject("FreshSpectrum").AddComponent<AudioInfo>();
+            fresh.GetComponent<AudioSource>().clip = source.clip;
+            fresh.GetComponent<AudioSource>().loop = true;
+            fresh.GetComponent<AudioSource>().Play();
+            UnityPlayer.Frames(5);
+            fresh.CalculateSpectrumInfo();
+            Assert.True(fresh.PitchAmplitude > 1f);
+            UnityEngine.Object.Destroy(fresh.gameObject);
 
             RuntimeRenderTexture target = Bundle<RuntimeRenderTexture>("RenderTexture");
             target.GenRenderTextureWithCommaSplit("512,256");
             RenderTexture first = target.RenderTex;
             Assert.Equal(512, first.width);
             Assert.Equal(256, first.height);
+            Assert.Contains(first.depth, new[] { 0, 16, 24, 32 });
             target.GenRenderTextureWithCommaSplit("512");
             Assert.Same(first, target.Tex);
             target.GenRenderTextureWithAsteriskSplit("64*32");
@@ -391,6 +415,18 @@ namespace Tests
                 Assert.Equal("authored", author.VideoWidgetName);
                 Assert.Equal(5, author.Priority);
                 Assert.Equal(0, author.LoopCount);
+
+                // The authored settings are saved as they stand now: a copy holds them.
+                GameObject saved = new GameObject("WidgetSaved");
+                saved.SetActive(false);
+                RemoteVideoPlayerProxyV1 original = saved.AddComponent<RemoteVideoPlayerProxyV1>();
+                original.VideoWidgetId = author.VideoWidgetId;
+                original.Priority = 5;
+                RemoteVideoPlayerProxyV1 copy = ((GameObject)UnityEngine.Object.Instantiate(saved)).GetComponent<RemoteVideoPlayerProxyV1>();
+                Assert.Equal(author.VideoWidgetId, copy.VideoWidgetId);
+                Assert.Equal(5, copy.Priority);
+                UnityEngine.Object.Destroy(copy.gameObject);
+                UnityEngine.Object.Destroy(saved);
 
                 player = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("SelfDownloadVideoWidget"));
                 ZenbeRio.AbstractRemoteVideoPlayerBehaviour video = player.GetComponent<ZenbeRio.AbstractRemoteVideoPlayerBehaviour>();

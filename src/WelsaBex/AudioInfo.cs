@@ -66,10 +66,10 @@ namespace WelsaBex
         {
             var selfAudioSource = GetComponent<AudioSource>();
 
-            if (m_Spectrum == null || m_LastSpectrumSampleLevel != m_SpectrumSampleLevel)
+            if (m_Spectrum == null || m_LastSpectrumSampleLevel != SpectrumSampleLevel)
             {
-                m_Spectrum = new float[(int)Mathf.Pow(2, m_SpectrumSampleLevel)];
-                m_LastSpectrumSampleLevel = m_SpectrumSampleLevel;
+                m_Spectrum = new float[(int)Mathf.Pow(2, SpectrumSampleLevel)];
+                m_LastSpectrumSampleLevel = SpectrumSampleLevel;
             }
             selfAudioSource.GetSpectrumData(m_Spectrum, 0, FFTWindow.BlackmanHarris);
             m_SpectrumEnumerator = m_Spectrum.GetEnumerator();

@@ -12,7 +12,7 @@ namespace WelsaBex
         [System.NonSerialized]
         public int ClipsNumber=0;
         [System.NonSerialized]
-        public List<AudioClip> AllClips;
+        public List<AudioClip> AllClips = new List<AudioClip>();
 
         [System.NonSerialized]
         public AudioClip SingleClip;

@@ -10,7 +10,7 @@ namespace WelsaBex
         [System.NonSerialized]
         public int TexturesNumber=0;
         [System.NonSerialized]
-        public List<Texture2D> AllTextures;
+        public List<Texture2D> AllTextures = new List<Texture2D>();
         [System.NonSerialized]
         public Texture SingleTexture;
 

@@ -54,7 +54,7 @@ namespace WelsaBex
         public void GenRenderTexture(int width,int height)
         {
             DisposeOldRenderTexture();
-            RenderTex = new RenderTexture(width, height, -20);
+            RenderTex = new RenderTexture(width, height, 24);
         }
 
        

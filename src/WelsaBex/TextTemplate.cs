@@ -9,7 +9,7 @@ namespace WelsaBex{
 		[NonSerialized]
 		public int TextsNumber;
 		[NonSerialized]
-		public List<string> AllTexts;
+		public List<string> AllTexts = new List<string>();
 		[NonSerialized]
 		public string SingleText;
 

@@ -83,6 +83,8 @@ namespace WelsaBex
 
 		public void OnBeforeSerialize()
 		{
+			SaveFields();
+
 			variableNames.Clear();
 			variableList.Clear();
 			foreach (KeyValuePair<string, string> pair in variableDict)
@@ -98,9 +100,6 @@ namespace WelsaBex
 				componentNames.Add(pair.Key);
 				componentList.Add(pair.Value);
 			}
-
-
-			SaveFields();
 		}
 
 		public void OnAfterDeserialize()

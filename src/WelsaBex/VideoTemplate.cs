@@ -9,7 +9,7 @@ namespace WelsaBex{
 		[NonSerialized]
 		public int VideosNumber;
 		[NonSerialized]
-		public List<string> AllVideos;
+		public List<string> AllVideos = new List<string>();
 		[NonSerialized]
 		public string SingleVideo;
 

@@ -194,6 +194,7 @@ namespace UnityEngine
 
         public override int width { get { return m_Width; } }
         public override int height { get { return m_Height; } }
+        public int depth { get { return m_Depth; } }
         public RenderTextureFormat format { get; }
 
         /// <summary>Only allocated once something is drawn into it (Blit from pixels, Camera.Render).</summary>
