@@ -51,6 +51,9 @@ namespace Tests
             corrupt[0] ^= 1;
             Assert.Equal(DataCheck.CheckResult.Different, Wait(DataCheck.CheckAsync(corrupt, "9e107d9d372bb6826bd81d3542a419d6", DataCheck.CheckType.MD5)));
             Assert.Equal(DataCheck.CheckResult.Different, DataCheck.Check(corrupt, "Fi_U4cZ6LSj87YSe4bt25zkbk-sS", DataCheck.CheckType.QiniuHash));
+            // A file that is not there is answered, and not as Same.
+            string missing = Path.Combine(Path.GetTempPath(), "datacheck-missing-" + Guid.NewGuid().ToString("N"));
+            Assert.Equal(DataCheck.CheckResult.Unknown, Wait(DataCheck.CheckAsync(missing, "9e107d9d372bb6826bd81d3542a419d6", DataCheck.CheckType.MD5)));
         }
     }
 

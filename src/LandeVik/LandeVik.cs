@@ -185,13 +185,14 @@ namespace LandeVik
 
         public class CheckRequest
         {
-            public bool IsDone { get; private set; }
+            private volatile bool m_IsDone;
+            public bool IsDone { get { return m_IsDone; } }
             public CheckResult Result { get; private set; }
 
             public void Done(CheckResult result)
             {
                 Result = result;
-                IsDone = true;
+                m_IsDone = true;
             }
         }
 
@@ -268,8 +269,15 @@ namespace LandeVik
 
             if (state.DataPath != null)
             {
-                byte[] data = File.ReadAllBytes(state.DataPath);
-                result = Check(data, state.CheckStr, state.Type);
+                try
+                {
+                    byte[] data = File.ReadAllBytes(state.DataPath);
+                    result = Check(data, state.CheckStr, state.Type);
+                }
+                catch (Exception)
+                {
+                    // A file that can't be read is answered as Unknown.
+                }
             }
 
             state.Request.Done(result);
@@ -316,7 +324,7 @@ namespace LandeVik
             }
 
             byte[] final_hash = new byte[1];
-            if (bytes.Length < block_size)
+            if (bytes.Length <= block_size)
             {
                 final_hash = final_hash.Concat(hashs).ToArray();
                 final_hash[0] = 0x16;

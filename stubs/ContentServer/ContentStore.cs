@@ -148,7 +148,7 @@ namespace ContentServer
         }
 
         /// <summary>
-        /// The Qiniu etag as the app's check computes it: SHA-1 of each 4 MB block; under one
+        /// The Qiniu etag as the app's check computes it: SHA-1 of each 4 MB block; up to one
         /// block, 0x16 then that SHA-1, else 0x96 then the SHA-1 of the joined block SHA-1s;
         /// URL-safe Base64.
         /// </summary>
@@ -163,7 +163,7 @@ namespace ContentServer
             }
 
             List<byte> result = new List<byte>();
-            if (data.Length < blockSize)
+            if (data.Length <= blockSize)
             {
                 result.Add(0x16);
                 result.AddRange(blockHashes);
