@@ -100,11 +100,12 @@ namespace BradaLia
             public UnpackBundleResult Result;
             public byte[] BundleData;
 
-            public bool IsDone { get; private set; }
+            private volatile bool m_IsDone;
+            public bool IsDone { get { return m_IsDone; } }
 
             public void Done()
             {
-                IsDone = true;
+                m_IsDone = true;
             }
         }
 
@@ -140,6 +141,7 @@ namespace BradaLia
             {
                 state.Request.Result = UnpackBundleResult.Failed;
                 state.Done();
+                return;
             }
 
             //AssetbundleManager API is not thread safe!

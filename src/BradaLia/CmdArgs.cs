@@ -61,7 +61,7 @@ namespace BradaLia
 				while (++i <= count)
 				{
 					int j = Instance.m_OptionsDict[option] + i;
-					if (j >= Instance.m_CmdLineArgs.Length)
+					if (j >= Instance.m_CmdLineArgs.Length || Instance.m_CmdLineArgs[j] == null)
 						break;
 					l.Add(Instance.m_CmdLineArgs[j]);
 				}
