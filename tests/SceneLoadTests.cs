@@ -57,6 +57,22 @@ namespace Tests
             Assert.Single(calls, c => c.StartsWith("unityDownLoadCompletedCallBack(1013, "));
             int progress = calls.FindIndex(c => c.StartsWith("unityDownLoadProgressCallBack(1013, "));
             Assert.InRange(progress, 0, calls.IndexOf(done));
+
+            // Newer content on the service: the next load finds it outdated and drops it, and
+            // the one after loads it afresh.
+            foreach (ImageTargetController controller in UnityEngine.Object.FindObjectsOfType<ImageTargetController>())
+            {
+                if (controller.Pattern.IeID == "1013")
+                {
+                    controller.Pattern.Timestamp = "1400000000000";
+                }
+            }
+            mark = World.Mark();
+            World.Send("LoadSceneWithIeID", "1013");
+            Assert.Equal("unityDownLoadCompletedCallBack(1013, False)", World.WaitFor(mark, "unityDownLoadCompletedCallBack(1013, "));
+            mark = World.Mark();
+            World.Send("LoadSceneWithIeID", "1013");
+            Assert.Equal("unityDownLoadCompletedCallBack(1013, True)", World.WaitFor(mark, "unityDownLoadCompletedCallBack(1013, "));
         }
 
         [Fact]

@@ -471,10 +471,12 @@ namespace DraveRix
                             // cached config are removed, so the next LoadIe for this ID reloads it
                             // from the server.
                             SendUnloadedPatternEvent(m_IeIDPatternDict[ieID]);
+                            SendLoadedPatternsEvent(requestID, false, null, AddTargetEventArgs.LoadPatternState.needUpdate);
                             m_IeIDPatternDict.Remove(ieID);
                             m_IeIDStatusDict.Remove(ieID);
                             InfoCache.DeleteInfo(GenIeConfigSaveKey(ieID));
                             m_ProcessingIeDict.Remove(ieID);
+                            m_IeRequestDict.Remove(ieID);
                         }
 
                         break;
@@ -685,7 +687,7 @@ namespace DraveRix
 
         /// <summary>
         /// Registers every dataset in the config as Preparing, downloads them all in one batch, and
-        /// then calls resultHandler once. With no dataset list it reports success with a null list.
+        /// then calls resultHandler once. With no dataset list it reports success with an empty list.
         /// </summary>
         private IEnumerator PreparingDatasetFilesAndPatterns(ARDeviceSceneConfig sceneConfig, Action<bool, List<ARPattern>> resultHandler)
         {
@@ -768,7 +770,7 @@ namespace DraveRix
             {
                 if (resultHandler != null)
                 {
-                    resultHandler(true, null);
+                    resultHandler(true, new List<ARPattern>());
                 }
             }
         }
@@ -968,6 +970,7 @@ namespace DraveRix
                     {
                         RequestID = requestID,
                         Successed = successed,
+                        status = status,
                         ARPatterns = arPatterns
                     });
                 }
