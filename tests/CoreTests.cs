@@ -103,6 +103,12 @@ namespace Tests
             Assert.Equal("image-1001.png", button.Background.ResGroup.GetResourceInfo("template").Files[0].FileName);
             Assert.Equal("Call us", button.Text.Text);
 
+            // A lookup steps over a dataset parsed without its optional group.
+            ARDeviceSceneConfig mixed = new ARDeviceSceneConfig();
+            mixed.ARDataSetConfigs.Add(new ARDeviceDataSetConfig());
+            mixed.ARDataSetConfigs.Add(dataset);
+            Assert.Same(spp, mixed.GetSPPConfig(new ResourceInfo_Ver0_0_1 { ID = "3001" }, "marker-1001"));
+
             // What the app caches is what it parsed.
             ARDeviceSceneConfig again = new ARDeviceSceneConfig();
             again.Parse(scene.ToJson());

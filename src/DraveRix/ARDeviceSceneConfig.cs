@@ -262,8 +262,8 @@ namespace DraveRix
             foreach (ARDeviceDataSetConfig dataSet in ARDataSetConfigs)
             {
                 // Matches by resource ID and returns from the first matching dataset, even if it
-                // has no config for that marker. A dataset with no DataSetGroup throws here.
-                if (dataSet.GetDataSetInfo().ID == dataSetInfo.ID)
+                // has no config for that marker. A dataset with no DataSetGroup is skipped.
+                if (dataSet.GetDataSetInfo() != null && dataSet.GetDataSetInfo().ID == dataSetInfo.ID)
                 {
                     // Now, the data set do contains the sppc
                     return dataSet.GetTargetConfig(markerName);
