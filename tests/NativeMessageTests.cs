@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using DraveRix;
 using UnityEngine;
@@ -228,6 +229,18 @@ namespace Tests
             World.Send("CloseCameraBlur");
             UnityPlayer.Frames(80);
             Assert.Equal(0, blur.blurLevel);
+
+            // A blur camera that goes away stops hearing the messages.
+            Func<int> listeners = () => ((Delegate)typeof(NativeMessageReceiver).GetField("OpenCameraBlurEvent", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).GetInvocationList().Length;
+            int before = listeners();
+            GameObject other = new GameObject("OtherBlurCamera");
+            other.AddComponent<Camera>();
+            other.AddComponent<CameraBlur>();
+            UnityPlayer.Frames(1);
+            Assert.Equal(before + 1, listeners());
+            UnityEngine.Object.Destroy(other);
+            UnityPlayer.Frames(1);
+            Assert.Equal(before, listeners());
         }
 
         [Fact]

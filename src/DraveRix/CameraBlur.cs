@@ -137,5 +137,11 @@ namespace DraveRix
                 DestroyImmediate(material);
             }
         }
+
+        void OnDestroy()
+        {
+            NativeMessageReceiver.OpenCameraBlurEvent -= EnableBlur;
+            NativeMessageReceiver.CloseCameraBlurEvent -= DisableBlur;
+        }
     }
 }
