@@ -115,13 +115,11 @@ namespace DraveRix {
 				string json = NativeUIPlugin.NativeGetIeIdFilesArrayWithIeId(content.IeID);
 				List<NativeFileInfo> fileInfo = ParseNativeJson(json);
 				foreach(NativeFileInfo file in fileInfo){
-					// The lookup runs only when the key is absent, so the indexer throws
-					// KeyNotFoundException.
-					if(!content.ARFiles.ContainsKey(file.FileID)){
+					if(content.ARFiles.ContainsKey(file.FileID)){
 						RemoteFileInfo_Ver0_0_1 info = content.ARFiles[file.FileID];
 						NativeUIPlugin.NativeUpdataIeIdFiles(content.IeID, info.NativeFile.FileJson);
 						info.NativeFile.IsNeedUpdate = true;
-						// Stops after the first file not found in ARFiles.
+						// Stops after the first file found in ARFiles.
 						break;
 					}
 				}
