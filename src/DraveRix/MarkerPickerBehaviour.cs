@@ -94,6 +94,10 @@ namespace DraveRix
             {
                 Destroy(m_DestRT);
             }
+            if (m_PickMat != null)
+            {
+                Destroy(m_PickMat);
+            }
         }
 
         public void CaptureImpl()
@@ -128,8 +132,6 @@ namespace DraveRix
                 // complete before it is copied.
                 yield return new WaitForEndOfFrame();
                 m_Cam.CopyFrom(Camera.main);
-                // After the copy, the culling mask is reset so this camera sees only layer 31.
-                m_Cam.cullingMask = int.MinValue;
                 // The quad is sized once, from the first copied camera settings. Later changes to
                 // the main camera's projection are not applied.
                 if (!m_Inited)
@@ -137,14 +139,16 @@ namespace DraveRix
                     SetupRenderQuad();
                     m_Inited = true;
                 }
-                // Pass 1 renders the layer-31 view into m_RT, which the pick material samples.
-                // Pass 2 renders the quad through the shader into m_DestRT.
+                // Pass 1 renders the main camera's view into m_RT, which the pick material
+                // samples. Pass 2 renders the quad through the shader into m_DestRT.
                 m_Cam.targetTexture = m_RT;
                 m_Cam.Render();
                 m_PickMat.SetColor(Pick_Shader_Left_Top_Pos_Name, m_LeftTop);
                 m_PickMat.SetColor(Pick_Shader_Right_Top_Pos_Name, m_RightTop);
                 m_PickMat.SetColor(Pick_Shader_Left_Bottom_Pos_Name, m_LeftBottom);
                 m_PickMat.SetColor(Pick_Shader_Right_Bottom_Pos_Name, m_RightBottom);
+                // For pass 2 the culling mask is set so this camera sees only layer 31.
+                m_Cam.cullingMask = int.MinValue;
                 m_Cam.targetTexture = m_DestRT;
                 m_RenderQuad.SetActive(true);
                 m_Cam.Render();
