@@ -24,6 +24,7 @@ namespace DraveRix
         private bool m_GyroAvailable = false;
         private bool m_FocusPlaneImmediately = false;
         private bool m_FocusModelImmediately = false;
+        private System.Collections.IEnumerator m_PlaneUntracking = null;
 
         private Quaternion m_CalibrationRot = new Quaternion();
         private Quaternion m_FixedRot = new Quaternion();
@@ -406,10 +407,11 @@ namespace DraveRix
 
             m_ModelTrackModeOn = true;
 
-            float process = 0;
+            // With immediate focus the first step lerps all the way, so the transition ends at once.
+            float process = m_FocusModelImmediately ? 1 : 0;
             if (m_IsARKitMode)
             {
-                while (process < 1)
+                while (process <= 1)
                 {
                     //ARKit 模式下的无图追踪
                     m_ObservedObject.localScale = new Vector3(m_ObjectNormalizedSize, m_ObjectNormalizedSize, m_ObjectNormalizedSize);
@@ -436,7 +438,7 @@ namespace DraveRix
             }
             else
             {
-                while (process < 1)
+                while (process <= 1)
                 {
                     CalculateTargetRotationWithModel(m_DummyCamera.transform);
                     // The calibration is refreshed every frame of the transition. LateUpdate then
@@ -466,7 +468,7 @@ namespace DraveRix
             {
                 yield return 0;
             }
-            StopCoroutine(OnPlaneUntracking());
+            StopCoroutine(m_PlaneUntracking);
             m_PlaneTrackModeOn = false;
 
             StartCoroutine(OnModelUntracking());
@@ -543,7 +545,7 @@ namespace DraveRix
                 // While the target is still preparing or downloading, plane mode fills the gap.
                 if (state == ImageTargetState.Preparing || state == ImageTargetState.Downloading)
                 {
-                    StartCoroutine(OnPlaneUntracking());
+                    StartCoroutine(m_PlaneUntracking = OnPlaneUntracking());
                     StartCoroutine(WaitFromPlaneToModelMode());
                 }
                 else
