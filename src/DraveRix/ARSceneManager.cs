@@ -806,6 +806,7 @@ namespace DraveRix
 
         public static void PausePreview()
         {
+            Instance.m_IsPausePreview = true;
             EasyAR.Engine.Pause();
         }
 
@@ -835,6 +836,7 @@ namespace DraveRix
             {
                 ScanLineImageEffect.Instance.ScanLineOff();
             }
+            Instance.m_IsPausePreview = false;
             EasyAR.Engine.Resume();
         }
         

@@ -17,7 +17,7 @@ namespace DraveRix
         /// </summary>
         public static bool SeriesBeenLoadedBefore(string ieID, string appID)
         {
-            if (string.IsNullOrEmpty(ieID))                                            
+            if (string.IsNullOrEmpty(ieID) && (string.IsNullOrEmpty(appID) || appID == "0"))
             {
                 return false;
             }

@@ -19,8 +19,8 @@ namespace DraveRix
 		public float FadeSpeedWhole = 1.5f;
 		public float ScanSpeed = 0.6f;
 
-		private float m_Screen_With = Screen.width;
-		private float m_Screen_Height = Screen.height;
+		private float m_Screen_With;
+		private float m_Screen_Height;
 		private float m_FadeR_1;
 		private float m_FadeR_2;
 
@@ -60,8 +60,7 @@ namespace DraveRix
 
 		void OnRenderImage(RenderTexture src, RenderTexture dest)
 		{
-			// Screen size is read on every frame because it can change after the fields were
-			// initialized, for example on rotation.
+			// Screen size is read on every frame because it can change, for example on rotation.
 			m_Screen_With = Screen.width;
 			m_Screen_Height = Screen.height;
 

@@ -110,7 +110,7 @@ namespace DraveRix {
       return ret;
     }
 
-    internal static Vector3 ListToVector4(IList list) {
+    internal static Vector4 ListToVector4(IList list) {
       if (list.Count != 4) return new Vector4();
       var vec = new Vector4();
       try {
