@@ -87,7 +87,7 @@ namespace Tests
             Show("1030");
             Transform content = GameObject.Find("model1030").GetComponentInParent<ImageTargetController>().transform;
             Transform cam = Camera.main.transform;
-            // The camera eases in front of the content, then touch is turned on.
+            // The camera moves in front of the content, then touch is turned on.
             UnityPlayer.Frames(200);
             Vector3 seen = cam.InverseTransformPoint(content.position);
             Vector3 scale = content.localScale;
