@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -68,6 +69,8 @@ namespace Tests
             Assert.True(WaitEvents(http, count + 2));
             Assert.Equal("HttpDone", Events(http)[count + 1]);
             Assert.False(http.IsSending);
+            // A failure holds no content, not the earlier reply.
+            Assert.Null(http.ResponseContent);
         }
 
         [Fact]
@@ -80,6 +83,9 @@ namespace Tests
             client.PortNumber = port;
             int serverCount = Events(server).Count;
             int clientCount = Events(client).Count;
+            TextWriter stderr = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
             try
             {
                 // A server that no client has reached stops, and its port can be listened on again.
@@ -108,17 +114,33 @@ namespace Tests
             }
             finally
             {
+                Console.SetError(stderr);
                 client.Disconnect();
                 server.Disconnect();
             }
             Assert.False(server.IsActive);
+            // Neither the stopped listener's accept nor the closed client's read throws.
+            Assert.DoesNotContain("Exception", log.ToString());
 
-            // Nobody listens now: the connect fails, is logged, and the link stays inactive.
-            client.PortNumber = FreePort(SocketType.Stream, ProtocolType.Tcp);
-            client.StartConnect();
-            UnityPlayer.Frames(50);
-            Assert.False(client.IsActive);
-            client.Disconnect();
+            // Nobody listens now: the connect fails, is logged, and the link stays inactive until
+            // it connects again once a server listens.
+            port = FreePort(SocketType.Stream, ProtocolType.Tcp);
+            server.PortNumber = port;
+            client.PortNumber = port;
+            try
+            {
+                client.StartConnect();
+                UnityPlayer.Frames(50);
+                Assert.False(client.IsActive);
+                server.StartListening();
+                client.StartConnect();
+                Assert.True(UnityPlayer.FramesUntil(() => client.IsActive && server.IsActive, 10));
+            }
+            finally
+            {
+                client.Disconnect();
+                server.Disconnect();
+            }
         }
 
         [Fact]
@@ -130,8 +152,17 @@ namespace Tests
             listener.PortNumber = port;
             sender.PortNumber = port;
             int count = Events(listener).Count;
+            TextWriter stderr = Console.Error;
+            StringWriter log = new StringWriter();
             try
             {
+                // A port in use throws; the listener stays free to listen on another.
+                using (UdpClient taken = new UdpClient(new IPEndPoint(IPAddress.Any, port)))
+                {
+                    Assert.Throws<SocketException>(() => listener.StartListening());
+                }
+                listener.PortNumber = port = FreePort(SocketType.Dgram, ProtocolType.Udp);
+                sender.PortNumber = port;
                 listener.StartListening();
                 sender.StartConnect();
                 sender.SendMsg("ping");
@@ -139,13 +170,17 @@ namespace Tests
                 Assert.Equal("UdpReceived", Events(listener)[count]);
                 Assert.Equal("ping", listener.ReceivedString);
                 Assert.Null(sender.ReceivedString);
+                Console.SetError(log);
             }
             finally
             {
                 sender.Disconnect();
                 listener.Disconnect();
+                UnityPlayer.Frames(10);
+                Console.SetError(stderr);
             }
-            UnityPlayer.Frames(10);
+            // Disconnecting ends the pending receive without an error.
+            Assert.DoesNotContain("Exception", log.ToString());
         }
 
         [Fact]

@@ -121,9 +121,10 @@ namespace DraveRix
                 else
                 {
                     m_Status = HttpState.Failed;
+                    ResponseContent = null;
                 }
-                // The handler is notified on both success and failure. It should check the state
-                // and ResponseContent.
+                // The handler is notified on both success and failure; a failure leaves
+                // ResponseContent null.
                 ReceivingHandler.SendMessage(HandlingMethodName, HandlingMethodParam);
             }, -1f);
         }

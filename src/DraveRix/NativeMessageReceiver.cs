@@ -170,7 +170,9 @@ namespace DraveRix
 		public static event EventHandler StopCaptureEvent;
 		public void StopCapture()
 		{
-			StopCaptureEvent.Invoke (this, null);
+			if (StopCaptureEvent != null) {
+				StopCaptureEvent.Invoke (this, null);
+			}
 		}
 
 		public static event EventHandler<StartCaptureEventArgs> StartCaptureEventNew;
@@ -203,19 +205,25 @@ namespace DraveRix
 		public static event EventHandler StopCaptureEventNew;
 		public void StopCaptureNew()
 		{
-			StopCaptureEventNew.Invoke (this, null);
+			if (StopCaptureEventNew != null) {
+				StopCaptureEventNew.Invoke (this, null);
+			}
 		}
 
 		public static event EventHandler PauseCaptureEventNew;
 		public void PauseCaptureNew()
 		{
-			PauseCaptureEventNew.Invoke (this, null);
+			if (PauseCaptureEventNew != null) {
+				PauseCaptureEventNew.Invoke (this, null);
+			}
 		}
 
 		public static event EventHandler ResumeCaptureEventNew;
 		public void ResumeCaptureNew()
 		{
-			ResumeCaptureEventNew.Invoke (this, null);
+			if (ResumeCaptureEventNew != null) {
+				ResumeCaptureEventNew.Invoke (this, null);
+			}
 		}
 
 		public void StartPlayVideo(string path)
@@ -389,9 +397,9 @@ namespace DraveRix
         {
             if (SetBrushWidthEvent != null)
             {
-                // float.Parse uses the current culture and throws on text it cannot read. The
-                // exception reaches the native caller and no event is raised.
-                float width = float.Parse(strWidth);
+                // float.Parse reads a dot decimal in any culture and throws on text it cannot read.
+                // The exception reaches the native caller and no event is raised.
+                float width = float.Parse(strWidth, System.Globalization.CultureInfo.InvariantCulture);
                 SetBrushWidthEvent(this, new SetBrushWidthEventArgs { brushWidth = width });
             }
         }

@@ -55,12 +55,13 @@ namespace DraveRix
 				return;
 			}
 			
-			m_Status = SocketState.Listening;
-			
-			// An empty IP listens on all interfaces; a non-empty one must parse or this throws.
+			// An empty IP listens on all interfaces; a non-empty one must parse or this throws, and
+			// the link stays Idle.
 			IPEndPoint EP = new IPEndPoint(string.IsNullOrEmpty(IP) ? IPAddress.Any : IPAddress.Parse(IP), PortNumber);
 			m_Listener = new TcpListener(EP);
 			m_Listener.Start();
+			
+			m_Status = SocketState.Listening;
 			
 			m_Listener.BeginAcceptTcpClient(Utils.LoggedCallback(AcceptClientCallback), m_Listener);
 		}
@@ -68,7 +69,13 @@ namespace DraveRix
 		private void AcceptClientCallback (IAsyncResult ar)
 		{
 			// Only one client is accepted; no further accept is started.
-			m_Client = (ar.AsyncState as TcpListener).EndAcceptTcpClient(ar);
+			TcpListener listener = ar.AsyncState as TcpListener;
+			// DisconnectImpl has stopped this listener: its pending accept ends here.
+			if (listener != m_Listener)
+			{
+				return;
+			}
+			m_Client = listener.EndAcceptTcpClient(ar);
 			
 			// Zero or negative timeouts keep the socket defaults.
 			if (SendTimeout > 0)
@@ -101,14 +108,30 @@ namespace DraveRix
 			
 			m_Status = SocketState.Connecting;
 			
-			TcpClient client = new TcpClient();
-			client.BeginConnect(IPAddress.Parse(IP), PortNumber, Utils.LoggedCallback(ConnectCallback), client);
+			// Kept in m_Client at once, so DisconnectImpl closes a connect still under way.
+			m_Client = new TcpClient();
+			m_Client.BeginConnect(IPAddress.Parse(IP), PortNumber, Utils.LoggedCallback(ConnectCallback), m_Client);
 		}
 		
 		private void ConnectCallback (IAsyncResult ar)
 		{
-			m_Client = ar.AsyncState as TcpClient;
-			m_Client.EndConnect(ar);
+			TcpClient client = ar.AsyncState as TcpClient;
+			// DisconnectImpl has closed this client: its connect ends here.
+			if (client != m_Client)
+			{
+				return;
+			}
+			try
+			{
+				client.EndConnect(ar);
+			}
+			catch (SocketException)
+			{
+				// Refused or timed out: back to Idle, so a listen or connect can start again.
+				client.Close();
+				m_Status = SocketState.Idle;
+				throw;
+			}
 			
 			if (SendTimeout > 0)
 			{
@@ -132,14 +155,20 @@ namespace DraveRix
 		
 		void ReceiveMsg ()
 		{
-			m_Stream.BeginRead(m_Buffer, 0, m_Buffer.Length, Utils.LoggedCallback(ReceiveMsgCallback), null);
+			m_Stream.BeginRead(m_Buffer, 0, m_Buffer.Length, Utils.LoggedCallback(ReceiveMsgCallback), m_Stream);
 		}
 		
 		void ReceiveMsgCallback (IAsyncResult ar)
 		{
 			// Each read delivers whatever bytes arrived, up to 1024, so one message can be split
 			// or merged with another.
-			int l = m_Stream.EndRead(ar);
+			NetworkStream stream = ar.AsyncState as NetworkStream;
+			// DisconnectImpl has closed this stream: its pending read ends here.
+			if (stream != m_Stream)
+			{
+				return;
+			}
+			int l = stream.EndRead(ar);
 			// 0 bytes: the peer has closed the link, so reading stops.
 			if (l == 0)
 			{
@@ -151,7 +180,8 @@ namespace DraveRix
 				
 				ReceivingHandler.SendMessage(HandlingMethodName, HandlingMethodParam);
 				
-				if (m_Client.Connected)
+				// Reads on only while this stream is still the link's, not after DisconnectImpl.
+				if (stream == m_Stream && m_Client.Connected)
 				{
 					ReceiveMsg();
 				}
@@ -165,32 +195,37 @@ namespace DraveRix
 				return;
 			}
 			byte[] bytes = Encoding.ASCII.GetBytes(msg);
-			m_Stream.BeginWrite(bytes, 0, bytes.Length, Utils.LoggedCallback(SendMsgCallback), msg);
+			m_Stream.BeginWrite(bytes, 0, bytes.Length, Utils.LoggedCallback(SendMsgCallback), m_Stream);
 		}
 		
 		void SendMsgCallback (IAsyncResult ar)
 		{
-			m_Stream.EndWrite(ar);
+			(ar.AsyncState as NetworkStream).EndWrite(ar);
 		}
 		
 		public void DisconnectImpl ()
 		{
+			// Each field is cleared before its socket closes, so the callback that the close ends
+			// sees that its socket is no longer the link's.
 			if (m_Stream != null)
 			{
-				m_Stream.Close();
+				NetworkStream stream = m_Stream;
 				m_Stream = null;
+				stream.Close();
 			}
 			
 			if (m_Client != null)
 			{
-				m_Client.Close();
+				TcpClient client = m_Client;
 				m_Client = null;
+				client.Close();
 			}
 			
 			if (m_Listener != null)
 			{
-				m_Listener.Stop();
+				TcpListener listener = m_Listener;
 				m_Listener = null;
+				listener.Stop();
 			}
 			
 			m_Status = SocketState.Idle;

@@ -48,11 +48,12 @@ namespace DraveRix
 				return;
 			}
 			
-			m_Status = SocketState.Receiving;
-			
-			// An empty IP listens on all interfaces.
+			// An empty IP listens on all interfaces. A bad IP or a port in use throws, and the link
+			// stays Idle.
 			m_EP = new IPEndPoint(string.IsNullOrEmpty(IP) ? IPAddress.Any : IPAddress.Parse(IP), PortNumber);
 			m_Client = new UdpClient(m_EP);
+			
+			m_Status = SocketState.Receiving;
 			
 			ListenMsg();
 		}
@@ -70,6 +71,11 @@ namespace DraveRix
 		private void ReceivedMsgCallback (IAsyncResult ar)
 		{
 			UDPState state = (UDPState)ar.AsyncState;
+			// DisconnectImpl has closed this client: its pending receive ends here.
+			if (state.Client != m_Client)
+			{
+				return;
+			}
 			// The endpoint is passed by ref, so state.EP is replaced with the sender's address.
 			byte[] bytes = state.Client.EndReceive(ar, ref state.EP);
 			
@@ -77,12 +83,14 @@ namespace DraveRix
 			
 			UnityInvoker.Invoke(data => {
 				ReceivedString = data as string;
+				// Chains the next receive on the main thread, as DisconnectImpl runs there; a client
+				// closed meanwhile gets none, and ListenMsg stops once the state is no longer Receiving.
+				if (state.Client == m_Client)
+				{
+					ListenMsg();
+				}
 				ReceivingHandler.SendMessage(HandlingMethodName, HandlingMethodParam);
 			}, str);
-			
-			// Chains the next receive; ListenMsg stops the loop once the state is no longer
-			// Receiving.
-			ListenMsg();
 		}
 		
 		public void ConnectImpl ()
@@ -92,12 +100,12 @@ namespace DraveRix
 				return;
 			}
 			
-			m_Status = SocketState.Sending;
-			
-			// An empty IP sends to the broadcast address.
+			// An empty IP sends to the broadcast address. A bad IP throws, and the link stays Idle.
 			m_EP = new IPEndPoint(string.IsNullOrEmpty(IP) ? IPAddress.Broadcast : IPAddress.Parse(IP), PortNumber);
 			m_Client = new UdpClient();
 			m_Client.Connect(m_EP);
+			
+			m_Status = SocketState.Sending;
 		}
 		
 		public void SendMsgImpl (string msg)
@@ -114,15 +122,18 @@ namespace DraveRix
 		void SendMsgCallback (IAsyncResult ar)
 		{
 			UDPState state = (UDPState)ar.AsyncState;
-			m_Client.EndSend(ar);
+			state.Client.EndSend(ar);
 		}
 		
 		public void DisconnectImpl ()
 		{
+			// The field is cleared before the client closes, so the receive that the close ends
+			// sees that its client is no longer the link's.
 			if (m_Client != null)
 			{
-				m_Client.Close();
+				UdpClient client = m_Client;
 				m_Client = null;
+				client.Close();
 			}
 			
 			m_Status = SocketState.Idle;
