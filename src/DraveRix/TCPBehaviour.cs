@@ -106,11 +106,13 @@ namespace DraveRix
 				return;
 			}
 			
+			// An IP that does not parse throws here, and the link stays Idle.
+			IPAddress address = IPAddress.Parse(IP);
 			m_Status = SocketState.Connecting;
 			
 			// Kept in m_Client at once, so DisconnectImpl closes a connect still under way.
 			m_Client = new TcpClient();
-			m_Client.BeginConnect(IPAddress.Parse(IP), PortNumber, Utils.LoggedCallback(ConnectCallback), m_Client);
+			m_Client.BeginConnect(address, PortNumber, Utils.LoggedCallback(ConnectCallback), m_Client);
 		}
 		
 		private void ConnectCallback (IAsyncResult ar)
