@@ -15,7 +15,7 @@ namespace SPVoiceAI
 		
 		/// <summary>
 		/// Raised once for the first segment with the segment count as the argument, and also with
-		/// "0" and no audio when the input text is empty.
+		/// "0" and no audio when the input text is empty or holds only delimiters.
 		/// </summary>
 		public EventHandler<TEventArgs> QTTSFirstEndHandle;
 		public EventHandler<TEventArgs> QTTSClipEndHandle;
@@ -133,16 +133,20 @@ namespace SPVoiceAI
 			// Total segment count, kept so the loop can tell the first and the last segment apart
 			// as the list shrinks.
 			int time = m_InputTextList.Count;
+			// Text of delimiters only has no segment to say: reported as empty text is.
+			if (time == 0)
+				QTTSFirstEndHandle(this, new TEventArgs(null, "0"));
 
 			//将文本段落依次播放
 			while (m_InputTextList.Count > 0)
 			{
 				//开启会话
 				m_sessionID = MSCDLL.QTTSSessionBegin(session_begin_params, out errorCode);
-				// On a failed session begin the coroutine stops with m_isDone still false, so the
-				// next start ends this session ID.
+				// On a failed session begin the coroutine reports all done, with no further audio, and
+				// stops with m_isDone still false, so the next start ends this session ID.
 				if (!MSPLOG.Debug("QTTSSesionBegin", errorCode))
 				{
+					QTTSEnd(null);
 					yield break;
 				}
 
@@ -150,6 +154,7 @@ namespace SPVoiceAI
 				errorCode = MSCDLL.QTTSTextPut(m_sessionID, m_InputTextList[0], (uint)System.Text.Encoding.UTF8.GetByteCount(m_InputTextList[0]), null);
 				if (!MSPLOG.Debug("QTTSTextPut", errorCode))
 				{
+					QTTSEnd(null);
 					yield break;
 				}
 
