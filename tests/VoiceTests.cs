@@ -134,6 +134,26 @@ namespace Tests
                 }
                 Assert.InRange(recorded.length, 1f, 9f);
                 Assert.Equal(10 + recorded.length, Seconds(voice.QISRResultText), 0.06);
+
+                // Stopped within one interval of the clip's end: the last slices run past 10 s
+                // and wrap round the clip, so the end handlers still get the recording.
+                recorded = null;
+                start = Events(voice).Count;
+                began = Time.time;
+                voice.StartSPAI();
+                UnityPlayer.Frames(1);
+                Time.timeScale = 10f;
+                try
+                {
+                    UnityPlayer.FramesUntil(() => Time.time - began >= 9.85f, 10);
+                    voice.EndSPAI();
+                    WaitEvent(voice, start, "QISREnd");
+                }
+                finally
+                {
+                    Time.timeScale = 1f;
+                }
+                Assert.NotNull(recorded);
             }
             finally
             {
