@@ -19,9 +19,11 @@ public class CameraFilterPack_ProjectorSilhouetteProcess : MonoBehaviour
 
     void OnEnable()
     {
-        // Runs before the shader check in OnRenderImage, so the material is built even when the
-        // shader is unset.
-        material = new Material(GaussianBlurShader);
+        // A material needs a shader; with the shader unset OnRenderImage copies the image through.
+        if (GaussianBlurShader != null)
+        {
+            material = new Material(GaussianBlurShader);
+        }
     }
 
     // Called by camera to apply image effect

@@ -30,6 +30,12 @@ public class NewBeautify : MonoBehaviour {
 		enableBeautiy = true;  
     }
 
+	void OnDestroy() {
+		Destroy (mMat);
+		Destroy (mMat2);
+		Destroy (mLastMat);
+	}
+
 	void Update() {
 		if (sumFrameCount <= 0)
 			startTS = Time.fixedTime;

@@ -159,7 +159,7 @@ public class PaintLine : MonoBehaviour
     /// <summary>
     /// 销毁该实例对象的时候,释放所有载入的纹理及自身.
     /// </summary>
-    private void OnDestory()
+    private void OnDestroy()
     {
         if (PaintCapTex != null)
         {
@@ -174,6 +174,11 @@ public class PaintLine : MonoBehaviour
         if (m_MainLineRenderer != null)
         {
             Destroy(m_MainLineRenderer);
+        }
+
+        if (m_CurrentMaterial != null)
+        {
+            Destroy(m_CurrentMaterial);
         }
 
         if (m_AllLinePoints != null)
@@ -202,7 +207,11 @@ public class PaintLine : MonoBehaviour
     /// </summary>
     public void StartPaint()
     {
-        m_CurrentMaterial = new Material(Shader.Find(Pick_Shader_Name));
+        // One material serves every stroke: each renderer copies it through its material getter.
+        if (m_CurrentMaterial == null)
+        {
+            m_CurrentMaterial = new Material(Shader.Find(Pick_Shader_Name));
+        }
         //绘制笔画
         DrawRoundCap(true);
         // The head cap must come first, because it adds the start point that Painting measures
@@ -230,6 +239,7 @@ public class PaintLine : MonoBehaviour
     {
         foreach (var item in m_PaintedStrokes)
         {
+            Destroy(item.GetComponent<LineRenderer>().material);
             Destroy(item);
         }
         m_PaintedStrokes.Clear();
@@ -247,6 +257,7 @@ public class PaintLine : MonoBehaviour
             {
                 // Counting down means RemoveAt never shifts an entry still to be removed.
                 int index = stableIndex - i;
+                Destroy(m_PaintedStrokes[index].GetComponent<LineRenderer>().material);
                 Destroy(m_PaintedStrokes[index]);
                 m_PaintedStrokes.RemoveAt(index);
             }

@@ -31,8 +31,13 @@ public class UnityModel
             var smrs = new Dictionary<Variant, SkinnedMeshRenderer> ();
             var go = UnityComponent.fromJson (jso ["hierarchy"], unpackPath, ref smrs);
             // Bones are resolved only after the whole hierarchy exists, since a renderer may refer
-            // to transforms built later.
-            attachBones (go, smrs);
+            // to transforms built later; a bone not found leaves no tree in the scene.
+            try {
+                attachBones (go, smrs);
+            } catch {
+                GameObject.Destroy (go);
+                throw;
+            }
 
             return go;
         }
@@ -162,6 +167,7 @@ public class UnityModel
         private static void startCreateGameObject(object args) {
 
             ProcessState state = args as ProcessState;
+            GameObject go = null;
             
             try {
 
@@ -170,7 +176,7 @@ public class UnityModel
                 UnityQualitySettings.fromJson (state.jso ["qualitySettings"]);
 
                 var smrs = new Dictionary<Variant, SkinnedMeshRenderer> ();
-                var go = UnityComponent.fromJson (state.jso ["hierarchy"], state.unpackPath, ref smrs);
+                go = UnityComponent.fromJson (state.jso ["hierarchy"], state.unpackPath, ref smrs);
                 attachBones (go, smrs);
 
                 // The model is returned inactive so the caller can position it before it appears.
@@ -181,6 +187,10 @@ public class UnityModel
 
             } catch (Exception e) {
                 Debug.LogError (string.Format ("import unity model failed : {0}", e.ToString()));
+                // A tree built before the failure (e.g. a bone not found) is not left in the scene.
+                if (go != null) {
+                    GameObject.Destroy (go);
+                }
             } finally {
                 state.Done ();
             }

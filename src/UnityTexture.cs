@@ -18,7 +18,10 @@ public class UnityTexture
             Color[] pix = (texture as Texture2D).GetPixels();
             renderedT.SetPixels(pix);
             renderedT.Apply();
-            return renderedT.EncodeToPNG();
+            byte[] png = renderedT.EncodeToPNG();
+            // The redrawn copy is only needed for the encoding.
+            Texture2D.DestroyImmediate(renderedT);
+            return png;
         }
 
         private static string toBase64String(Texture texture)
