@@ -101,7 +101,23 @@ namespace DraveRix
             if (bundleExtension.Equals(VeldeTor_Bundle_Extension))
             {
                 //代表是私有包
-                var unpackRequest = BundleUnpacker.UnpackAsyn(File.ReadAllBytes(bundleInfo.Path));
+                byte[] packedData;
+                try
+                {
+                    packedData = File.ReadAllBytes(bundleInfo.Path);
+                }
+                catch (Exception e)
+                {
+                    // An unreadable file is reported as a failed load, and the entry is dropped.
+                    Debug.LogError("[Unity] Read bundle data failed : " + e.ToString());
+                    bundlesDict.Remove(path);
+                    LoadCompleted(new BundleReadyCallbackArgs
+                    {
+                        Path = path,
+                    }, path);
+                    yield break;
+                }
+                var unpackRequest = BundleUnpacker.UnpackAsyn(packedData);
                 while (!unpackRequest.IsDone)
                 {
                     yield return 0;
@@ -145,7 +161,10 @@ namespace DraveRix
                 // dropped rather than cached.
                 if (!assetsDict.ContainsKey(path))
                 {
-                    createRequest.assetBundle.Unload(true);
+                    if (createRequest.assetBundle != null)
+                    {
+                        createRequest.assetBundle.Unload(true);
+                    }
                     yield break;
                 }
 

@@ -86,6 +86,17 @@ namespace DraveRix
                     yield return 0;
                 }
 
+                // Every requester released the path during the import, which dropped this record:
+                // the imported object is destroyed rather than kept in the orphaned record.
+                if (!modelDict.ContainsKey(path) || modelDict[path] != modelInfo)
+                {
+                    if (request.unityModelGameObject != null)
+                    {
+                        Destroy(request.unityModelGameObject);
+                    }
+                    yield break;
+                }
+
                 if(request.unityModelGameObject !=null)
                 {
                     if (Config.EnableDebugLog())

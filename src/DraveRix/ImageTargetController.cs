@@ -230,8 +230,16 @@ namespace DraveRix
                 m_SppBuilder.Clear();
             }
 
-            // Falls back to Downloaded so the next Show rebuilds without downloading again.
-            m_CurState = ImageTargetState.Downloaded;
+            // Falls back to Downloaded once the download is done, so the next Show rebuilds without
+            // downloading again; a download stopped here starts again on the next Show.
+            if (m_CurState == ImageTargetState.Downloading)
+            {
+                m_CurState = ImageTargetState.Ready;
+            }
+            else if (m_CurState == ImageTargetState.Building || m_CurState == ImageTargetState.Loaded)
+            {
+                m_CurState = ImageTargetState.Downloaded;
+            }
         }
 
         /// <summary>

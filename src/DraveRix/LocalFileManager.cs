@@ -46,49 +46,56 @@ namespace DraveRix
 
         public static FileState CheckFileStatus(string filePath)
         {
-            if (Instance.m_FilesStatusDict.ContainsKey(filePath))
+            // The same lock as the save threads, which write their result into the dictionary.
+            lock (Instance)
             {
-                return Instance.m_FilesStatusDict[filePath];
-            }
-            else
-            {
-                // Only an existing file is cached as Exist. NoFound is not stored, so every later
-                // check goes back to disk.
-                if (System.IO.File.Exists(filePath))
+                if (Instance.m_FilesStatusDict.ContainsKey(filePath))
                 {
-                    Instance.m_FilesStatusDict.Add(filePath, FileState.Exist);
-                    return FileState.Exist;
+                    return Instance.m_FilesStatusDict[filePath];
                 }
                 else
                 {
-                    return FileState.NoFound;
+                    // Only an existing file is cached as Exist. NoFound is not stored, so every
+                    // later check goes back to disk.
+                    if (System.IO.File.Exists(filePath))
+                    {
+                        Instance.m_FilesStatusDict.Add(filePath, FileState.Exist);
+                        return FileState.Exist;
+                    }
+                    else
+                    {
+                        return FileState.NoFound;
+                    }
                 }
             }
         }
 
         public static FileState SaveFile(string filePath, byte[] data, bool forceOverride = false)
         {
-            bool hasKey = Instance.m_FilesStatusDict.ContainsKey(filePath);
-            // A path already being saved returns Saving and starts no second writer.
-            if (hasKey && Instance.m_FilesStatusDict[filePath] == FileState.Saving)
+            lock (Instance)
             {
-                return FileState.Saving;
-            }
-            else if (hasKey && Instance.m_FilesStatusDict[filePath] == FileState.Error)
-            {
-                Instance.m_FilesStatusDict[filePath] = FileState.Saving;
-            }
-            else if (forceOverride && hasKey && Instance.m_FilesStatusDict[filePath] == FileState.Exist)
-            {
-                Instance.m_FilesStatusDict[filePath] = FileState.Saving;
-            }
-            else if(!hasKey)
-            {
-                Instance.m_FilesStatusDict.Add(filePath,FileState.Saving);
-            }
-            else
-            {
-                return FileState.Exist;
+                bool hasKey = Instance.m_FilesStatusDict.ContainsKey(filePath);
+                // A path already being saved returns Saving and starts no second writer.
+                if (hasKey && Instance.m_FilesStatusDict[filePath] == FileState.Saving)
+                {
+                    return FileState.Saving;
+                }
+                else if (hasKey && Instance.m_FilesStatusDict[filePath] == FileState.Error)
+                {
+                    Instance.m_FilesStatusDict[filePath] = FileState.Saving;
+                }
+                else if (forceOverride && hasKey && Instance.m_FilesStatusDict[filePath] == FileState.Exist)
+                {
+                    Instance.m_FilesStatusDict[filePath] = FileState.Saving;
+                }
+                else if(!hasKey)
+                {
+                    Instance.m_FilesStatusDict.Add(filePath,FileState.Saving);
+                }
+                else
+                {
+                    return FileState.Exist;
+                }
             }
 
             FileInfoArgs args = new FileInfoArgs();
