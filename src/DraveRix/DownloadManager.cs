@@ -321,7 +321,7 @@ namespace DraveRix
                 }
                 else
                 {
-                    if (retry > 0) { continue; }
+                    if (retry > 0) { www.Dispose(); continue; }
 
                     if (Config.EnableDebugError()) { Debug.LogError(www.error); }
                     DownloadFinishArgs finishArgs = new DownloadFinishArgs();

@@ -97,8 +97,12 @@ namespace DraveRix
                     curSize += (Int32)(m_FilesInfo[m_FilesIDList[i]].Size * m_FilesInfo[m_FilesIDList[i]].Progress);
                 }
 
-                // Integer percent of TotalSize. If every file has size zero, TotalSize is 0 and
-                // the float division gives NaN or infinity before the cast.
+                // Integer percent of TotalSize. With no size to weigh (before Download, no files,
+                // or only zero-sized ones) it is 0, as the division would give NaN or infinity.
+                if (TotalSize == 0)
+                {
+                    return 0;
+                }
                 return (Int32)((Single)curSize / (Single)TotalSize * 100.0f);       
             }
         }
@@ -202,8 +206,8 @@ namespace DraveRix
                         resKey = OptimalVideoResPicker.LowOrHigh();
                         ResourceInfo_Ver0_0_1 resTmp;
                         // If no entry exists for the preferred quality, the first other
-                        // video-typed key is used, skipping "origin". If none is found, resKey
-                        // stays null.
+                        // video-typed key is used, skipping "origin". If none is found, the group
+                        // has no video to fetch and is skipped.
                         if ((resTmp = resGroup.GetResourceInfo(resKey)) == null)
                         {
                             resKey = null;
@@ -220,6 +224,10 @@ namespace DraveRix
                                     break;
                                 }
                             }                          
+                        }
+                        if (resKey == null)
+                        {
+                            continue;
                         }
                         isDataSet = false;
                         break;

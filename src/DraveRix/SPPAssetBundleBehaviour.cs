@@ -105,21 +105,25 @@ namespace DraveRix{
 			
 		void OnDestroy()
 		{
-			// Releases the bundle, then each texture and audio path, each recorded once.
+			// Releases the bundle, then each texture and audio path, each recorded once. They are
+			// forgotten after, so Dispose followed by the destroy releases them only once.
 			if (BundlePath != null && AssetBundleManager.Instance != null) 
 			{
 				AssetBundleManager.Instance.Release (BundlePath, null);
 			}
+			BundlePath = null;
 
 			foreach(var path in imageResPathList)
 			{
 				AssetTextureManager.Instance.Release (path, null);
 			}
+			imageResPathList.Clear ();
 
 			foreach (var path in audioClipResPathList) 
 			{
 				AssetAudioManager.Instance.Release (path, null);
 			}
+			audioClipResPathList.Clear ();
 		}
 
         public override void Dispose()
@@ -156,7 +160,8 @@ namespace DraveRix{
 							LoadImage(loadPath, infoItem.Key);
 							break;
 						case ResourceType.Audio:
-							loadPath = LocalFileManager.GetResourcePath(resGroup.GetResourceInfo(OptimalVideoResPicker.LowOrHigh()).Files[0]);
+							// The key the downloader fetched for audio: highRes, else lowRes.
+							loadPath = LocalFileManager.GetResourcePath((resGroup.GetResourceInfo("highRes") ?? resGroup.GetResourceInfo("lowRes")).Files[0]);
 							loadPath = Utils.ComposePathForWWW(loadPath);
 							LoadAudio(loadPath, infoItem.Key);
 							break;
@@ -189,9 +194,13 @@ namespace DraveRix{
 		{
 			AssetTextureManager.Instance.Request(resPath, delegate(AssetsManagerBase.AssetReadyCallbackArgs args) {
                 // The callback can arrive after this component is destroyed. Unity's null check
-                // catches that.
+                // catches that, and the texture it acquired is given back.
                 if (this == null)
                 {
+                    if (args.IsSuccessed)
+                    {
+                        AssetTextureManager.Instance.Release(args.Path, null);
+                    }
                     return;
                 }
 				if (args.IsSuccessed) {
@@ -220,6 +229,10 @@ namespace DraveRix{
 			AssetAudioManager.Instance.Request(resPath, delegate(AssetsManagerBase.AssetReadyCallbackArgs args) {
                 if (this == null)
                 {
+                    if (args.IsSuccessed)
+                    {
+                        AssetAudioManager.Instance.Release(args.Path, null);
+                    }
                     return;
                 }
 

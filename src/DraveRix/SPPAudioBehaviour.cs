@@ -98,6 +98,8 @@ namespace DraveRix
             if (audioPath != null)
             {
                 AssetAudioManager.Instance.Release(audioPath, OnAudioReady);
+                // Forgotten, so Dispose followed by the destroy releases the clip only once.
+                audioPath = null;
             }
         }
 

@@ -73,10 +73,10 @@ namespace DraveRix
         /// </summary>
         public void Clear()
         {
-            rootGameObjects.Clear();
             // Disposes every node under the current roots and stops running coroutines; the
             // GameObjects themselves are not destroyed here.
             OnDestroy();
+            rootGameObjects.Clear();
         }
 
         private IEnumerator OnBuild(EventHandler<SPPBuildCompletedEventArgs> completedHandler)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using DraveRix.MiniJSON;
 using UnityEngine;
 
@@ -30,11 +31,11 @@ namespace DraveRix {
             if (dict.ContainsKey("marker"))
             {
                 Dictionary<string, object> markerDict = dict["marker"] as Dictionary<string, object>;
-                // The marker values are strings parsed with the current culture's number format;
-                // ToDict writes them with ToString in the same culture.
-                chapter.MarkerWidth = float.Parse(markerDict["width"] as string);
-                chapter.MarkerHeight = float.Parse(markerDict["height"] as string);
-                chapter.MarkerScale = float.Parse(markerDict["scale"] as string);
+                // The marker values are strings with dot decimals, parsed the same on any device
+                // locale; ToDict writes them the same way.
+                chapter.MarkerWidth = float.Parse(markerDict["width"] as string, CultureInfo.InvariantCulture);
+                chapter.MarkerHeight = float.Parse(markerDict["height"] as string, CultureInfo.InvariantCulture);
+                chapter.MarkerScale = float.Parse(markerDict["scale"] as string, CultureInfo.InvariantCulture);
 
             }
             if (dict.ContainsKey("nodes"))
@@ -55,9 +56,9 @@ namespace DraveRix {
             if (MarkerWidth > 0 && MarkerHeight > 0 && MarkerScale > 0)
             {
                 Dictionary<string, object> markerDict = new Dictionary<string, object>();
-                markerDict.Add("width", MarkerWidth.ToString());
-                markerDict.Add("height", MarkerHeight.ToString());
-                markerDict.Add("scale", MarkerScale.ToString());
+                markerDict.Add("width", MarkerWidth.ToString(CultureInfo.InvariantCulture));
+                markerDict.Add("height", MarkerHeight.ToString(CultureInfo.InvariantCulture));
+                markerDict.Add("scale", MarkerScale.ToString(CultureInfo.InvariantCulture));
                 dict.Add("marker", markerDict);
             }
             List<object> nodeDicts = new List<object>();

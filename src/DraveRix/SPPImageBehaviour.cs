@@ -10,6 +10,7 @@ namespace DraveRix
     public class SPPImageBehaviour : SPPNodeBehaviour
     {
         private string imagePath;
+        private Material imageMaterial;
 
         public IEnumerator Init(SPPImage_Ver0_0_1 sppImage)
         {
@@ -48,9 +49,10 @@ namespace DraveRix
                 MeshRenderer renderer = gameObject.AddComponent<MeshRenderer>();
 
                 Material material = new Material(Shader.Find("EasyAR/ImageUnlitCullOff"));
+                imageMaterial = material;
                 renderer.material = material;
 
-                renderer.material.mainTexture = textureArgs.Tex;
+                material.mainTexture = textureArgs.Tex;
                 isInitSuccessed = true;
             }
             else
@@ -64,8 +66,11 @@ namespace DraveRix
         {
             if (imagePath != null)
             {
-                // Releases using the same callback the image was requested with.
+                // Releases using the same callback the image was requested with, once: the path
+                // is forgotten, and the material made for the image is destroyed.
                 AssetTextureManager.Instance.Release(imagePath, OnImageReady);
+                imagePath = null;
+                Destroy(imageMaterial);
             }
         }
 

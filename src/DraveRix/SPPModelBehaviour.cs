@@ -75,11 +75,13 @@ namespace DraveRix
         private void OnDestroy()
         {
             // Checks Instance because the manager may already be gone when this object is
-            // destroyed.
+            // destroyed. The path is forgotten after, so Dispose followed by the destroy releases
+            // the model only once.
             if (m_ModelPath != null && AssetModelManager.Instance != null)
             {
                 AssetModelManager.Instance.Release(m_ModelPath, null);
             }
+            m_ModelPath = null;
         }
 
         public override void Dispose()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace DraveRix
 {
@@ -33,14 +34,14 @@ namespace DraveRix
             SPPProject_Ver0_0_1 retProj = new SPPProject_Ver0_0_1();
             retProj.Name = dict["name"] as string;
             retProj.TargetLostDisplay = (dict["targetLostDisplay"] as string) == "1";
-            retProj.MarkerOrientation = (MarkerOrientation)(int)(float.Parse(dict["markerOrientation"] as string));
+            retProj.MarkerOrientation = (MarkerOrientation)(int)(float.Parse(dict["markerOrientation"] as string, CultureInfo.InvariantCulture));
             retProj.ExtendedTracking = (dict["extendedTracking"] as string) == "1";
-            retProj.PoseFilter = (int)(float.Parse(dict["poseFilter"] as string));
+            retProj.PoseFilter = (int)(float.Parse(dict["poseFilter"] as string, CultureInfo.InvariantCulture));
             retProj.QRCodeGenEnable = (dict["qrCodeGenEnable"] as string) == "1";
             retProj.CustomUIEnable = (dict.ContainsKey("customUiEnable") ? (dict["customUiEnable"] as string) == "1" : false);
             retProj.AssetBundleCenterOnScreenEnable = (dict.ContainsKey("assetBundleCenterOnScreenEnable") ? (dict["assetBundleCenterOnScreenEnable"] as string) == "1" : false);
-            retProj.MarkerScreenProportionType = (dict.ContainsKey("markerScreenProportionType") ? (int)(float.Parse(dict["markerScreenProportionType"] as string)) : 1);
-            retProj.MarkerScreenProportionValue = (dict.ContainsKey("markerScreenProportionValue") ? float.Parse(dict["markerScreenProportionValue"] as string) : 1.0f);
+            retProj.MarkerScreenProportionType = (dict.ContainsKey("markerScreenProportionType") ? (int)(float.Parse(dict["markerScreenProportionType"] as string, CultureInfo.InvariantCulture)) : 1);
+            retProj.MarkerScreenProportionValue = (dict.ContainsKey("markerScreenProportionValue") ? float.Parse(dict["markerScreenProportionValue"] as string, CultureInfo.InvariantCulture) : 1.0f);
 
             retProj.AuthEnable = (dict.ContainsKey("authEnable") ? (dict["authEnable"] as string) == "1" : false);
             retProj.AuthAppID = (dict.ContainsKey("authAppId") ? (dict["authAppId"] as string) : string.Empty);
@@ -95,7 +96,7 @@ namespace DraveRix
             retProj.Add("customUiEnable", (CustomUIEnable ? "1" : "0"));
             retProj.Add("assetBundleCenterOnScreenEnable", (AssetBundleCenterOnScreenEnable ? "1" : "0"));
             retProj.Add("markerScreenProportionType", MarkerScreenProportionType.ToString());
-            retProj.Add("markerScreenProportionValue", MarkerScreenProportionValue.ToString());
+            retProj.Add("markerScreenProportionValue", MarkerScreenProportionValue.ToString(CultureInfo.InvariantCulture));
             retProj.Add("authEnable", (AuthEnable ? "1" : "0"));
             retProj.Add("authAppId", AuthAppID);
             retProj.Add("trackingDisable", (TrackingDisable ? "1" : "0"));

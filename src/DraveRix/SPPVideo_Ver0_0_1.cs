@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace DraveRix
@@ -57,8 +58,8 @@ namespace DraveRix
                 ChromaR = int.Parse(dict["chromaR"] as string);
                 ChromaG = int.Parse(dict["chromaG"] as string);
                 ChromaB = int.Parse(dict["chromaB"] as string);
-                Thresh1 = float.Parse(dict["thresh1"] as string);
-                Thresh2 = float.Parse(dict["thresh2"] as string);
+                Thresh1 = float.Parse(dict["thresh1"] as string, CultureInfo.InvariantCulture);
+                Thresh2 = float.Parse(dict["thresh2"] as string, CultureInfo.InvariantCulture);
             }
         }
 
@@ -75,8 +76,8 @@ namespace DraveRix
             dict.Add("chromaR", ChromaR.ToString());
             dict.Add("chromaG", ChromaG.ToString());
             dict.Add("chromaB", ChromaB.ToString());
-            dict.Add("thresh1", Thresh1.ToString());
-            dict.Add("thresh2", Thresh2.ToString());
+            dict.Add("thresh1", Thresh1.ToString(CultureInfo.InvariantCulture));
+            dict.Add("thresh2", Thresh2.ToString(CultureInfo.InvariantCulture));
             return dict;
         }
 
@@ -131,14 +132,14 @@ namespace DraveRix
             if (dict.ContainsKey("id"))
                 ID = dict["id"] as string;
 
-            AutoScale = (int)(float.Parse(dict["autoScale"] as string));
+            AutoScale = (int)(float.Parse(dict["autoScale"] as string, CultureInfo.InvariantCulture));
             AutoPlay = (dict["autoPlay"] as string) == "1";
             Loop = (dict["loopCount"] as string) == "1";
 
             if (dict.ContainsKey("width") && dict.ContainsKey("height"))
             {
-                Width = float.Parse(dict["width"] as string);
-                Height = float.Parse(dict["height"] as string);
+                Width = float.Parse(dict["width"] as string, CultureInfo.InvariantCulture);
+                Height = float.Parse(dict["height"] as string, CultureInfo.InvariantCulture);
             }
 
             FullScreenInfo.Parse(dict["fullScreenInfo"] as Dictionary<string, object>);
@@ -175,8 +176,8 @@ namespace DraveRix
             retDict.Add("loopCount", (Loop ? "1" : "0"));
             if(Width >=0 && Height >=0)
             {
-                retDict.Add("width", Width.ToString());
-                retDict.Add("height", Height.ToString());
+                retDict.Add("width", Width.ToString(CultureInfo.InvariantCulture));
+                retDict.Add("height", Height.ToString(CultureInfo.InvariantCulture));
             }
             retDict.Add("fullScreenInfo", FullScreenInfo.ToDict());
             retDict.Add("transparentInfo", TransparentInfo.ToDict());
