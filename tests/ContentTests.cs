@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using cn.easyar.veldetor.plugin;
@@ -34,6 +35,14 @@ namespace Tests
         {
             // ie 1022 shares 1021's marker (its dataset) and has a picture of its own. From a server
             // whose hashes are wrong, the marker fails its check and the request is answered False.
+            // A video group with no file but the original has nothing to fetch; the run goes on.
+            ResourceGroup_Ver0_0_1 video = new ResourceGroup_Ver0_0_1();
+            video.Parse("{\"type\":\"video\",\"id\":\"902001\",\"timestamp\":\"1\",\"resources\":{\"origin\":{\"type\":\"video\",\"id\":\"902002\",\"timestamp\":\"1\",\"files\":[]}}}");
+            ResourceDownloader downloader = new ResourceDownloader();
+            downloader.AddResource(video);
+            downloader.Download();
+            Assert.Equal(ResourceDownloadState.AllDone, downloader.DownloadStatus);
+
             Process server = World.StartServer(new Dictionary<string, string> { { "CONTENT_WRONG_HASH", "1" } }, out string url);
             try
             {
@@ -68,6 +77,16 @@ namespace Tests
                 World.Send("LoadSceneWithIeID", "1022");
                 Assert.Equal("unityDownLoadCompletedCallBack(1022, False)", World.WaitFor(mark, "unityDownLoadCompletedCallBack(1022"));
                 Assert.Contains("showMessage(" + (int)UIMessage.DownloadResFailedInCheckout + ")", World.CallsSince(mark));
+
+                // Its content torn down while the download stands failed, 1022 downloads again
+                // when it is shown.
+                Environment.SetEnvironmentVariable("http_proxy", World.ServerUrl);
+                GameObject.Find("1022").GetComponent<ImageTargetController>().DestroyContent();
+                mark = World.Mark();
+                World.Send("ShowARWithIeID", "1022");
+                Assert.Equal("unityDownLoadCompletedCallBack(1022, True)", World.WaitFor(mark, "unityDownLoadCompletedCallBack(1022"));
+                Assert.NotNull(World.WaitFor(mark, "unityBuildCompletedCallBack(1022, True)"));
+                World.Send("DismissAR");
             }
             finally
             {
@@ -129,6 +148,36 @@ namespace Tests
             Assert.Equal("Caption 1025", GameObject.Find("caption-1025").GetComponentInChildren<TextMesh>().text);
             Assert.True(GameObject.Find("audio-1026").GetComponent<AudioSource>().isPlaying);
             World.Send("DismissAR");
+        }
+
+        [Fact]
+        public void J21_ConfigNumbersWithDotDecimalsReadTheSameUnderACommaLocale()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                SPPChapter_Ver0_0_1 chapter = SPPChapter_Ver0_0_1.Parse(new Dictionary<string, object>
+                {
+                    { "name", "chapter" },
+                    { "marker", new Dictionary<string, object> { { "width", "10.5" }, { "height", "7.5" }, { "scale", "1.5" } } }
+                });
+                Assert.Equal(new[] { 10.5f, 7.5f, 1.5f }, new[] { chapter.MarkerWidth, chapter.MarkerHeight, chapter.MarkerScale });
+                Assert.Equal("10.5", ((Dictionary<string, object>)chapter.ToDict()["marker"])["width"]);
+                SPPProject_Ver0_0_1 project = SPPProject_Ver0_0_1.Parse(new Dictionary<string, object>
+                {
+                    { "name", "project" }, { "targetLostDisplay", "0" }, { "markerOrientation", "0" }, { "extendedTracking", "0" },
+                    { "poseFilter", "0" }, { "qrCodeGenEnable", "0" }, { "markerScreenProportionValue", "0.8" }
+                });
+                Assert.Equal(0.8f, project.MarkerScreenProportionValue);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -47,9 +47,21 @@ namespace Tests
             AssetModelManager.Instance.Release(modelPath, null);
             Assert.NotNull(origin);
 
-            // ie 1031: one bundle placed twice; each copy has its root and its template resources.
+            // ie 1031: one bundle placed twice; each copy has its root and its template resources,
+            // ready only once all are loaded (the caption comes first, the picture after).
             // Showing it hides 1030, whose model stays loaded.
-            Show("1031");
+            int mark = World.Mark();
+            World.Send("ShowARWithIeID", "1031");
+            bool early = false;
+            UnityPlayer.FramesUntil(() =>
+            {
+                GameObject left = GameObject.Find("left1031");
+                SPPAssetBundleBehaviour bundle = left == null ? null : left.GetComponent<SPPAssetBundleBehaviour>();
+                early |= bundle != null && bundle.ResourcesReady && !bundle.ImageResDict.ContainsKey("picture");
+                return World.CallsSince(mark).Contains("unityBuildCompletedCallBack(1031, True)");
+            }, 20);
+            Assert.False(early);
+            Assert.Contains("unityBuildCompletedCallBack(1031, True)", World.CallsSince(mark));
             Assert.Null(GameObject.Find("model1030"));
             foreach (string name in new[] { "left1031", "right1031" })
             {
@@ -79,6 +91,51 @@ namespace Tests
             Assert.True(rootPrefab == null);
             World.Send("DismissAR");
             UnityPlayer.Frames(2);
+        }
+
+        [Fact]
+        public void J21_ClearedNodesReleaseTheirAssetsOnceAndAnUnreadableBundleFails()
+        {
+            ClearThenDestroy("1030", AssetModelManager.Instance, UIPlugin.getFilePath("103012"), a => ((AssetModelManager.ModelReadyCallbackArgs)a).ModelRoot);
+            ClearThenDestroy("1031", AssetBundleManager.Instance, UIPlugin.getFilePath("103122"), a => ((AssetBundleManager.BundleReadyCallbackArgs)a).RootPrefab);
+            World.Send("DismissAR");
+            UnityPlayer.Frames(2);
+
+            // A bundle file that cannot be read fails its load, and so does a later request.
+            string missing = Path.Combine(Path.GetTempPath(), "missing-" + Guid.NewGuid().ToString("N") + ".easyarbundle");
+            int failed = 0;
+            AssetBundleManager.Instance.Request(missing, a => failed += a.IsSuccessed ? 0 : 1);
+            AssetBundleManager.Instance.Request(missing, a => failed += a.IsSuccessed ? 0 : 1);
+            AssetBundleManager.Instance.Release(missing, null);
+            AssetBundleManager.Instance.Release(missing, null);
+            Assert.Equal(2, failed);
+        }
+
+        private static void ClearThenDestroy(string ieId, AssetsManagerBase manager, string path, Func<AssetsManagerBase.AssetReadyCallbackArgs, GameObject> asset)
+        {
+            Show(ieId);
+            ImageTargetController controller = GameObject.Find(ieId).GetComponent<ImageTargetController>();
+            SPPBuilder builder = controller.GetComponent<SPPBuilder>();
+            GameObject[] roots = builder.RootGameObjects;
+            GameObject held = null;
+            manager.Request(path, a => held = asset(a));
+            manager.Release(path, null);
+            // Clear disposes the nodes under the roots, as the controller does with a build it
+            // throws away: their asset is released at once.
+            builder.Clear();
+            UnityPlayer.Frames(1);
+            Assert.True(held == null);
+            // Requested again, it is not released a second time when the nodes are destroyed.
+            manager.Request(path, a => held = asset(a));
+            Assert.True(UnityPlayer.FramesUntil(() => held != null, 5));
+            foreach (GameObject root in roots)
+            {
+                UnityEngine.Object.Destroy(root);
+            }
+            UnityPlayer.Frames(2);
+            Assert.True(held != null);
+            manager.Release(path, null);
+            controller.DestroyContent();
         }
 
         [Fact]
