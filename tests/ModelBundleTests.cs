@@ -96,8 +96,8 @@ namespace Tests
         [Fact]
         public void J21_ClearedNodesReleaseTheirAssetsOnceAndAnUnreadableBundleFails()
         {
-            ClearThenDestroy("1030", AssetModelManager.Instance, UIPlugin.getFilePath("103012"), a => ((AssetModelManager.ModelReadyCallbackArgs)a).ModelRoot);
-            ClearThenDestroy("1031", AssetBundleManager.Instance, UIPlugin.getFilePath("103122"), a => ((AssetBundleManager.BundleReadyCallbackArgs)a).RootPrefab);
+            ClearThenDestroy("1030", AssetModelManager.Instance, "103012", a => ((AssetModelManager.ModelReadyCallbackArgs)a).ModelRoot);
+            ClearThenDestroy("1031", AssetBundleManager.Instance, "103122", a => ((AssetBundleManager.BundleReadyCallbackArgs)a).RootPrefab);
             World.Send("DismissAR");
             UnityPlayer.Frames(2);
 
@@ -111,9 +111,10 @@ namespace Tests
             Assert.Equal(2, failed);
         }
 
-        private static void ClearThenDestroy(string ieId, AssetsManagerBase manager, string path, Func<AssetsManagerBase.AssetReadyCallbackArgs, GameObject> asset)
+        private static void ClearThenDestroy(string ieId, AssetsManagerBase manager, string fileId, Func<AssetsManagerBase.AssetReadyCallbackArgs, GameObject> asset)
         {
             Show(ieId);
+            string path = UIPlugin.getFilePath(fileId);
             ImageTargetController controller = GameObject.Find(ieId).GetComponent<ImageTargetController>();
             SPPBuilder builder = controller.GetComponent<SPPBuilder>();
             GameObject[] roots = builder.RootGameObjects;
