@@ -163,9 +163,16 @@ namespace Tests
                 SPPChapter_Ver0_0_1 chapter = SPPChapter_Ver0_0_1.Parse(new Dictionary<string, object>
                 {
                     { "name", "chapter" },
-                    { "marker", new Dictionary<string, object> { { "width", "10.5" }, { "height", "7.5" }, { "scale", "1.5" } } }
+                    { "marker", new Dictionary<string, object> { { "width", "10.5" }, { "height", "7.5" }, { "scale", "1.5" } } },
+                    { "nodes", new List<object> { new Dictionary<string, object>
+                    {
+                        { "type", "text" }, { "name", "caption" }, { "text", "hi" }, { "color", "#FFFFFF" }, { "size", "12" },
+                        { "position", new List<object> { "0.5", "0", "0" } }, { "rotation", new List<object> { "0", "0", "0" } },
+                        { "scale", new List<object> { "1", "1", "1" } }
+                    } } }
                 });
                 Assert.Equal(new[] { 10.5f, 7.5f, 1.5f }, new[] { chapter.MarkerWidth, chapter.MarkerHeight, chapter.MarkerScale });
+                Assert.Equal(0.5f, chapter.Nodes[0].Position.x);
                 Assert.Equal("10.5", ((Dictionary<string, object>)chapter.ToDict()["marker"])["width"]);
                 SPPProject_Ver0_0_1 project = SPPProject_Ver0_0_1.Parse(new Dictionary<string, object>
                 {

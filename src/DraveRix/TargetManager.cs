@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 using EasyAR;
 
@@ -790,8 +791,8 @@ namespace DraveRix
             if (datasetJsonData.ContainsKey("physicalSize"))
             {
                 Dictionary<string, object> sizeDict = datasetJsonData["physicalSize"] as Dictionary<string, object>;
-                datasetInfo.MarkerWidth = float.Parse(sizeDict["width"].ToString());
-                datasetInfo.MarkerHeight = float.Parse(sizeDict["height"].ToString());
+                datasetInfo.MarkerWidth = Convert.ToSingle(sizeDict["width"], CultureInfo.InvariantCulture);
+                datasetInfo.MarkerHeight = Convert.ToSingle(sizeDict["height"], CultureInfo.InvariantCulture);
                 // With a physical size, the expected size is the longer side. For example, 20 × 30
                 // gives 30.
                 datasetInfo.ExpectedSize = Mathf.Max(datasetInfo.MarkerWidth, datasetInfo.MarkerHeight);
@@ -799,8 +800,8 @@ namespace DraveRix
             else
             {
                 Dictionary<string, object> sizeDict = datasetJsonData["size"] as Dictionary<string, object>;
-                float actualPicWidth = float.Parse(sizeDict["width"].ToString());
-                float actualPicHeight = float.Parse(sizeDict["height"].ToString());
+                float actualPicWidth = Convert.ToSingle(sizeDict["width"], CultureInfo.InvariantCulture);
+                float actualPicHeight = Convert.ToSingle(sizeDict["height"], CultureInfo.InvariantCulture);
 
                 // With only pixel size, the width is normalised to 100 and the height keeps the
                 // aspect ratio. For example, 800 × 600 px gives 100 × 75 with expected size 100. A

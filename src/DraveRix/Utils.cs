@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using System.Text;
+using System.Globalization;
 
 using UnityEngine.UI;
 using EasyAR;
@@ -93,9 +94,9 @@ namespace DraveRix {
     internal static Vector3 ListToVector3(IList list) {
       var vec = new Vector3();
       try {
-        vec.x = float.Parse(list[0] as string);
-        vec.y = float.Parse(list[1] as string);
-        vec.z = float.Parse(list[2] as string);
+        vec.x = float.Parse(list[0] as string, CultureInfo.InvariantCulture);
+        vec.y = float.Parse(list[1] as string, CultureInfo.InvariantCulture);
+        vec.z = float.Parse(list[2] as string, CultureInfo.InvariantCulture);
       } catch (Exception ex) {
         throw ex;
       }
@@ -104,9 +105,9 @@ namespace DraveRix {
 
     internal static List<string> Vector3ToList(Vector3 vec) {
       var ret = new List<string>();
-      ret.Add(vec[0].ToString());
-      ret.Add(vec[1].ToString());
-      ret.Add(vec[2].ToString());
+      ret.Add(vec[0].ToString(CultureInfo.InvariantCulture));
+      ret.Add(vec[1].ToString(CultureInfo.InvariantCulture));
+      ret.Add(vec[2].ToString(CultureInfo.InvariantCulture));
       return ret;
     }
 
@@ -114,10 +115,10 @@ namespace DraveRix {
       if (list.Count != 4) return new Vector4();
       var vec = new Vector4();
       try {
-        vec.x = float.Parse(list[0] as string);
-        vec.y = float.Parse(list[1] as string);
-        vec.z = float.Parse(list[2] as string);
-        vec.w = float.Parse(list[3] as string);
+        vec.x = float.Parse(list[0] as string, CultureInfo.InvariantCulture);
+        vec.y = float.Parse(list[1] as string, CultureInfo.InvariantCulture);
+        vec.z = float.Parse(list[2] as string, CultureInfo.InvariantCulture);
+        vec.w = float.Parse(list[3] as string, CultureInfo.InvariantCulture);
       } catch (Exception ex) {
         throw ex;
       }
@@ -126,10 +127,10 @@ namespace DraveRix {
 
     internal static List<string> Vector4ToList(Vector4 vec) {
       var ret = new List<string>();
-      ret.Add(vec[0].ToString());
-      ret.Add(vec[1].ToString());
-      ret.Add(vec[2].ToString());
-      ret.Add(vec[3].ToString());
+      ret.Add(vec[0].ToString(CultureInfo.InvariantCulture));
+      ret.Add(vec[1].ToString(CultureInfo.InvariantCulture));
+      ret.Add(vec[2].ToString(CultureInfo.InvariantCulture));
+      ret.Add(vec[3].ToString(CultureInfo.InvariantCulture));
       return ret;
     }
 
@@ -137,10 +138,10 @@ namespace DraveRix {
       if (list.Count != 4) return Quaternion.identity;
       var ret = new Quaternion();
       try {
-        ret.x = float.Parse(list[0] as string);
-        ret.y = float.Parse(list[1] as string);
-        ret.z = float.Parse(list[2] as string);
-        ret.w = float.Parse(list[3] as string);
+        ret.x = float.Parse(list[0] as string, CultureInfo.InvariantCulture);
+        ret.y = float.Parse(list[1] as string, CultureInfo.InvariantCulture);
+        ret.z = float.Parse(list[2] as string, CultureInfo.InvariantCulture);
+        ret.w = float.Parse(list[3] as string, CultureInfo.InvariantCulture);
 
       } catch (Exception ex) {
         throw ex;
@@ -150,10 +151,10 @@ namespace DraveRix {
 
     internal static List<string> QuaternionToList(Quaternion quaternion) {
       var ret = new List<string>();
-      ret.Add(quaternion.x.ToString());
-      ret.Add(quaternion.y.ToString());
-      ret.Add(quaternion.z.ToString());
-      ret.Add(quaternion.w.ToString());
+      ret.Add(quaternion.x.ToString(CultureInfo.InvariantCulture));
+      ret.Add(quaternion.y.ToString(CultureInfo.InvariantCulture));
+      ret.Add(quaternion.z.ToString(CultureInfo.InvariantCulture));
+      ret.Add(quaternion.w.ToString(CultureInfo.InvariantCulture));
       return ret;
     }
 
@@ -168,9 +169,9 @@ namespace DraveRix {
 
     internal static List<string> ColorToList(Color color) {
       var ret = new List<string>();
-      ret.Add(color.r.ToString());
-      ret.Add(color.g.ToString());
-      ret.Add(color.b.ToString());
+      ret.Add(color.r.ToString(CultureInfo.InvariantCulture));
+      ret.Add(color.g.ToString(CultureInfo.InvariantCulture));
+      ret.Add(color.b.ToString(CultureInfo.InvariantCulture));
       return ret;
     }
 
