@@ -43,6 +43,22 @@ namespace Tests
             downloader.Download();
             Assert.Equal(ResourceDownloadState.AllDone, downloader.DownloadStatus);
 
+            // Two runs asking for one URL under their own file IDs (two ies sharing a file) share
+            // one download, and both end.
+            ResourceDownloader[] runs = { new ResourceDownloader(), new ResourceDownloader() };
+            for (int i = 0; i < 2; i++)
+            {
+                ResourceGroup_Ver0_0_1 image = new ResourceGroup_Ver0_0_1();
+                image.Parse("{\"type\":\"image\",\"id\":\"90201" + i + "\",\"timestamp\":\"1\",\"resources\":{\"template\":{\"type\":\"image\",\"id\":\"90202" + i
+                    + "\",\"timestamp\":\"1\",\"files\":[{\"type\":\"image\",\"uuid\":\"shared-90203" + i + "\",\"id\":\"90203" + i + "\",\"fileName\":\"image-1002.png\",\"size\":\"1475\","
+                    + "\"md5\":\"e33ea519b77f14e45047b84216c88802\",\"hash\":\"FoIhf7zm1ezvOI1tUPfKT4IgeDPE\",\"url\":\"http://console.arservice.example/content/files/image-1002.png\",\"timestamp\":\"1\"}]}}}");
+                runs[i].AddResource(image);
+                runs[i].Download();
+            }
+            Assert.True(UnityPlayer.FramesUntil(() => runs[1].DownloadStatus != ResourceDownloadState.Downloading, 20));
+            Assert.Equal(ResourceDownloadState.AllDone, runs[1].DownloadStatus);
+            Assert.Equal(100, runs[1].DownloadProgress);
+
             Process server = World.StartServer(new Dictionary<string, string> { { "CONTENT_WRONG_HASH", "1" } }, out string url);
             try
             {

@@ -352,20 +352,25 @@ namespace DraveRix
                     break;
             }
 
-            // Removal is by ID. A result for a file that is not in the list leaves the list
-            // unchanged.
-            var index = m_DownloadList.FindIndex((fileInfo) => { return fileInfo.ID == args.FileInfo.ID; });
+            // Removal is by URL, as DownloadManager joins the requests for one URL and answers
+            // them all with the first requester's file. A result for a file that is not in the
+            // list leaves the list unchanged.
+            var index = m_DownloadList.FindIndex((fileInfo) => { return fileInfo.URL == args.FileInfo.URL; });
             if (index >= 0 && index < m_DownloadList.Count)
             {
-                m_DownloadList.RemoveAt(m_DownloadList.FindIndex((fileInfo) => { return fileInfo.ID == args.FileInfo.ID; }));                
+                m_DownloadList.RemoveAt(m_DownloadList.FindIndex((fileInfo) => { return fileInfo.URL == args.FileInfo.URL; }));                
             }
         }
         
         private void ProgressHandler(DownloadManager.DownloadProgressArgs args)
         {            
-            // This assumes the ID was registered by Download. An unknown ID throws
-            // KeyNotFoundException.
-            m_FilesInfo[args.FileInfo.ID].Progress = args.Progress;
+            // The progress is for a URL, possibly under another requester's file ID: it goes to
+            // this run's file of that URL.
+            var file = m_DownloadList.Find((fileInfo) => { return fileInfo.URL == args.FileInfo.URL; });
+            if (file != null)
+            {
+                m_FilesInfo[file.ID].Progress = args.Progress;
+            }
         }
 
         #endregion // Private Methods
