@@ -22,6 +22,11 @@ namespace Tests
             Assert.Equal("saveInviteNumber(123456, Sample picture)", World.WaitFor(mark, "saveInviteNumber("));
             Assert.Contains("showMessage(1)", World.CallsSince(mark));
 
+            // A scene whose first dataset has no group (no marker) loads its other ie.
+            mark = World.Mark();
+            World.Send("SubmitInvitationCode", "102700");
+            Assert.Equal("saveInviteNumber(102700, Second scene, second ie)", World.WaitFor(mark, "saveInviteNumber("));
+
             mark = World.Mark();
             World.Send("SubmitInvitationCode", "999");
             Assert.NotNull(World.WaitFor(mark, "showMessage(2)"));

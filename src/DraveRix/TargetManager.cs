@@ -701,6 +701,11 @@ namespace DraveRix
                 
                 foreach (var datasetConfig in sceneConfig.ARDataSetConfigs)
                 {
+                    // A dataset parsed without its optional group has no image target: skipped.
+                    if (datasetConfig.DataSetGroup == null)
+                    {
+                        continue;
+                    }
                     if (Config.EnableDebugLog())
                     {
                         UnityEngine.Debug.Log(string.Format("[Unity] Parsing ie with ieID {0}", datasetConfig.IeID));
@@ -739,6 +744,10 @@ namespace DraveRix
                 // path and image target are set again after the download.
                 foreach (var datasetConfig in sceneConfig.ARDataSetConfigs)
                 {
+                    if (datasetConfig.DataSetGroup == null)
+                    {
+                        continue;
+                    }
                     ARPattern pattern = patterns.Find(ptn => ptn.IeID == datasetConfig.IeID);
                     pattern.DatasetInfo.DatasetPath = LocalFileManager.GetDataSetPath(datasetConfig.DataSetGroup.GetResourceInfo(ResourceTypeHelper.TypeToString(ResourceType.EasyARDataSet, true)).Files[0]);
                     pattern.InitSPImageTarget();
