@@ -72,7 +72,7 @@ namespace WelsaBex.Voice
 
 		#region EventArgs 
 		private EventHandler<VoiceEventArgs> m_RecordEndHandle;
-		private EventHandler<VoiceEventArgs> m_QISREndHandleHandle;
+		private EventHandler<VoiceEventArgs> m_QISREndHandle;
 		private EventHandler<VoiceEventArgs> m_SemanticsEndHandle;
 		/// <summary>
 		/// Public so other code can attach to the synthesis stages. StartConfig does not reset
@@ -359,7 +359,7 @@ namespace WelsaBex.Voice
 		private void StartConfig()
 		{
 			m_RecordEndHandle = null;
-			m_QISREndHandleHandle = null;
+			m_QISREndHandle = null;
 			m_SemanticsEndHandle = null;
 			m_StartHandle = null;
 			m_EndHandle = null;
@@ -377,7 +377,7 @@ namespace WelsaBex.Voice
 				m_EndHandle+= (object o, EventArgs e) => {
 					RecordEnd();
 				};
-				m_QISREndHandleHandle += SemanticStart;
+				m_QISREndHandle += SemanticStart;
 				m_SemanticsEndHandle += QTTSStart;
 				break;
 			case OrderType.RECORD_SR_TTS:
@@ -387,7 +387,7 @@ namespace WelsaBex.Voice
 				m_EndHandle+= (object o, EventArgs e) => {
 					RecordEnd();
 				};
-				m_QISREndHandleHandle += QTTSStart;
+				m_QISREndHandle += QTTSStart;
 				break;
 			case OrderType.RECORD_SR_SEMANTIC:
 				m_StartHandle += (object o, EventArgs e) => {
@@ -396,7 +396,7 @@ namespace WelsaBex.Voice
 				m_EndHandle+= (object o, EventArgs e) => {
 					RecordEnd();
 				};
-				m_QISREndHandleHandle += SemanticStart;
+				m_QISREndHandle += SemanticStart;
 				break;
 			case OrderType.RECORD_SR:
 				m_StartHandle += (object o, EventArgs e) => {
@@ -547,7 +547,7 @@ namespace WelsaBex.Voice
 			QISRResultText = text;
 			if (gameObject.activeInHierarchy) 
 			{
-				StartCoroutine (IterateWithFSM (QISREndEventName,m_QISREndHandleHandle,new VoiceEventArgs(text,null,null)));
+				StartCoroutine (IterateWithFSM (QISREndEventName,m_QISREndHandle,new VoiceEventArgs(text,null,null)));
 			}
 		}
 
