@@ -244,18 +244,18 @@ namespace DraveRix
 			try 
 			{
 				string lastThreeSplit = info.Substring(info.Length - 3 , 3);
-				List<string> params1 = new List<string>();
+				List<string> fields = new List<string>();
 				int startIndex = 0, splitIndex = 0;
 				while(startIndex < info.Length ) {
 					// If the separator is not found IndexOf returns -1, Substring throws, and the
 					// catch below swallows it.
 					splitIndex = info.IndexOf(lastThreeSplit, startIndex);
-					params1.Add(info.Substring(startIndex, splitIndex - startIndex));
+					fields.Add(info.Substring(startIndex, splitIndex - startIndex));
 					startIndex = splitIndex + 3;
 				}
 				
 				// Fewer than two fields throws and is only logged.
-				NativeUIPlugin.OpenOtherApp(params1[0], params1[1]);
+				NativeUIPlugin.OpenOtherApp(fields[0], fields[1]);
 			}
 			catch (Exception e)
 			{
@@ -312,14 +312,14 @@ namespace DraveRix
 		{
 			try {
 				string lastThreeSplit = meta.Substring(meta.Length - 3 , 3);
-				List<string> params1 = new List<string>();
+				List<string> fields = new List<string>();
 				int startIndex = 0, splitIndex = 0;
 				while(startIndex < meta.Length ) {
 					splitIndex = meta.IndexOf(lastThreeSplit, startIndex);
-					params1.Add(meta.Substring(startIndex, splitIndex - startIndex));
+					fields.Add(meta.Substring(startIndex, splitIndex - startIndex));
 					startIndex = splitIndex + 3;
 				}
-				NativeUIPlugin.SendClickEvent (params1[0], params1[1], params1[2], params1[3], params1[4]);
+				NativeUIPlugin.SendClickEvent (fields[0], fields[1], fields[2], fields[3], fields[4]);
 			}
 			catch (Exception e)
 			{
@@ -334,14 +334,14 @@ namespace DraveRix
 		{
 			try {
 				string lastThreeSplit = meta.Substring(meta.Length - 3 , 3);
-				List<string> params1 = new List<string>();
+				List<string> fields = new List<string>();
 				int startIndex = 0, splitIndex = 0;
 				while(startIndex < meta.Length ) {
 					splitIndex = meta.IndexOf(lastThreeSplit, startIndex);
-					params1.Add(meta.Substring(startIndex, splitIndex - startIndex));
+					fields.Add(meta.Substring(startIndex, splitIndex - startIndex));
 					startIndex = splitIndex + 3;
 				}
-				NativeUIPlugin.SendDurationEvent (params1[0], params1[1], params1[2], params1[3], params1[4], params1[5]);
+				NativeUIPlugin.SendDurationEvent (fields[0], fields[1], fields[2], fields[3], fields[4], fields[5]);
 			}
 			catch (Exception e)
 			{
