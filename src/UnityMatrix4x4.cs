@@ -61,12 +61,11 @@ public class UnityMatrix4x4
             Matrix4x4 m = new Matrix4x4 ();
             int index = 0;
             foreach (Variant val in (ProxyArray)jso ["values"]) {
-                // Here index/4 is the column and index%4 the row, so m[col,row] with these names
-                // still places value 5 at m[1,1] and value 4 at m[0,1], matching the column-major
-                // order of toDict.
-                int col = index % 4;
-                int row = index / 4;
-                m [col, row] = (float)val;
+                // Here index/4 is the column and index%4 the row, so value 5 goes to m[1,1] and
+                // value 4 to m[0,1], matching the column-major order of toDict.
+                int row = index % 4;
+                int col = index / 4;
+                m [row, col] = (float)val;
 
                 index++;
             }
