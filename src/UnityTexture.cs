@@ -15,7 +15,7 @@ public class UnityTexture
             var tex2d = texture as Texture2D;
             // Convert the texture pixel format to ARGB32, then call the EncodeToPNG method.
             Texture2D renderedT = new Texture2D(tex2d.width, tex2d.height);
-            Color[] pix = (texture as Texture2D).GetPixels();
+            Color[] pix = tex2d.GetPixels();
             renderedT.SetPixels(pix);
             renderedT.Apply();
             byte[] png = renderedT.EncodeToPNG();
