@@ -61,12 +61,12 @@ namespace DraveRix
         {
             if (m_DownloadTasks.ContainsKey(fileInfo.URL))
             {
-                bool isFound = true;
+                bool isNewSender = true;
                 for (int i = 0; i < m_DownloadTasks[fileInfo.URL].Count; ++i)
                 {
-                    if (m_DownloadTasks[fileInfo.URL][i].Sender == sender) { isFound = false; break; }
+                    if (m_DownloadTasks[fileInfo.URL][i].Sender == sender) { isNewSender = false; break; }
                 }
-                if (isFound)
+                if (isNewSender)
                 {
                     DownloadTask dt = new DownloadTask();
                     dt.Sender = sender;
