@@ -132,26 +132,26 @@ namespace DraveRix {
 			if (string.IsNullOrEmpty(json)) {
 				return result;
 			}
-			List<object> param1 = Json.Deserialize(json) as List<object>;
+			List<object> fileList = Json.Deserialize(json) as List<object>;
 			
-			if (param1 == null)
+			if (fileList == null)
 			{
 				return result;
 			}
 			
-			for (int i = 0; i < param1.Count; ++i)
+			for (int i = 0; i < fileList.Count; ++i)
 			{
-				Dictionary<string, object> param2 = param1[i] as Dictionary<string, object>;
+				Dictionary<string, object> fileDict = fileList[i] as Dictionary<string, object>;
 				// Every entry must be an object holding all seven keys, or this throws; TimeStamp
 				// and Type are never filled.
 				NativeFileInfo fileInfo = new NativeFileInfo();
-				fileInfo.FileID = param2["id"].ToString();
-				fileInfo.UuID = param2["uuid"].ToString();
-				fileInfo.FileName = param2["fileName"].ToString();
-				fileInfo.FileSize = param2["size"].ToString();
-				fileInfo.Url = param2["url"].ToString();
-				fileInfo.MD5 = param2["md5"].ToString();
-				fileInfo.Hash = param2["hash"].ToString();
+				fileInfo.FileID = fileDict["id"].ToString();
+				fileInfo.UuID = fileDict["uuid"].ToString();
+				fileInfo.FileName = fileDict["fileName"].ToString();
+				fileInfo.FileSize = fileDict["size"].ToString();
+				fileInfo.Url = fileDict["url"].ToString();
+				fileInfo.MD5 = fileDict["md5"].ToString();
+				fileInfo.Hash = fileDict["hash"].ToString();
 				result.Add(fileInfo);
 			}
 			
