@@ -152,11 +152,11 @@ namespace DraveRix
                 if (resGroup.Type != ResourceType.AssetBundle)
                     continue;                
 
-                var abConfigStr = resGroup.GetResourceInfo(Utils.GetAssetBundlePlatformKey()).Config;   
-                if (abConfigStr == null)
+                var abConfigList = resGroup.GetResourceInfo(Utils.GetAssetBundlePlatformKey()).Config;   
+                if (abConfigList == null)
                     continue;
 
-                foreach (var config in abConfigStr as List<object>)
+                foreach (var config in abConfigList as List<object>)
                 {
                     var resConfig = new SPPABConfig();
                     resConfig.Parse(config as Dictionary<string, object>);
