@@ -103,7 +103,7 @@ namespace DraveRix
                 {
                     return 0;
                 }
-                return (Int32)((Single)curSize / (Single)TotalSize * 100.0f);       
+                return (Int32)((Single)curSize / TotalSize * 100.0f);       
             }
         }
 
@@ -263,10 +263,8 @@ namespace DraveRix
                 // GetResourceInfo is dereferenced directly, so a group without an entry for resKey
                 // fails here.
                 var requiredFiles = resGroup.GetResourceInfo(resKey).Files;
-                foreach (var file in requiredFiles)
+                foreach (var requestedFile in requiredFiles)
                 {
-                    var requestedFile = file;
-
                     var key = isDataSet ? LocalFileManager.GetDataSetPath(requestedFile) : LocalFileManager.GetResourcePath(requestedFile);
                     // A file ID already seen, possibly from another group, is counted only once
                     // toward TotalSize and progress.
