@@ -113,8 +113,7 @@ namespace DraveRix
             List<Dictionary<string, object>> chapterList = new List<Dictionary<string, object>>();
             foreach (SPPChapter_Ver0_0_1 chapter in Chapters)
             {
-                Dictionary<string, object> c = chapter.ToDict();
-                chapterList.Add(c);
+                chapterList.Add(chapter.ToDict());
             }
             retProj.Add("chapters", chapterList);
             return retProj;
