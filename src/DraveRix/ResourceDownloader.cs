@@ -103,7 +103,7 @@ namespace DraveRix
                 {
                     return 0;
                 }
-                return (Int32)((Single)curSize / (Single)TotalSize * 100.0f);       
+                return (Int32)((Single)curSize / TotalSize * 100.0f);       
             }
         }
 
@@ -152,11 +152,11 @@ namespace DraveRix
                 if (resGroup.Type != ResourceType.AssetBundle)
                     continue;                
 
-                var abConfigStr = resGroup.GetResourceInfo(Utils.GetAssetBundlePlatformKey()).Config;   
-                if (abConfigStr == null)
+                var abConfigList = resGroup.GetResourceInfo(Utils.GetAssetBundlePlatformKey()).Config;   
+                if (abConfigList == null)
                     continue;
 
-                foreach (var config in abConfigStr as List<object>)
+                foreach (var config in abConfigList as List<object>)
                 {
                     var resConfig = new SPPABConfig();
                     resConfig.Parse(config as Dictionary<string, object>);
@@ -263,10 +263,8 @@ namespace DraveRix
                 // GetResourceInfo is dereferenced directly, so a group without an entry for resKey
                 // fails here.
                 var requiredFiles = resGroup.GetResourceInfo(resKey).Files;
-                foreach (var file in requiredFiles)
+                foreach (var requestedFile in requiredFiles)
                 {
-                    var requestedFile = file;
-
                     var key = isDataSet ? LocalFileManager.GetDataSetPath(requestedFile) : LocalFileManager.GetResourcePath(requestedFile);
                     // A file ID already seen, possibly from another group, is counted only once
                     // toward TotalSize and progress.
