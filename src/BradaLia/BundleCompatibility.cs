@@ -9,9 +9,9 @@ namespace BradaLia
 	[BumpableVersion]
 	public class BundleCompatibility
 	{
-		const uint Unknown_Version = (uint)0;
-		const uint Unity_4_6 = (uint)2;
-		const uint Unity_5 = (uint)3;
+		const uint Unknown_Version = 0;
+		const uint Unity_4_6 = 2;
+		const uint Unity_5 = 3;
 
 		public static uint Version
 		{
