@@ -17,7 +17,7 @@ namespace BradaLia
 		{
 			get
 			{
-				return 0;
+				return Unknown_Version;
 			}
 		}
 
