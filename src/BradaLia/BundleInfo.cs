@@ -7,7 +7,7 @@ namespace BradaLia
         public uint MajorVersion;
         public uint MinorVersion;
         public uint ExtrasVersion;
-        public bool IsDataDecrypted;
+        public bool IsDataEncrypted;
         public byte[] BundleData;
     }
 }

@@ -58,7 +58,7 @@ namespace BradaLia
             info.MinorVersion = s_Config.MinorVersion;
             info.ExtrasVersion = s_Config.ExtrasVersion;
             info.BundleData = data;
-            info.IsDataDecrypted = false;
+            info.IsDataEncrypted = false;
 
             return info;
         }
@@ -73,7 +73,7 @@ namespace BradaLia
             header.CopyTo(info.BundleData, 0);
             data.CopyTo(info.BundleData, header.Length);
 
-            info.IsDataDecrypted = true;
+            info.IsDataEncrypted = true;
 
             return info;
         }
