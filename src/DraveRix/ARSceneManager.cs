@@ -851,7 +851,7 @@ namespace DraveRix
             }
             var e = Instance.m_ShowingPatternsDict.Keys.GetEnumerator();
             e.MoveNext();
-            var pattern = e.Current as ARPattern;
+            var pattern = e.Current;
             string bundleMsg = ImageTargetManager.GetControllerWithPattern(pattern).GetCurrentBundleMessage();
             
             if (ScreenRecorderV2.Instance != null)
@@ -877,7 +877,7 @@ namespace DraveRix
             }
             var e = Instance.m_ShowingPatternsDict.Keys.GetEnumerator();
             e.MoveNext();
-            var pattern = e.Current as ARPattern;
+            var pattern = e.Current;
             string bundleMsg = ImageTargetManager.GetControllerWithPattern(pattern).GetCurrentBundleMessage();
             
 			if (Capture.Instance != null)
@@ -921,7 +921,7 @@ namespace DraveRix
                     var e = Instance.m_ShowingPatternsDict.Keys.GetEnumerator();
                     if (e.MoveNext())
                     {
-                        pattern = e.Current as ARPattern;
+                        pattern = e.Current;
                     }
                     string bundleMsg = pattern != null ? ImageTargetManager.GetControllerWithPattern(pattern).GetCurrentBundleMessage() : string.Empty;
 
@@ -992,7 +992,7 @@ namespace DraveRix
                 var e = Instance.m_ShowingPatternsDict.Keys.GetEnumerator();
                 if (e.MoveNext())
                 {
-                    pattern = e.Current as ARPattern;
+                    pattern = e.Current;
                 }
 
                 if (tag == null)
