@@ -1102,8 +1102,7 @@ namespace DraveRix
                 // one shown afterwards.
                 Instance.SetupScene(false, false, false, true);
                 Instance.m_ShowingPatternsDict.Add(showingPattern, true);
-                // Shows with certification off, so this path does not start the product
-                // certification flow.
+                // Shows without the loading icon (showUFO false).
                 ImageTargetManager.ShowPattern(showingPattern, false);
                 UntrackingModeManager.Instance.EnableUntrackingMode(ImageTargetManager.GetControllerWithPattern(showingPattern), true);
             }
